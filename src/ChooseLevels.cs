@@ -216,5 +216,6 @@ public class ChooseLevels : SingleScreen
 
     void OnChangeLevelSrollSnap(int index)
     {
+        selectedLevelIndex = index;
     }
 }

@@ -109,13 +109,13 @@ public class CyclicPath : MonoBehaviourWrapper
         // Moving the transform here would otherwise look like a user move to anything watching
         // `hasChanged`.
         transform.hasChanged = false;
-        Init();
+        StartCoroutine(Init());
     }
 
     public void SetRootOffset(Vector2 rootOffset)
     {
         this.rootOffset = rootOffset;
-        Init();
+        StartCoroutine(Init());
     }
 
     /// <summary>
@@ -154,14 +154,14 @@ public class CyclicPath : MonoBehaviourWrapper
         tempList.RemoveAt(removePointFromIndex-1);
         points = tempList.ToArray();
 
-        Init();
+        StartCoroutine(Init());
     }
 
     public void ChangePointsOrder()
     {
         // Reverses travel direction; the origin stays first because it is not in `points`.
         Array.Reverse(points);
-        Init();
+        StartCoroutine(Init());
     }
     
     /// <summary>

@@ -29,7 +29,7 @@ public class DownloadingScreen : SingleProgressBarScreen
 
     public override void BeforeLeave()
     {
-        base.BeforeEnter();
+        base.BeforeLeave();
         progressValueText.text = i18n.__(progressValueTextString, 0);
     }
 }

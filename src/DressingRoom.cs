@@ -133,7 +133,7 @@ public class DressingRoom : SingleScreen
 
     public void ClickSkinButton(SkinData.State state, int index)
     {
-        if (slots.Count < index || index < 0)
+        if (index >= slots.Count || index < 0)
             return;
 
         switch (state)

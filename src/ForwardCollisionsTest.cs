@@ -11,7 +11,7 @@ public class ForwardCollisionsTest : PlayerIntegrationTest
 
     void Start()
     {
-        player.maxLivesCount  = playerMaxLivesCount;
+        player.SetMaxLivesCount(playerMaxLivesCount);
         // Doubles the speed to shorten the run, and the collision results are expected to hold at
         // that speed.
         Time.timeScale = 2;
@@ -19,25 +19,31 @@ public class ForwardCollisionsTest : PlayerIntegrationTest
 
     public void StairsStepUpHitDoesNotKill()
     {
+        NormalMetaStates();
     }
     
     public void StairsHighStepUpHitDoesNotKill()
     {
+        NormalMetaStates();
     }
 
     public void JumpChestHitKills()
     {
+        LostHealth();
     }
 
     public void HighJumpHeadHitKills()
     {
+        LostHealth();
     }
 
     public void FallFrontHitKills()
     {
+        LostHealth();
     }
 
     public void ProperJumpDoesNotKill()
     {
+        NormalMetaStates();
     }
 }

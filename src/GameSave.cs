@@ -81,7 +81,7 @@ public class GameSave : Save
         // merge achievements
         AchievementManager.AchievementsMergeFromJSON(root["achievements"]);
         // merge quest save
-        QuestManager.QuestsMergeFromJSON(root["quests"]);
+        QuestManager.QuestsMergeFromJSON(root["quests"].ToString());
         // merge inventory save
         Manager<InventoryManager>.Instance().InventoryMergeFromJSON(root["inventory"]["inventorySaveObject"]);
         // merge levels save

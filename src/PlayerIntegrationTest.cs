@@ -78,18 +78,23 @@ public class PlayerIntegrationTest : MonoBehaviour
 
     public void ObjectDoesntExists()
     {
+        // Stones are only soft-destroyed, so a destroyed object counts as gone.
+        Assert.IsTrue(testObject == null || GameObjects.IsDestroyed(testObject), "Object exists");
     }
 
     public void ObjectExists()
     {
+        Assert.IsNotNull(testObject, "Object doesn't exist");
     }
 
     public void ObjectIsNotDestroyed()
     {
+        Assert.IsFalse(GameObjects.IsDestroyed(testObject), "Object is destroyed");
     }
 
     public void ObjectIsDestroyed()
     {
+        Assert.IsTrue(GameObjects.IsDestroyed(testObject), "Object is not destroyed");
     }
 
     public void SuperFastTimeScale()
@@ -156,62 +161,77 @@ public class PlayerIntegrationTest : MonoBehaviour
 
     public void PointsChangedBy(float pointsGained)
     {
+        Assert.AreEqual(Mathf.CeilToInt(pointsGained * GameObjects.GetGameManager().GetPointsMultiplier()), (int)(player.Points - points), "Points gained");
     }
 
     public void JumpTest()
     {
+        Assert.IsTrue(player.IsJumping(), "Player is not jumping");
     }
 
     public void ComboUpTest()
     {
+        Assert.IsTrue(player.Combo > combo, "Combo is not up");
     }
 
     public void ShouldntRunTest()
     {
+        Assert.IsTrue(false, "This test shouldn't run");
     }
 
     protected void RollState()
     {
+        Assert.AreEqual(Player.State.Roll, player.GetState(), "State");
     }
 
     protected void JumpState()
     {
+        Assert.AreEqual(Player.State.Jump, player.GetState(), "State");
     }
 
     protected void FallState()
     {
+        Assert.AreEqual(Player.State.Fall, player.GetState(), "State");
     }
 
     protected void HighJumpState()
     {
+        Assert.AreEqual(Player.State.HighJump, player.GetState(), "State");
     }
 
     protected void HighFallState()
     {
+        Assert.AreEqual(Player.State.HighFall, player.GetState(), "State");
     }
 
     protected void RunState()
     {
+        Assert.AreEqual(Player.State.Run, player.GetState(), "State");
     }
 
     protected void TransparencyState()
     {
+        Assert.AreEqual(Player.State.Transparency, player.GetState(), "State");
     }
 
     protected void DeathState()
     {
+        Assert.AreEqual(Player.State.Death, player.GetState(), "State");
     }
 
     protected void DeathFallState()
     {
+        Assert.AreEqual(Player.State.DeathFall, player.GetState(), "State");
     }
 
     protected void NormalMetaStates()
     {
+        Assert.AreEqual(Player.MetaState.Idle, player.GetMetaState(), "Meta state");
     }
 
     protected void RebornState()
     {
+        Assert.AreEqual(Player.MetaState.Reborn, player.GetMetaState(), "Meta state");
     }
 
     /// <summary>
@@ -224,13 +244,19 @@ public class PlayerIntegrationTest : MonoBehaviour
 
     protected void FlyRollState()
     {
+        Player.State state = player.GetState();
+        Assert.IsTrue(state == Player.State.JumpRoll || state == Player.State.HighJumpRoll ||
+            state == Player.State.FallRoll || state == Player.State.HighFallRoll, "Not fly rolling: " + state);
     }
 
     protected void InAir()
     {
+        Assert.IsTrue(player.InAir(), "Player is not in air");
     }
 
     protected void InAttackAnimation()
     {
+        // The attack animation lasts as long as the weapon's bullet.
+        Assert.IsTrue(player.GetNormalWeaponOriginal().GetComponent<Player.Weapon>().IsAvailable(), "Not attacking");
     }
 }

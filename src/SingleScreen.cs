@@ -66,7 +66,7 @@ public class SingleScreen : GUIElement {
 				// Remote data is applied before the popup opens, so it opens already showing the
 				// response.
 				popup.SetRemoteData(response);
-				OpenPopup(popupName);
+				OpenPopup(popupName, executeBefore, executeAfter);
 			},
 			(bool status, string response) => {
 				OpenDialog("MessageBox")
@@ -82,8 +82,10 @@ public class SingleScreen : GUIElement {
 		);
 
 		if (action == null) {
+			OpenPopup(popupName, executeBefore, executeAfter);
 			return;
 		}
+		action();
 	}
 
 	public void OpenRemotePopup(string popupName) {

@@ -29,6 +29,16 @@ namespace Player {
 			}
 		}
 
+		/// <summary>
+		/// Turned on during a run, it takes the pointers ahead of the player at once.
+		/// </summary>
+		public void Enable( bool enable ) {
+			enabled = enable;
+			if ( enable && GameObjects.GetPlayer() != null && GameObjects.GetPlayer().Moving ) {
+				InitPointers();
+			}
+		}
+
 		private void AlterPointers() {
 			// Rebuilds the queue because shifting x positions can change their order; the queue is
 			// taken to sort on enqueue.

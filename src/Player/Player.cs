@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Spine.Unity;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Systems.SaveSystems;
-using Events;
+using static Events;
 using Assets.Scripts.Utilities.Events.InputEventPointers;
 using Assets.Scripts.Menu;
 using Quests = Assets.Scripts.Quests;
@@ -356,6 +356,8 @@ namespace Player
 
             // After a reset the player starts in Fall, with a fresh curve, and lands through the
             // normal ground path.
+            // Through Run, as in ForceJump, since a player already in Fall would keep its curve.
+            ChangeState(State.Run);
             ChangeState(State.Fall, true);
         }
 
@@ -1266,7 +1268,8 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        ChangeState(State.Jump);
+                        // false keeps the air curve; a new one would jump again mid-air.
+                        ChangeState(State.Jump, false);
                     }
                     break;
                 case State.HighJump:
@@ -1287,7 +1290,8 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        ChangeState(State.HighJump);
+                        // false keeps the air curve; a new one would jump again mid-air.
+                        ChangeState(State.HighJump, false);
                     }
                     break;
                 case State.Fall:
@@ -1310,7 +1314,8 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        ChangeState(State.Fall);
+                        // false keeps the air curve; a new one would jump again mid-air.
+                        ChangeState(State.Fall, false);
                     }
                     break;
                 case State.HighFall:
@@ -1339,7 +1344,8 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        ChangeState(State.HighFall);
+                        // false keeps the air curve; a new one would jump again mid-air.
+                        ChangeState(State.HighFall, false);
                     }
                     break;
                 case State.Roll:
@@ -1459,7 +1465,8 @@ namespace Player
                     animator.SetInteger("state", 5);
                     break;
                 case State.Transparency:
-                    animator.SetInteger("state", IsRolling() ? 8 : 6);
+                    // The state is already Transparency here, so the rolling test reads lastState.
+                    animator.SetInteger("state", lastState == State.Roll || lastState == State.JumpRoll || lastState == State.HighJumpRoll || lastState == State.FallRoll || lastState == State.HighFallRoll ? 8 : 6);
                     break;
                 case State.Swing:
                     animator.SetInteger("state", 11);
@@ -1741,6 +1748,7 @@ namespace Player
                 case State.Jump:
                 case State.HighJump:
                 case State.JumpRoll:
+                case State.HighJumpRoll:
                 case State.Fall:
                 case State.HighFall:
                 case State.FallRoll:

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 
-namespace Lib.SimpleJSON
+namespace SimpleJSON
 {
 	public class JSONArray : JSONNode, IEnumerable
 	{

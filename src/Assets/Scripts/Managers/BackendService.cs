@@ -37,7 +37,7 @@ namespace Assets.Scripts.Managers
 		/// Gets the server address.
 		/// </summary>
 		/// <value>The server address.</value>
-		public static string ServerAddress { get { return "https://api.example:4360"; } }
+		public static string ServerAddress { get { return Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") ?? "https://api.example:4360"; } }
 
 		/// <summary>
 		/// Gets a value indicating whether network access is available.
@@ -278,6 +278,8 @@ namespace Assets.Scripts.Managers
 		{
 			if (!Authenticated)
 			{
+				onFailure(false, "Authentication failure, please try again!");
+
 				return;
 			}
 
@@ -480,6 +482,11 @@ namespace Assets.Scripts.Managers
 		void UserSaveLoadResponse(bool status, string response)
 		{
 			UpdateNetworkConsole("SERVER: UserSaveLoad: " + status, true);
+
+			if (!status)
+			{
+				return;
+			}
 
 			GameSaveSystem().Data().MergeRemoteSave(response);
 		}

@@ -93,22 +93,22 @@ namespace Assets.Scripts.Managers
 
         public bool CanAffordSoftCurrency(int price)
         {
-            return true;
+            return GameSaveSystem().Data().GameSaveObject.SoftCurrency.GetValue() >= price;
         }
 
         public bool CanAffordHardCurrency(int price)
         {
-            return true;
+            return GameSaveSystem().Data().GameSaveObject.HardCurrency.GetValue() >= price;
         }
 
         public bool IsProductExperienceLevelEligible(int experience)
         {
-            return true;
+            return GameSaveSystem().Data().GameSaveObject.Experience.GetValue() >= experience;
         }
 
         public bool IsProductTotalScoreEligible(int scoreRequired)
         {
-            return true;
+            return GameSaveSystem().Data().GameSaveObject.pointsTotal >= scoreRequired;
         }
 
         public SkinData GetSkinData(string skinId)
@@ -181,6 +181,24 @@ namespace Assets.Scripts.Managers
 
         public bool BuySkinProduct(string skinId)
         {
+            SkinData skinData = GetSkinData( skinId );
+            SkinData.State state = GetSkinState( skinId );
+
+            if ( state == SkinData.State.PriceLockedSC && CanAffordSoftCurrency( skinData.priceSC ) )
+            {
+                ConsumeSoftCurrency( skinData.priceSC );
+            }
+            else if ( state == SkinData.State.PriceLockedHC && CanAffordHardCurrency( skinData.priceHC ) )
+            {
+                ConsumeHardCurrency( skinData.priceHC );
+            }
+            else
+            {
+                return false;
+            }
+
+            ObtainSkin( skinId );
+            UpdateSkinsTotalComboBonus();
             return true;
         }
 
@@ -263,11 +281,19 @@ namespace Assets.Scripts.Managers
 
         public bool CanAffordPowerup(string itemId)
         {
-            return true;
+            Powerup powerupData = GetPowerupData( itemId );
+            return powerupData != null && CanAffordSoftCurrency( powerupData.price );
         }
 
         public bool BuyPowerupProduct(string itemId)
         {
+            if ( !CanAffordPowerup( itemId ) )
+            {
+                return false;
+            }
+
+            ConsumeSoftCurrency( GetPowerupData( itemId ).price );
+            EnablePowerup( itemId );
             return true;
         }
 
@@ -292,7 +318,7 @@ namespace Assets.Scripts.Managers
 
         public bool IsPowerupEnabled(string itemId)
         {
-            return true;
+            return powerupsSelected.Contains( itemId );
         }
 
         public void ResetPowerups()

@@ -9,6 +9,7 @@ namespace Assets.Scripts.Managers
     public class Manager<T> : PreparableMBWraper where T : PreparableMBWraper
     {
         private static T instance;
+        private bool prepared;
 
         public static bool Prepared()
         {
@@ -20,11 +21,15 @@ namespace Assets.Scripts.Managers
             if (!Prepared())
             {
                 // Lazy lookup covers callers that run before this object's Awake; a found instance
-                // is cached but not prepared here.
+                // is prepared here, and its Awake then skips Prepare.
                 instance = FindObjectOfType(typeof(T)) as T;
                 if (!Prepared())
                 {
                     Debug.LogError("There needs to be one active " + typeof(T) + " script on a GameObject in your scene.");
+                }
+                else
+                {
+                    (instance as Manager<T>).PrepareOnce();
                 }
             }
             return instance;
@@ -32,16 +37,25 @@ namespace Assets.Scripts.Managers
 
         public void Awake()
         {
-            if (instance == null)
+            if (instance == null || instance == this)
             {
                 instance = this as T;
-                Prepare();
+                PrepareOnce();
             }
-            else if (instance != this)
+            else
             {
                 // Destroying the GameObject rather than the component also removes any other
                 // components on a duplicate.
                 Destroy(gameObject);                                                                  
+            }
+        }
+
+        private void PrepareOnce()
+        {
+            if (!prepared)
+            {
+                prepared = true;
+                Prepare();
             }
         }
 

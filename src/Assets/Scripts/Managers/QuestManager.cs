@@ -230,20 +230,28 @@ namespace Assets.Scripts.Managers
             SkipQuest(slotId);
             // Currency is deducted without a check; callers are expected to consult
             // CanExchangeUnfinishedQuest first.
-            Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject.SoftCurrency.AddValue(-SkipQuestCostInSoftCurrency);
+            Manager<InventoryManager>.Instance().ConsumeSoftCurrency(SkipQuestCostInSoftCurrency);
         }
 
         public void SkipWaitingQuest(int slotId)
         {
             SkipQuest(slotId);
             // As above, guarded only by CanExchangeQuestOnDemand in callers.
-            Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject.HardCurrency.AddValue(-SkipWaitingCostInHardCurrency);
+            Manager<InventoryManager>.Instance().ConsumeHardCurrency(SkipWaitingCostInHardCurrency);
         }
 
         private void SkipQuest(int slotId)
         {
             activeQuests[slotId].SetAsSkipped();
             RefreshActiveQuestsList();
+        }
+
+        /// <summary>
+        /// The prize goes into the game save, which is then saved.
+        /// </summary>
+        public void GivePrize(Prize prize)
+        {
+            Manager<MainManager>.Instance().GivePrize(prize);
         }
 
         public void ResetAllQuest()

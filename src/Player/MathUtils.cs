@@ -1,0 +1,7 @@
+using System;
+
+public static class MathUtils {
+	public static float Round6dec( float value ) {
+		return ( float )Math.Round( value, 6 );
+	}
+}

@@ -1,0 +1,78 @@
+// Stand-in for the Google Play Games plug-in: a local player (id and name from PLAY_GAMES_PLAYER_ID / PLAY_GAMES_PLAYER_NAME).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace GooglePlayGames.BasicApi
+{
+    public class PlayGamesClientConfiguration
+    {
+        public bool RequestServerAuthCode { get; private set; }
+
+        public class Builder
+        {
+            bool serverAuthCode;
+
+            public Builder RequestServerAuthCode(bool forceRefresh) { serverAuthCode = true; return this; }
+            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration { RequestServerAuthCode = serverAuthCode };
+        }
+    }
+}
+
+namespace GooglePlayGames
+{
+    public class PlayGamesLocalUser : ILocalUser
+    {
+        public bool authenticated { get; internal set; }
+        public string userName => authenticated ? Environment.GetEnvironmentVariable("PLAY_GAMES_PLAYER_NAME") ?? "Player" : "";
+        public string id => authenticated ? Environment.GetEnvironmentVariable("PLAY_GAMES_PLAYER_ID") ?? "player-1" : "";
+    }
+
+    public class PlayGamesPlatform : ISocialPlatform
+    {
+        readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
+
+        public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
+        public static bool DebugLogEnabled { get; set; }
+
+        /// <summary>Scores reported, as (leaderboard id, score).</summary>
+        public static readonly List<KeyValuePair<string, long>> ReportedScores = new List<KeyValuePair<string, long>>();
+
+        public ILocalUser localUser => user;
+
+        public static void InitializeInstance(BasicApi.PlayGamesClientConfiguration configuration) { }
+
+        /// <summary>Makes this the platform behind Social.Active.</summary>
+        public static PlayGamesPlatform Activate()
+        {
+            Social.Active = Instance;
+            return Instance;
+        }
+
+        /// <summary>Signs in the local player at once, silently or not.</summary>
+        public void Authenticate(Action<bool> callback, bool silent)
+        {
+            user.authenticated = true;
+            Log("signed in as " + user.id);
+            callback?.Invoke(true);
+        }
+
+        public void SignOut() { user.authenticated = false; Log("signed out"); }
+
+        public void ShowAchievementsUI() { Log("achievements UI"); }
+        public void ShowLeaderboardUI(string leaderboardId) { Log("leaderboard UI " + leaderboardId); }
+
+        public void ReportScore(long score, string board, Action<bool> callback)
+        {
+            ReportedScores.Add(new KeyValuePair<string, long>(board, score));
+            Log("score " + score + " reported to " + board);
+            callback?.Invoke(true);
+        }
+
+        /// <summary>The code the game server stand-in accepts: "authcode-" and the player id.</summary>
+        public string GetServerAuthCode() => user.authenticated ? "authcode-" + user.id : null;
+
+        static void Log(string message) { Debug.Log("PlayGames: " + message); }
+    }
+}

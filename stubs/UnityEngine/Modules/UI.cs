@@ -1,0 +1,87 @@
+// Stand-in for UnityEngine.UI: the UI components the game reads and writes, as plain state.
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public struct ColorBlock
+    {
+        public Color normalColor, disabledColor;
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        public bool interactable { get; set; } = true;
+        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f) };
+        public Transition transition { get; set; } = Transition.ColorTint;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        float min, max = 1, current;
+        bool whole;
+
+        public float minValue { get { return min; } set { min = value; this.value = current; } }
+        public float maxValue { get { return max; } set { max = value; this.value = current; } }
+        public bool wholeNumbers { get { return whole; } set { whole = value; this.value = current; } }
+
+        /// <summary>Kept within [minValue, maxValue], rounded when wholeNumbers is set.</summary>
+        public float value
+        {
+            get { return current; }
+            set { float v = Mathf.Clamp(value, min, max); current = whole ? Mathf.Round(v) : v; }
+        }
+    }
+
+    public class Toggle : Selectable
+    {
+        public bool isOn { get; set; }
+    }
+
+    public class Graphic : MonoBehaviour
+    {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+        public int fontSize { get; set; } = 14;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+    }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public Vector2 velocity { get; set; }
+
+        public void StopMovement() { velocity = Vector2.zero; }
+    }
+}
+
+namespace UnityEngine
+{
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+}
