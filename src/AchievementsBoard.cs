@@ -98,6 +98,7 @@ public class AchievementsBoard : Popup
 		// Marked claimed before granting the prize, so the redrawn slot hides the claim button and
 		// prize icons.
 		achievement.claimed = true;
+		Manager<AchievementManager>.Instance().Save();
 
 		Manager<MainManager>.Instance().GivePrize(achievement.prize);
 		UpdateAchievementSlot(slotData);

@@ -34,6 +34,7 @@ public class ChooseLevels : SingleScreen
     {
         // Clears any earlier choice so a stale level name is not carried into this visit.
         MainManager.chosenLevelName = string.Empty;
+        MainManager.StoryMode = !topHits;
         InitLevelScrollSnap();
     }
 

@@ -105,6 +105,11 @@ public class GameManager : MonoBehaviourWrapper
                 originalNames[go] = go.name;
             }
         }
+        // Spiders and dragonflies take their contact themselves, under no tag of the list.
+        foreach (Enemy.Enemy enemy in FindObjectsOfType<Enemy.Enemy>())
+        {
+            originalNames[enemy.gameObject] = enemy.gameObject.name;
+        }
 
         LevelSaveSystem().Cleanup();
         LevelSaveSystem().coins = 0;

@@ -89,6 +89,8 @@ public class GameSave : Save
         // Levels are merged before the unlocked list, and the point total is recalculated from the
         // merged levels before the state is saved.
         LevelSaveManager.MergeUnlockedLevelsFromJSON(root["levelsUnlocked"]);
+        LevelSaveManager.Instance.LevelSaveSystem.SaveToStorage();
+        Manager<QuestManager>.Instance().Save();
 
 
         // Do some calculalations

@@ -406,6 +406,8 @@ public class LevelSaveManager
     public void ResetSaves()
     {
         levelSaveSystem.levelSaveObjects.Clear();
+        levelsCompleted.Clear();
+        levelsUnlocked.Clear();
         levelSaveSystem.SaveToStorage();
         LoadSaves();
     }

@@ -71,6 +71,61 @@ public class MainManager : Manager<MainManager>
         LoadGameSave();
         LevelSaveManager.Instance.LoadSaves();
         UpdateLevelPointsTotal();
+        StartCoroutine(FetchGiftsAfterLogin());
+    }
+
+    /// <summary>
+    /// The server's gifts are fetched once the login has given an access token.
+    /// </summary>
+    private System.Collections.IEnumerator FetchGiftsAfterLogin()
+    {
+        yield return new WaitUntil(() => Manager<BackendService>.Instance().Authenticated);
+        Manager<BackendService>.Instance().FetchGifts();
+    }
+
+    /// <summary>
+    /// The main scene's first screens (a level scene opens its own): the main screen while the
+    /// managers load, the intro movie on the first run, the calibration until one is done, then
+    /// the main menu.
+    /// </summary>
+    protected override System.Collections.IEnumerator Init()
+    {
+        if (GameManager() != null)
+        {
+            yield break;
+        }
+
+        ScreenManager screens = ScreenManager.Instance();
+        screens.MainScreen.Reset();
+        screens.Open(screens.MainScreen);
+        // Loading ends when the asset-bundle list has come and its downloads are done, or when
+        // the server has not answered in time.
+        AssetBundlesManager bundles = Manager<AssetBundlesManager>.Instance();
+        float giveUpTime = Time.realtimeSinceStartup + 3f;
+        yield return new WaitUntil(() => !bundles.IsDownloading() && (bundles.IsInitialized || Time.realtimeSinceStartup > giveUpTime));
+        screens.MainScreen.SetProgress(1);
+
+        GameSaveObject save = GameSaveSystem().Data().GameSaveObject;
+        if (save.initialScreensSeen)
+        {
+            OpenCalibrationOrMenu();
+            yield break;
+        }
+
+        FullScreenVideo intro = screens.GetComponentInChildren<FullScreenVideo>(true);
+        screens.Open(intro);
+        intro.SetNextAction(() =>
+        {
+            save.initialScreensSeen = true;
+            SaveGameState();
+            OpenCalibrationOrMenu();
+        });
+        intro.OpenIntroMovie();
+    }
+
+    private void OpenCalibrationOrMenu()
+    {
+        ScreenManager.Instance().Open(FirstCalibrationDone ? "MainMenu" : "Calibration");
     }
 
     #region Levels and difficulty
@@ -185,13 +240,29 @@ public class MainManager : Manager<MainManager>
             {
                 if (sceneName != null)
                 {
-                    SceneManager.LoadScene(sceneName);
+                    StartCoroutine(LoadSceneWithProgress(sceneName));
                 }
             });
         }
         else
         {
-            SceneManager.LoadScene(levelName);
+            StartCoroutine(LoadSceneWithProgress(levelName));
+        }
+    }
+
+    /// <summary>
+    /// The loading screen shows the load's progress until the level scene replaces it.
+    /// </summary>
+    private System.Collections.IEnumerator LoadSceneWithProgress(string sceneName)
+    {
+        LoadingLevelScreen loading = ScreenManager.Instance().GetComponentInChildren<LoadingLevelScreen>(true);
+        loading.Reset();
+        ScreenManager.Instance().Open(loading);
+        AsyncOperation load = SceneManager.LoadSceneAsync(sceneName);
+        while (!load.isDone)
+        {
+            loading.SetProgress(load.progress);
+            yield return null;
         }
     }
 

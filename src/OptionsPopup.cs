@@ -95,6 +95,7 @@ public class OptionsPopup : Popup
     public void UnlockAllLevels()
     {
         Manager<MainManager>.Instance().GetAllLevelsNames().ForEach(e => LevelSaveManager.Instance.UnlockLevel(e));
+        LevelSaveSystem().SaveToStorage();
     }
 
     public void ResetSaves()
@@ -105,6 +106,7 @@ public class OptionsPopup : Popup
         LevelSaveManager.Instance.ResetSaves();
         Manager<QuestManager>.Instance().ResetAllQuest();
         Manager<InventoryManager>.Instance().ResetInventory();
+        Manager<AchievementManager>.Instance().ResetAchievements();
     }
 
     /// <summary>

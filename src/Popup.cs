@@ -1,4 +1,3 @@
-using System;
 using Assets.Scripts.Managers;
 
 /// <summary>
@@ -7,16 +6,24 @@ using Assets.Scripts.Managers;
 public class Popup : GUIElement
 {
 	/// <summary>
-	/// Goes on from a won level; it needs a way back from the level scene to the chooser.
+	/// Goes on from a won level to the level chooser (every scene carries the menus); in story
+	/// mode the chooser then centres on the stage after this one.
 	/// </summary>
 	public virtual void NextStage()
 	{
-		throw new NotImplementedException("Menus and screens");
+		if (MainManager.StoryMode)
+			LevelSaveManager.Instance.CompletedStoryModeStage = GameObjects.GetGameManager().CurrentLevelName;
+		ScreenManager.Instance().Open(MainManager.StoryMode ? "ChooseLevels" : "ChooseTopHits");
 	}
 
+	/// <summary>
+	/// The last story stage is won: story mode ends and the top hits are offered.
+	/// </summary>
 	public void AfterFinishStoryMode()
 	{
-		throw new NotImplementedException("Menus and screens");
+		LevelSaveManager.Instance.CompletedStoryModeStage = string.Empty;
+		MainManager.StoryMode = false;
+		ScreenManager.Instance().Open("ChooseTopHits");
 	}
 
 	public void GivePrize(Prize prize)

@@ -79,8 +79,8 @@ public class Ranking : Popup
 			});
 		}
 		
-		// playerPosition is one-based; values below 1 leave the player marked as unranked.
-		if (node["playerPosition"].AsInt >= 1)
+		// playerPosition is one-based; a position outside the list leaves the player unranked.
+		if (node["playerPosition"].AsInt >= 1 && node["playerPosition"].AsInt <= remoteData.Count)
 			currentUserIndex = node["playerPosition"].AsInt - 1;
 	}
 

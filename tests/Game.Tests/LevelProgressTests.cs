@@ -1,96 +1,160 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Assets.Scripts.Managers.Classes;
-using UnityEngine;
+using Assets.Scripts.Managers;
+using Example;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// Level progress, level loading, skins and power-ups through MainManager and InventoryManager as the start
+    /// creates them.
+    /// </summary>
     public class LevelProgressTests
     {
-        static readonly List<string> FirstTier = new List<string> { "monday", "when-it-comes", "dont-you-dare" };
-        static readonly List<string> SecondTier = new List<string> { "the-lion-king", "what-would-you-do", "sad-on-the-dancefloor" };
-        static readonly List<string> ThirdTier = new List<string> { "keep-climbing-up", "enter-my-room", "colourless" };
+        static GameSaveObject Save(MainManager main) => main.GameSaveSystem().Data().GameSaveObject;
 
-        static LevelProgressTests()
+        static List<string> Unlocked() => LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value).ToList();
+
+        /// <summary>The sample level played to its end by the auto player, as a test build of the levels plays it.</summary>
+        internal static void PlayMonday(MainManager main, MainManager.DifficultyLevel difficulty)
         {
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            LevelScene.AutoPlay = true;
+            try
+            {
+                main.LoadLevelScene("monday", difficulty);
+                Host.Run(26);
+            }
+            finally
+            {
+                LevelScene.AutoPlay = false;
+            }
         }
 
-        static List<string> UnlockedAfter(List<string> completed)
+        [Fact]
+        public void LoadLevelSceneLoadsTheLevelAndAFinishedRunRaisesTheBestAndPaysThePrize()
+        {
+            MainManager main = Launch.Fresh();
+            main.LevelSaveSystem().points = 5;
+
+            main.LoadLevelScene("monday", MainManager.DifficultyLevel.Normal);
+            Assert.Equal(("monday", MainManager.DifficultyLevel.Normal, 0), (main.GetChosenLevelName(), main.GetCurrentDifficultyLevel(), main.LevelSaveSystem().points));
+            Assert.Equal("monday", LevelSaveManager.Instance.GetLastSelectedLevelName());
+            Host.Step();
+            Assert.Equal("monday", Host.SceneName);
+
+            PlayMonday(Manager<MainManager>.Instance(), MainManager.DifficultyLevel.Normal);
+            int coins = main.LevelSaveSystem().coins;
+            main = Launch.Restart();
+
+            int best = LevelSaveManager.Instance.GetBestLevelScore("monday", MainManager.DifficultyLevel.Normal);
+            Assert.True(best > 0);
+            Assert.Equal(0, LevelSaveManager.Instance.GetBestLevelScore("monday", MainManager.DifficultyLevel.Easy));
+            Assert.Equal(3, main.GetBestLevelStars("monday", out MainManager.DifficultyLevel starsDifficulty));
+            Assert.Equal(MainManager.DifficultyLevel.Normal, starsDifficulty);
+            Assert.Equal(best, Save(main).pointsTotal);
+            Assert.True(LevelSaveManager.Instance.IsCompleted("monday"));
+            Prize prize = MainManager.CalculateLevelPrize(MainManager.DifficultyLevel.Normal, 3, main.GetLevelNumber("monday"));
+            Assert.Equal((prize.softCurrency + coins, prize.experience), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue()));
+
+            // A worse run keeps the best.
+            MainManager.chosenLevelName = "monday";
+            main.SetDifficultyLevel(MainManager.DifficultyLevel.Normal);
+            main.LevelSaveSystem().points = best - 1;
+            main.LevelSaveSystem().stars = 1;
+            main.LevelSaveSystem().SaveToStorage();
+            Assert.Equal((best, 3), (LevelSaveManager.Instance.GetBestLevelScore("monday"), main.GetBestLevelStars("monday", out _)));
+        }
+
+        [Fact]
+        public void TestManagerLoadsItsFirstLevelThroughLoadLevelScene()
+        {
+            MainManager main = Launch.Fresh();
+
+            Manager<TestManager>.Instance().RunTests();
+            Host.Step();
+
+            Assert.Equal(("Elec1", "Elec1", MainManager.DifficultyLevel.Normal), (Host.SceneName, main.GetChosenLevelName(), main.GetCurrentDifficultyLevel()));
+        }
+
+        [Theory]
+        [InlineData("", "monday when-it-comes dont-you-dare", "the-lion-king")]
+        [InlineData("monday when-it-comes", "monday when-it-comes dont-you-dare", "the-lion-king")]
+        [InlineData("monday when-it-comes dont-you-dare", "the-lion-king what-would-you-do sad-on-the-dancefloor", "keep-climbing-up")]
+        [InlineData("keep-climbing-up enter-my-room colourless", "if-i-ever-pray run-the-beat", "mandatory-titles")]
+        [InlineData("if-i-ever-pray mandatory-titles", "mandatory-titles run-the-beat", "keep-climbing-up")]
+        public void CompletedLevelsUnlockByTheRules(string completed, string unlocked, string locked)
         {
             LevelSaveManager.LevelsUnlockedReset();
-            LevelSaveManager.UpdateUnlocked(completed, new List<string>());
-            return LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value).ToList();
+            LevelSaveManager.UpdateUnlocked(completed.Split(' ').ToList(), new List<string>());
+
+            Assert.All(unlocked.Split(' '), level => Assert.Contains(level, Unlocked()));
+            Assert.DoesNotContain(locked, Unlocked());
         }
 
-        /// <summary>
-        /// The main manager as the start creates it: content assigned before it wakes.
-        /// </summary>
-        static MainManager MainManagerWithContent()
+        [Theory]
+        [InlineData(MainManager.DifficultyLevel.Any, 2, 3, 35, 40)]
+        [InlineData(MainManager.DifficultyLevel.Easy, 1, 1, 15, 20)]
+        [InlineData(MainManager.DifficultyLevel.Hard, 3, 12, 150, 180)]
+        public void LevelPrizeGrowsWithDifficultyStarsAndLevelNumber(MainManager.DifficultyLevel difficulty, int stars, int levelNumber, int softCurrency, int experience)
         {
-            MainManager existing = UnityEngine.Object.FindObjectOfType<MainManager>();
-            if (existing)
-            {
-                return existing;
-            }
-            var go = new GameObject("MainManager");
-            go.SetActive(false);
-            MainManager mainManager = go.AddComponent<MainManager>();
-            mainManager.ContentData = JsonUtility.FromJson<ContentData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "ContentData.json")));
-            go.SetActive(true);
-            return mainManager;
+            Prize prize = MainManager.CalculateLevelPrize(difficulty, stars, levelNumber);
+
+            Assert.Equal((softCurrency, experience, 0), (prize.softCurrency, prize.experience, prize.hardCurrency));
         }
 
         [Fact]
-        public void NothingCompletedUnlocksOnlyTheFirstTier()
+        public void SkinsAreBoughtOnlyWhenAffordableAndScoreLockedOnesComeWithTheTotalScore()
         {
-            Assert.Equal(FirstTier, UnlockedAfter(new List<string>()));
-            Assert.Equal(FirstTier, UnlockedAfter(new List<string> { "monday", "when-it-comes" }));
+            MainManager main = Launch.Fresh();
+            InventoryManager inventory = main.InventoryManager;
+            Assert.Equal(new[] { SkinData.State.Selected, SkinData.State.ScoreLocked, SkinData.State.PriceLockedSC, SkinData.State.PriceLockedHC },
+                new[] { "skin_classic", "skin_rocker", "skin_ninja", "skin_gold" }.Select(inventory.GetSkinState));
+
+            Assert.False(inventory.BuySkinProduct("skin_ninja"));
+            Assert.False(inventory.BuySkinProduct("skin_gold"));
+            Assert.False(inventory.BuySkinProduct("skin_rocker"));
+            main.GivePrize(new Prize(500, 0, 10));
+            Assert.True(inventory.BuySkinProduct("skin_ninja"));
+            Assert.True(inventory.BuySkinProduct("skin_gold"));
+            Assert.False(inventory.BuySkinProduct("skin_gold"));
+
+            Assert.Equal((0, 0), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue()));
+            Assert.False(main.CanBuyLevel());
+            Assert.Equal(SkinData.State.Obtained, inventory.GetSkinState("skin_gold"));
+            Assert.Equal(0.7f, inventory.SkinsTotalComboBonus, 3);
+
+            MainManager.chosenLevelName = "monday";
+            main.LevelSaveSystem().points = 19999;
+            main.LevelSaveSystem().SaveToStorage();
+            Assert.Equal(SkinData.State.ScoreLocked, Launch.Restart().InventoryManager.GetSkinState("skin_rocker"));
+            MainManager.chosenLevelName = "when-it-comes";
+            main = Manager<MainManager>.Instance();
+            main.LevelSaveSystem().points = 1;
+            main.LevelSaveSystem().SaveToStorage();
+            Assert.Equal(SkinData.State.Obtained, Launch.Restart().InventoryManager.GetSkinState("skin_rocker"));
         }
 
         [Fact]
-        public void CompletingAWholeTierUnlocksTheNext()
+        public void ABoughtPowerupIsAppliedToThePlayerOfTheNextLevel()
         {
-            List<string> unlocked = UnlockedAfter(FirstTier);
+            MainManager main = Launch.Fresh();
+            InventoryManager inventory = main.InventoryManager;
+            Assert.False(inventory.CanAffordPowerup("pu_lifeup1"));
+            Assert.False(inventory.BuyPowerupProduct("pu_lifeup1"));
 
-            Assert.Equal(FirstTier.Concat(SecondTier), unlocked);
-        }
+            main.GivePrize(new Prize(60, 0, 0));
+            Assert.True(inventory.BuyPowerupProduct("pu_lifeup1"));
+            Assert.Equal(10, Save(main).SoftCurrency.GetValue());
+            Assert.True(inventory.IsPowerupEnabled("pu_lifeup1"));
 
-        [Fact]
-        public void RunTheBeatUnlocksByEitherPath()
-        {
-            List<string> afterThirdTier = UnlockedAfter(ThirdTier);
-            Assert.Contains("if-i-ever-pray", afterThirdTier);
-            Assert.Contains("run-the-beat", afterThirdTier);
-            Assert.DoesNotContain("mandatory-titles", afterThirdTier);
+            main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
+            Host.Run(0.5f);
 
-            List<string> afterMandatoryTitles = UnlockedAfter(new List<string> { "if-i-ever-pray", "mandatory-titles" });
-            Assert.Contains("mandatory-titles", afterMandatoryTitles);
-            Assert.Contains("run-the-beat", afterMandatoryTitles);
-            Assert.DoesNotContain("keep-climbing-up", afterMandatoryTitles);
-        }
-
-        [Fact]
-        public void BestScoresCompleteLevelsUnlockTheNextTierAndAddUpToThePointsTotal()
-        {
-            MainManager mainManager = MainManagerWithContent();
-            mainManager.UpdateLevelPointsTotal();
-            int totalBefore = mainManager.GameSaveSystem().Data().GameSaveObject.pointsTotal;
-            int mondayBefore = LevelSaveManager.Instance.GetBestLevelScore("monday");
-
-            LevelSaveManager.Instance.GetLevelSave("monday", "Easy").bestResult.SetValue(mondayBefore + 500);
-            LevelSaveManager.Instance.GetLevelSave("when-it-comes", "Normal").bestResult.SetValue(100);
-            LevelSaveManager.Instance.GetLevelSave("dont-you-dare", "Hard").bestResult.SetValue(100);
-            LevelSaveManager.UpdateCompleted();
-            mainManager.UpdateLevelPointsTotal();
-
-            Assert.All(FirstTier, level => Assert.True(LevelSaveManager.Instance.IsCompleted(level)));
-            List<string> unlocked = LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value).ToList();
-            Assert.Contains("the-lion-king", unlocked);
-            Assert.True(mainManager.GameSaveSystem().Data().GameSaveObject.pointsTotal >= totalBefore + 500);
+            Player.Player player = GameObjects.GetPlayer();
+            Assert.Equal(4, player.maxLivesCount);
+            Assert.True(player.InventoryAttached);
         }
     }
 }

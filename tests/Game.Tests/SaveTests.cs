@@ -1,98 +1,159 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Quests;
-using Assets.Scripts.SaveSystem;
-using Assets.Scripts.Utils;
+using Example;
+using SimpleJSON;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// The game as the program starts it, in a data folder of its own. Restart is the program started again on the
+    /// same folder: the engine, and the game's statics as a new process has them (the shared game save, the level
+    /// save manager, the chosen level...).
+    /// </summary>
+    static class Launch
+    {
+        static string folder;
+
+        public static MainManager Fresh()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "progress-tests-" + Guid.NewGuid());
+            return Restart();
+        }
+
+        public static MainManager Restart()
+        {
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", folder);
+            Host.Reset();
+            var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            typeof(MonoBehaviourWrapper).GetField("gameSaveSystem", statics).SetValue(null, null);
+            typeof(LevelSaveManager).GetField("instance", statics).SetValue(null, null);
+            MainManager.chosenLevelName = string.Empty;
+            MainManager.StoryMode = true;
+            MainManager.TutorialMode = false;
+            Program.Start();
+            Host.Run(0.2f);
+            return Manager<MainManager>.Instance();
+        }
+
+        /// <summary>A file of the save folder, as a previous session (or another install) left it.</summary>
+        public static void WriteSave(string fileName, string json)
+        {
+            File.WriteAllText(Path.Combine(folder, fileName), json);
+        }
+    }
+
+    /// <summary>
+    /// Saves written by the game come back when the program starts again; OptionsPopup.ResetSaves clears them.
+    /// </summary>
     public class SaveTests
     {
-        static SaveTests()
+        static GameSaveObject Save(MainManager main) => main.GameSaveSystem().Data().GameSaveObject;
+
+        static List<string> ActiveQuests() => Manager<QuestManager>.Instance().GetActiveQuests().Select(q => q.QuestSaveObject.ToString()).ToList();
+
+        [Fact]
+        public void SavesComeBackAfterARestartAndResetSavesClearsThem()
         {
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            MainManager main = Launch.Fresh();
+            Assert.Equal((0, 10, 10), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            List<string> freshQuests = ActiveQuests();
+
+            main.GivePrize(new Prize(620, 40, 25));
+            Save(main).CheckpointStarts.AddValue(2);
+            main.SaveGameState();
+            MainManager.chosenLevelName = "when-it-comes";
+            main.SetDifficultyLevel(MainManager.DifficultyLevel.Hard);
+            main.LevelSaveSystem().points = 900;
+            main.LevelSaveSystem().stars = 2;
+            main.LevelSaveSystem().SaveToStorage();
+            main.BuyLevel("run-the-beat", () => { });
+            Assert.True(main.InventoryManager.BuySkinProduct("skin_ninja"));
+            main.InventoryManager.SetSkinSelected("skin_ninja");
+            Manager<QuestManager>.Instance().ExchangeUnfinishedQuest(1);
+            List<string> quests = ActiveQuests();
+            Assert.NotEqual(freshQuests, quests);
+
+            main = Launch.Restart();
+
+            Assert.Equal((620 - 500 - 50, 40, 25 + 10 - 5, 12), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            Assert.Equal(900, LevelSaveManager.Instance.GetBestLevelScore("when-it-comes", MainManager.DifficultyLevel.Hard));
+            Assert.Equal(2, main.GetBestLevelStars("when-it-comes", out MainManager.DifficultyLevel starsDifficulty));
+            Assert.Equal(MainManager.DifficultyLevel.Hard, starsDifficulty);
+            Assert.Equal(900, Save(main).pointsTotal);
+            Assert.Contains("run-the-beat", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
+            Assert.Equal(SkinData.State.Selected, main.InventoryManager.GetSkinState("skin_ninja"));
+            Assert.Equal(quests, ActiveQuests());
+
+            Host.CallMethod("OptionsPopup", "ResetSaves");
+            main = Launch.Restart();
+
+            Assert.Equal((0, 0, 10, 10), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            Assert.Equal(0, LevelSaveManager.Instance.GetBestLevelScore("when-it-comes"));
+            Assert.DoesNotContain("run-the-beat", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
+            Assert.Equal(SkinData.State.PriceLockedSC, main.InventoryManager.GetSkinState("skin_ninja"));
+            Assert.Equal(SkinData.State.Selected, main.InventoryManager.GetSkinState(InventoryManager.DefaultSkin));
+            Assert.All(Manager<QuestManager>.Instance().GetActiveQuests(), q => Assert.Equal((int)QuestStatus.Active, q.QuestSaveObject.status));
         }
 
         [Fact]
-        public void QuestSaveComesBackInANewSaveSystem()
+        public void MusicDelayAndCalibrationFlagPersist()
         {
-            var saveSystem = new SaveSystem<QuestSave>("quests-roundtrip");
-            QuestSaveObject quest = Quest.GetCoinQuest(50, new Prize(50, 30, 0), 19);
-            quest.collected = 7;
-            quest.slotId = 2;
-            saveSystem.Data().QuestSaveObjects.Add(quest);
-            saveSystem.SaveToStorage();
+            MainManager main = Launch.Fresh();
+            Assert.False(main.FirstCalibrationDone);
 
-            var loaded = new SaveSystem<QuestSave>("quests-roundtrip");
-            loaded.FromStorage();
+            main.MusicDelay = -0.15f;
+            main = Launch.Restart();
 
-            QuestSaveObject read = Assert.Single(loaded.Data().QuestSaveObjects);
-            Assert.Equal(19, read.id);
-            Assert.Equal(7, read.collected);
-            Assert.Equal(2, read.slotId);
-            Assert.Equal(50, read.prize.softCurrency);
-            Assert.Equal(new List<int> { (int)GameplayEventType.CoinPicked }, read.desiredEventTypes);
+            Assert.True(main.FirstCalibrationDone);
+            Assert.Equal(-0.15f, main.MusicDelay);
         }
 
+        /// <summary>
+        /// A remote save merged into the local one: each number, best score and star count keeps the larger value;
+        /// unlocked levels, skins, quest progress and achievement claims are added.
+        /// </summary>
         [Fact]
-        public void GameSaveKeepsStartingValuesUntilSavedAndIsEmptyAfterReset()
+        public void RemoteSaveMergeKeepsTheLargerValues()
         {
-            var saveSystem = new SaveSystem<GameSave>("game-roundtrip");
-            saveSystem.FromStorage();
-            Assert.Equal(10, saveSystem.Data().GameSaveObject.HardCurrency.GetValue());
+            Launch.Fresh();
+            Launch.WriteSave("achievements.json", "{\"achievementSaveObjects\":[{\"id\":7,\"desiredCount\":3,\"collected\":2,\"prize\":{}}],\"gameWonEvents\":[]}");
+            MainManager main = Launch.Restart();
+            main.GivePrize(new Prize(300, 0, 0));
+            MainManager.chosenLevelName = "monday";
+            main.SetDifficultyLevel(MainManager.DifficultyLevel.Easy);
+            main.LevelSaveSystem().points = 900;
+            main.LevelSaveSystem().stars = 2;
+            main.LevelSaveSystem().SaveToStorage();
 
-            saveSystem.Data().GameSaveObject.SoftCurrency.SetValue(123);
-            saveSystem.SaveToStorage();
-            var loaded = new SaveSystem<GameSave>("game-roundtrip");
-            loaded.FromStorage();
-            Assert.Equal(123, loaded.Data().GameSaveObject.SoftCurrency.GetValue());
-            Assert.Equal(10, loaded.Data().GameSaveObject.HardCurrency.GetValue());
+            JSONNode remote = main.GameSaveSystem().Data().PrepareLocalSave();
+            remote["softCurrency"].AsInt = 100;
+            remote["hardCurrency"].AsInt = 40;
+            remote["levels"]["monday"]["highscores"]["Easy"]["bestScore"].AsInt = 800;
+            remote["levels"]["monday"]["highscores"]["Easy"]["bestStars"].AsInt = 3;
+            remote["levelsUnlocked"].Add("mandatory-titles");
+            remote["inventory"]["inventorySaveObject"]["skinsObtained"].Add("skin_gold");
+            remote["achievements"]["achievementSaveObjects"][0]["collected"].AsInt = 1;
+            remote["achievements"]["achievementSaveObjects"][0]["claimed"] = new JSONBool(true);
+            remote["quests"]["questSaveObjects"][0]["collected"].AsInt = 4;
+            int questId = remote["quests"]["questSaveObjects"][0]["id"].AsInt;
 
-            loaded.ResetSave();
-            var afterReset = new SaveSystem<GameSave>("game-roundtrip");
-            afterReset.FromStorage();
-            Assert.Equal(0, afterReset.Data().GameSaveObject.SoftCurrency.GetValue());
-        }
+            main.GameSaveSystem().Data().MergeRemoteSave(remote.ToString());
+            main = Launch.Restart();
 
-        [Fact]
-        public void MalformedJsonThrowsAndKeepsTheData()
-        {
-            var saveSystem = new SaveSystem<QuestSave>("quests-malformed");
-            saveSystem.Data().QuestSaveObjects.Add(new QuestSaveObject { id = 4 });
-
-            Assert.ThrowsAny<Exception>(() => saveSystem.DataFromJson("{\"questSaveObjects\":[{"));
-            Assert.Equal(4, saveSystem.Data().QuestSaveObjects[0].id);
-        }
-
-        [Fact]
-        public void MetaEventDataSurvivesAnAchievementSave()
-        {
-            var saveSystem = new SaveSystem<AchievementSave>("achievements-roundtrip");
-            var metaData = new StringToStringDictionary(new Dictionary<string, string> { { "mapName", "monday" }, { "stars", "3" } });
-            saveSystem.Data().GameWonEvents.Add(new MetaEvent(MetaEventType.GameWon, metaData));
-            saveSystem.SaveToStorage();
-
-            var loaded = new SaveSystem<AchievementSave>("achievements-roundtrip");
-            loaded.FromStorage();
-
-            MetaEvent read = Assert.Single(loaded.Data().GameWonEvents);
-            Assert.Equal((int)MetaEventType.GameWon, read.EventType);
-            Assert.Equal("monday", read.GetMetaData("mapName"));
-            Assert.Equal("3", read.GetMetaData("stars"));
-        }
-
-        [Theory]
-        [InlineData(null, 0L)]
-        [InlineData("", 0L)]
-        [InlineData("not a date", 0L)]
-        [InlineData("1704164645000", 1704164645000L)]
-        [InlineData("2024-01-02T03:04:05Z", 1704164645000L)]
-        [InlineData("2024-01-02T04:04:05.000+01:00", 1704164645000L)]
-        public void ServerTimeBecomesUnixMilliseconds(string value, long expected)
-        {
-            Assert.Equal(expected, WebUtils.StringToTimestamp(value));
+            Assert.Equal((300, 40), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue()));
+            Assert.Equal(900, LevelSaveManager.Instance.GetBestLevelScore("monday"));
+            Assert.Equal(3, main.GetBestLevelStars("monday", out _));
+            Assert.Contains("mandatory-titles", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
+            Assert.Equal(SkinData.State.Obtained, main.InventoryManager.GetSkinState("skin_gold"));
+            var achievement = Assert.Single(Manager<AchievementManager>.Instance().GetAchievements);
+            Assert.Equal((2, true), (achievement.collected, achievement.claimed));
+            Assert.Equal(4, JSON.Parse(QuestManager.QuestSaveToJSON())["questSaveObjects"].Children.First(q => q["id"].AsInt == questId)["collected"].AsInt);
         }
     }
 }

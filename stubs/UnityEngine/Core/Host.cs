@@ -27,6 +27,8 @@ namespace UnityEngine.StandIn
 		/// <summary>Called at the start of each frame (the web request stand-in completes finished requests).</summary>
 		internal static Action FrameStart = Networking.UnityWebRequest.PollAll;
 		public static readonly List<(LogType type, string text)> Logs = new List<(LogType, string)>();
+		/// <summary>The names of the clips played with AudioSource.PlayOneShot, as a listener would hear them.</summary>
+		public static readonly List<string> OneShots = new List<string>();
 		public static event Action<LogType, string> LogReceived;
 		public static bool QuitRequested { get; set; }
 		public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
@@ -109,7 +111,7 @@ namespace UnityEngine.StandIn
 		public static void Reset()
 		{
 			foreach (var g in Objects) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
-			Objects.Clear(); pendingAwake.Clear(); running.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear(); Logs.Clear();
+			Objects.Clear(); pendingAwake.Clear(); running.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear(); Logs.Clear(); OneShots.Clear(); FrameStart = Networking.UnityWebRequest.PollAll;
 			building = 0; Time.inFixedStep = false; QuitRequested = false; SceneName = "";
 			Time.now = Time.unscaled = Time.fixedNow = 0; Time.frameCount = 0; Time.step = 1 / 60f; Time.timeScale = 1; Time.fixedDeltaTime = 0.02f;
 			Random.InitState(0);

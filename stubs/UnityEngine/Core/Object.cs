@@ -115,6 +115,8 @@ namespace UnityEngine
 
 		static object CopyValue(object v, Dictionary<object, object> map)
 		{
+			// A listener on an object inside the clone is re-bound to its copy, as persistent listeners are.
+			if (v is Delegate listener && listener.Target is Object t0 && map.TryGetValue(t0, out var nt)) return Delegate.CreateDelegate(listener.GetType(), nt, listener.Method);
 			if (v == null || v is string || v is Delegate || v.GetType().IsValueType) return v;
 			if (v is Object o) return map.TryGetValue(o, out var r) ? r : o;
 			Type t = v.GetType();

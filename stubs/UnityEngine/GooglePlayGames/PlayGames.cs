@@ -51,11 +51,18 @@ namespace GooglePlayGames
         }
 
         /// <summary>Signs in the local player at once, silently or not.</summary>
+        /// <summary>The answer comes on the next frame, as the plug-in's does.</summary>
         public void Authenticate(Action<bool> callback, bool silent)
         {
-            user.authenticated = true;
-            Log("signed in as " + user.id);
-            callback?.Invoke(true);
+            Action answer = null;
+            answer = () =>
+            {
+                UnityEngine.StandIn.Host.FrameStart -= answer;
+                user.authenticated = true;
+                Log("signed in as " + user.id);
+                callback?.Invoke(true);
+            };
+            UnityEngine.StandIn.Host.FrameStart += answer;
         }
 
         public void SignOut() { user.authenticated = false; Log("signed out"); }

@@ -54,8 +54,8 @@ namespace UnityEngine
         public void Stop() { running = false; offset = 0; }
         public void Pause() { Rebase(); running = false; }
         public void UnPause() { since = Time.time; running = true; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { UnityEngine.StandIn.Host.OneShots.Add(clip?.name); }
 
         void Rebase() { offset = time; since = Time.time; }
     }

@@ -90,6 +90,10 @@ namespace Assets.Scripts.Managers
 
 					saveSystem = newSaveSystem;
 					saveSystem.SaveToStorage();
+
+					// The listed bundles are downloaded at once, with the Downloads screen, so later
+					// loads find them in the cache.
+					StartCoroutine(DownloadAssetBundleList(saveSystem.Data().AssetBundlesSaveObjects));
 				}
 				catch (Exception)
 				{

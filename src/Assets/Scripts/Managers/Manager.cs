@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Assets.Scripts.Managers
 {
     /// <summary>
-    /// Scene singleton base: the first instance to wake registers itself and runs Prepare once;
-    /// later copies destroy their whole GameObject.
+    /// Scene singleton base: the first instance to wake registers itself, stays across scene loads and
+    /// runs Prepare once; later copies destroy their whole GameObject.
     /// </summary>
     public class Manager<T> : PreparableMBWraper where T : PreparableMBWraper
     {
@@ -40,6 +40,7 @@ namespace Assets.Scripts.Managers
             if (instance == null || instance == this)
             {
                 instance = this as T;
+                DontDestroyOnLoad(gameObject);
                 PrepareOnce();
             }
             else

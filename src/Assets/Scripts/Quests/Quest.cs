@@ -322,6 +322,7 @@ namespace Assets.Scripts.Quests
             };
 
             var breakGameplayEvents = new List<int> {
+                (int)GameplayEventType.LandOnGround,
                 (int)GameplayEventType.Death
             };
             return new QuestSaveObject

@@ -1,0 +1,521 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Assets.Scripts.Quests;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Managers;
+using Example;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The menus on the main scene as the program builds and opens it, driven as a player does.
+    /// </summary>
+    public class MenuTests : IDisposable
+    {
+        public void Dispose()
+        {
+            Host.Reset();
+            LevelScene.AutoPlay = false;
+            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", null);
+        }
+
+        /// <summary>
+        /// A new process: fresh engine, the game's statics as at launch, the given data folder (a new one by default),
+        /// optionally a calibration already done, no server unless given; then the program's start and its loading time.
+        /// </summary>
+        static string StartGame(bool calibrated = true, string data = null, string server = null, float run = 3.2f)
+        {
+            Host.Reset();
+            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", server ?? "http://127.0.0.1:" + FreePort());
+            data = data ?? Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", data);
+            typeof(LevelSaveManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            MainManager.chosenLevelName = string.Empty;
+            MainManager.StoryMode = true;
+            MainManager.TutorialMode = false;
+            LevelScene.AutoPlay = false;
+            UnityEngine.StandIn.Ads.AdService.SetRewardedAdForTest(false, false);
+            if (calibrated)
+            {
+                PlayerPrefs.SetFloat("MusicDelay", 0);
+                PlayerPrefs.Save();
+            }
+            Program.Start();
+            Host.Run(run);
+            return data;
+        }
+
+        static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static ScreenManager Screens => UnityEngine.Object.FindObjectOfType<ScreenManager>();
+        static string Current => Screens.GetCurrent()?.name;
+        static string Popup => Screens.GetCurrentPopup()?.name;
+        static T Elem<T>(string name) where T : Component => Screens.GetElemByName<T>(name);
+        static GameSaveObject Save => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject;
+
+        /// <summary>Player commands, as typed into the program: press, call, wait.</summary>
+        static void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+                Program.Execute(command);
+        }
+
+        static List<string> Texts(string element) => Host.ActiveTexts(Elem<Transform>(element).gameObject);
+
+        /// <summary>A story level chosen from the chooser on screen and started on Easy (the first by default).</summary>
+        static void PlayStory(int slot = 0)
+        {
+            if (Current != "ChooseLevels")
+                Do("press PlayStory");
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[slot].GetComponent<Button>().onClick.Invoke();
+            Do("press StartLevel", "wait 1");
+        }
+
+        /// <summary>Story levels laid out as a short run to the finish, then tapped to start and run until the win popup.</summary>
+        static YouWinPopup WinStory(int slot = 0)
+        {
+            foreach (string level in new[] { "monday", "run-the-beat" })
+                Host.RegisterScene(level, () => LevelScene.Build("song 5\nplayer 0 0\nground -10 0 60\ncoin 8 1.5\nfinish 20 0"));
+            PlayStory(slot);
+            Do("press TapToStart");
+            for (int i = 0; i < 900 && Popup != "YouWinPopup"; i++)
+                Host.Step();
+            return (YouWinPopup)Screens.GetCurrentPopup();
+        }
+
+        /// <summary>What the carousel does when the player drags another element into its centre.</summary>
+        static void Swipe(ScrollSnap snap, int index)
+        {
+            snap.SelectedIndex = index;
+            snap.listener.OnScrollElementChanged(snap.listener is GameplaySetup && snap.name == "DifficultyScroll" ? 1 : 0, index);
+            Host.Step();
+        }
+
+        [Fact]
+        public void FirstRunPlaysTheIntroThenCalibratesAndLaterStartsAtTheMenu()
+        {
+            string data = StartGame(calibrated: false, run: 1);
+            Assert.Equal("MainScreen", Current);
+            Assert.Contains("ProgressText=Loading...", Texts("MainScreen"));
+            Do("wait 2.5");
+            Assert.Contains((LogType.Log, "Handheld.PlayFullScreenMovie intro.mp4"), Host.Logs);
+            Assert.Equal("Calibration", Current);
+            Assert.False(Elem<Button>("CalibrationBack").gameObject.activeSelf);
+            Assert.True(Save.initialScreensSeen);
+
+            StartGame(calibrated: false, data: data);
+            Assert.DoesNotContain((LogType.Log, "Handheld.PlayFullScreenMovie intro.mp4"), Host.Logs);
+            Assert.Equal("Calibration", Current);
+
+            PlayerPrefs.SetFloat("MusicDelay", -0.1f);
+            PlayerPrefs.Save();
+            StartGame(calibrated: false, data: data);
+            Assert.Equal("MainMenu", Current);
+        }
+
+        [Fact]
+        public void NavigationKeepsTheBackStackAndBlocksTheScreenUnderAPopup()
+        {
+            StartGame();
+            Assert.Equal("MainMenu", Current);
+            Assert.False(Elem<Button>("Back").gameObject.activeInHierarchy);
+
+            Do("press PlayStory");
+            Assert.Equal("ChooseLevels", Current);
+            Assert.True(Screens.GetCurrent().GetElemByName<Button>("Back").gameObject.activeSelf);
+            Assert.Equal(0f, Elem<CanvasGroup>("MainMenu").alpha);
+
+            Do("press Back");
+            Assert.Equal("MainMenu", Current);
+            Assert.False(Screens.GetCurrent().GetElemByName<Button>("Back").gameObject.activeSelf);
+
+            Do("press OpenOptions");
+            Assert.Equal("OptionsPopup", Popup);
+            Assert.False(Elem<CanvasGroup>("MainMenu").interactable);
+            Assert.True(Elem<CanvasGroup>("OptionsPopup").interactable);
+            Do("press CloseOptions");
+            Assert.Null(Popup);
+            Assert.False(Elem<OptionsPopup>("OptionsPopup").gameObject.activeSelf);
+            Assert.True(Elem<CanvasGroup>("MainMenu").interactable);
+        }
+
+        [Fact]
+        public void ChooserFillsSlotsAndRemembersTheCentredLevel()
+        {
+            StartGame();
+            Do("press PlayStory");
+            var chooser = (ChooseLevels)Screens.GetCurrent();
+            var slot = chooser.scrollSnap.contents[0].GetComponent<GUIElement>();
+            Assert.Equal(new[] { "LevelName=Monday", "LevelDescription=Story mode, level 1.", "BestPoints=0 pts" }, Host.ActiveTexts(slot.gameObject));
+            Assert.Equal(1, slot.GetElemByName<Transform>("Skulls").Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            Assert.Equal(0, slot.GetComponentInChildren<StarChanger>(true).transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+
+            Swipe(chooser.scrollSnap, 2);
+            chooser.AfterResolutionChanged();
+            Assert.Equal(2, chooser.scrollSnap.SelectedIndex);
+
+            chooser.scrollSnap.contents[2].GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("GameplaySetup", Current);
+            Assert.Equal("dont-you-dare", MainManager.chosenLevelName);
+            Do("press Back");
+            Assert.Equal("ChooseLevels", Current);
+            Assert.Equal(2, chooser.scrollSnap.SelectedIndex);
+        }
+
+        [Fact]
+        public void SetupBuysThePowerupAndStartsTheLevelButHardIsComingSoon()
+        {
+            StartGame();
+            Manager<MainManager>.Instance().GivePrize(new Prize(80, 0, 0));
+            Do("press PlayStory");
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
+            var setup = (GameplaySetup)Screens.GetCurrent();
+            Assert.Contains("LevelName=Monday", Texts("LevelSlotPosition"));
+            Assert.Contains("BestPoints=0 pts", Host.ActiveTexts(setup.gameObject));
+            Assert.Equal(new[] { "Name=Easy", "Name=Normal", "Name=Hard" }, Texts("DifficultyScroll"));
+
+            Swipe(setup.powerupsScrollSnap, 1);
+            Assert.Contains("BuyPUPrice=50", Host.ActiveTexts(setup.gameObject));
+            Do("press BuyPU");
+            Assert.Contains("BuyPU=Selected", Host.ActiveTexts(setup.gameObject));
+            Assert.False(Elem<Button>("BuyPU").interactable);
+
+            Swipe(setup.difficultyScrollSnap, 2);
+            Do("press StartLevel");
+            Assert.Equal("MessageBox", Screens.GetCurrent().GetComponentsInChildren<Dialog>().Single().name);
+            Assert.Contains("MessageBoxBody=Coming soon!", Texts("MessageBox"));
+            Assert.Contains(Host.Logs, l => l.text.Contains("userActionHalted"));
+            Do("press MessageBoxOK");
+            Assert.False(Elem<Dialog>("MessageBox").IsActive());
+            Assert.Equal(80, Save.SoftCurrency.GetValue());
+
+            Swipe(setup.difficultyScrollSnap, 0);
+            Elem<Button>("StartLevel").onClick.Invoke();
+            Assert.Equal(30, Save.SoftCurrency.GetValue());
+            Assert.Equal(new List<string> { "pu_comboup1" }, Manager<InventoryManager>.Instance().PowerupsSelected);
+            Do("wait 1");
+            Assert.Equal(("monday", "TapToStartPopup"), (Host.SceneName, Popup));
+            Assert.True(Elem<Transform>("ActivePowerup").gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void DressingRoomTriesBuysAndSelectsSkins()
+        {
+            StartGame();
+            Manager<MainManager>.Instance().GivePrize(new Prize(600, 0, 0));
+            Do("press OpenDressingRoom");
+            var room = (DressingRoom)Screens.GetCurrent();
+            var ninja = room.slotsContent.GetChild(2).GetComponent<GUIElement>();
+            Assert.Equal(new[] { "Name=Ninja", "Description=A ninja outfit.", "PriceSC=500", "PriceHC=0", "ScoreRequired=0", "PriceLockedSC=PriceLockedSC" },
+                Host.ActiveTexts(ninja.gameObject).Where(t => !t.StartsWith("ComboBonus")));
+
+            ninja.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("ninja", room.skinPreview.GetComponent<Spine.Unity.SkeletonGraphic>().Skeleton.Skin.Name);
+            ninja.GetElemByName<Button>("PriceLockedSC").onClick.Invoke();
+            Assert.Contains("Coins=100", Host.ActiveTexts(room.gameObject));
+            Assert.True(ninja.GetElemByName<Button>("Obtained").gameObject.activeSelf);
+            ninja.GetElemByName<Button>("Obtained").onClick.Invoke();
+            Assert.Equal("skin_ninja", Manager<InventoryManager>.Instance().SkinSelected.skinId);
+            Assert.True(ninja.GetElemByName<Button>("Selected").gameObject.activeSelf);
+            Assert.True(room.slotsContent.GetChild(0).GetComponent<GUIElement>().GetElemByName<Button>("Obtained").gameObject.activeSelf);
+            Assert.Contains("TotalSkinsComboValue=x" + (1 + Manager<InventoryManager>.Instance().SkinsTotalComboBonus), Host.ActiveTexts(room.gameObject));
+        }
+
+        [Fact]
+        public void OptionsGiveCoinsUnlockAllLevelsAndResetSaves()
+        {
+            string data = StartGame();
+            int unlockedAtStart = LevelSaveManager.PrepareLocalUnlockedLevels().Count;
+            Do("press OpenOptions", "press GiveCoins", "press UnlockAllLevels", "press CloseOptions");
+            Assert.Contains("Coins=9999999", Host.ActiveTexts(Screens.GetCurrent().gameObject));
+            Assert.Equal(14, LevelSaveManager.PrepareLocalUnlockedLevels().Count);
+
+            StartGame(data: data);
+            Assert.Equal(14, LevelSaveManager.PrepareLocalUnlockedLevels().Count);
+            Do("press OpenOptions", "press ResetSaves", "press CloseOptions");
+            Assert.Contains("Coins=0", Host.ActiveTexts(Screens.GetCurrent().gameObject));
+            Assert.Equal(unlockedAtStart, LevelSaveManager.PrepareLocalUnlockedLevels().Count);
+        }
+
+        [Fact]
+        public void OptionsAppliedInAPausedLevelSetTheLivesAndTheAutoPlayer()
+        {
+            StartGame();
+            PlayStory();
+            Do("press TapToStart", "wait 3.5", "press Pause", "press OpenOptions");
+            var options = (OptionsPopup)Screens.GetCurrentPopup();
+            options.PlayerHealthSlider.value = 5;
+            options.AutoPlayerToggle.isOn = true;
+            Do("press ApplyOptions", "press CloseOptions", "press Resume", "wait 0.1");
+            Assert.Contains("LivesCount=5", Texts("GameplayUI"));
+            Assert.True(GameObject.Find("AutoPlayer").GetComponent<Player.AutoPlayer>().enabled);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void CalibrationMeasuresTapsAgainstTheClicksAndStoresTheDelay()
+        {
+            StartGame(calibrated: false);
+            Do("press StartCalibration");
+            Host.OneShots.Clear();
+            Do("wait 1.7");
+            for (int i = 0; i < 10; i++)
+                Do("press ClickableBackground", "wait 1.48");
+            Assert.Equal(Enumerable.Repeat("CalibrationClick", 10), Host.OneShots);
+
+            Assert.Contains("Messages=Calibration complete!", Texts("Calibration"));
+            Assert.InRange(Manager<MainManager>.Instance().MusicDelay, -0.17f, -0.14f);
+            Do("press Next");
+            Assert.Equal("MainMenu", Current);
+        }
+
+        [Fact]
+        public void HudCountsDownAndShowsTheRunAndTheButtonsOfTheDifficulty()
+        {
+            StartGame();
+            PlayStory();
+            Assert.Equal(("GameplayUI", "TapToStartPopup"), (Current, Popup));
+            var hud = Texts("GameplayUI");
+            Assert.Contains("LivesCount=3", hud);
+            Assert.Contains("Timer=0.00", hud);
+            Assert.Equal(1, Elem<Transform>("CheckpointMarks").childCount);
+            Assert.True(Elem<Button>("Jump").gameObject.activeSelf && Elem<Button>("Attack").gameObject.activeSelf);
+            Assert.False(Elem<Button>("Transparency").gameObject.activeSelf || Elem<Button>("Roll").gameObject.activeSelf);
+
+            Do("press TapToStart");
+            Assert.Null(Popup);
+            Assert.Contains("ReadyTimer=3", Texts("GameplayUI"));
+            Do("wait 1");
+            Assert.Contains("ReadyTimer=2", Texts("GameplayUI"));
+            Do("wait 4");
+            hud = Texts("GameplayUI");
+            Assert.Contains("ReadyTimer=", hud);
+            Assert.Contains("CoinsCount=3", hud);
+            Assert.DoesNotContain("Timer=0.00", hud);
+        }
+
+        [Fact]
+        public void TapToStartShowsTheQuestsAndExchangesAnUnfinishedOne()
+        {
+            StartGame();
+            Manager<MainManager>.Instance().GivePrize(new Prize(100, 0, 0));
+            PlayStory();
+            var popup = Texts("TapToStartPopup");
+            Assert.Contains("Header.0=Quest 1", popup);
+            string quest = popup.Single(t => t.StartsWith("Description.0="));
+            Assert.True(Elem<Button>("ExchangeUnfinishedQuest.0").gameObject.activeSelf);
+            Assert.False(Elem<Button>("SkipWaitingQuest.0").gameObject.activeSelf);
+
+            Do("press ExchangeUnfinishedQuest.0");
+            Assert.DoesNotContain(quest, Texts("TapToStartPopup"));
+            Assert.Equal(100 - QuestManager.SkipQuestCostInSoftCurrency, Save.SoftCurrency.GetValue());
+        }
+
+        [Fact]
+        public void QuestsSummaryPaysTheCompletedQuestWithItsAnimationsThenMovesOn()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "menu-tests-server-" + Guid.NewGuid() + ".json");
+            var content = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            var quests = content["quests"]["questSaveObjects"].AsArray();
+            quests.RemoveAt(2);
+            quests[1]["desiredCount"] = 1;
+            File.WriteAllText(data, content.ToJsonString());
+            var server = new StandIn.GameServer.Server(data);
+            server.Start(FreePort());
+            try
+            {
+                StartGame(server: server.Address);
+                WinStory();
+                Do("press Continue", "wait 0.1");
+                Assert.Equal("QuestsSummary", Popup);
+                Text coins = Screens.GetCurrent().GetElemByName<Text>("Coins");
+                int coinsBefore = int.Parse(coins.text);
+                Do("wait 2");
+                var summary = Texts("QuestsSummary");
+                string slot = summary.Single(t => t.EndsWith("=Collect 1 coins")).Split('=')[0].Substring("Description".Length);
+                Assert.Contains("CompletionStatus" + slot + "=1 / 1", summary);
+                Assert.Contains("QuestIsCompletedLabel" + slot + "=Completed!", summary);
+                Assert.Contains("QuestExpPrize" + slot + "=+ 30 exp", summary);
+                Assert.Equal(coinsBefore + 50, int.Parse(coins.text));
+                Assert.Equal(Save.SoftCurrency.GetValue(), coinsBefore + 50);
+                Do("wait 3");
+                Assert.Equal("QuestsSummary", Popup);
+                Do("wait 5");
+                Assert.Equal("ChooseLevels", Current);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void WinPopupAnimatesInOrderAndNextStageGoesToTheNextStageOrEndsTheStory()
+        {
+            StartGame();
+            var win = WinStory();
+            var canvas = Screens.GetCurrent();
+            var finals = new Func<bool>[] {
+                () => win.GetElemByName<Text>("LevelPoints").text == LevelSaveManager.CurrentScore.bestResult.GetValue().ToString(),
+                () => win.GetComponentInChildren<StarChanger>().transform.Cast<Transform>().Count(t => t.gameObject.activeSelf) == win.GetComponent<StarsGUIAPI>().Value,
+                () => win.GetElemByName<Text>("LevelCoins").text == win.GetComponent<SoftCurrencyGUIAPI>().Value.ToString(),
+                () => canvas.GetElemByName<Text>("Coins").text == Save.SoftCurrency.GetValue().ToString(),
+                () => canvas.GetElemByName<Slider>("UserExp").value == Save.Experience.GetValue() };
+            var doneAt = new int[finals.Length];
+            for (int frame = 1; frame < 600 && doneAt.Contains(0); frame++, Host.Step())
+                for (int i = 0; i < finals.Length; i++)
+                    if (doneAt[i] == 0 && finals[i]()) doneAt[i] = frame;
+            Assert.DoesNotContain(0, doneAt);
+            Assert.Equal(doneAt.OrderBy(f => f), doneAt);
+            Assert.True(doneAt[4] > doneAt[0]);
+
+            Do("press NextStage");
+            Assert.Equal("ChooseLevels", Current);
+            Assert.Equal(1, ((ChooseLevels)Screens.GetCurrent()).scrollSnap.SelectedIndex);
+
+            WinStory(11);
+            Do("press NextStage");
+            Assert.Equal("ChooseTopHits", Current);
+            Assert.Contains("LevelName=7 Nation Army", Texts("ChooseTopHits"));
+        }
+
+        [Fact]
+        public void AchievementsBoardListsProgressAndPaysAClaimOnce()
+        {
+            var server = new StandIn.GameServer.Server();
+            server.Start(FreePort());
+            try
+            {
+                StartGame(server: server.Address);
+                for (int i = 0; i < 5; i++)
+                    EventManager.TriggerEvent("MetaEvent", new MetaEvent(MetaEventType.GameWon, new StringToStringDictionary { { "level", "1" }, { "stars", "1" }, { "difficulty", "1" }, { "mapName", "monday" } }));
+                Do("press OpenAchievements");
+                Assert.Equal("AchievementsBoard", Popup);
+                var winner = Elem<Transform>("AchievementsContent").GetChild(0).GetComponent<GUIElement>();
+                Assert.Equal(new[] { "AchievTitle=Winner", "AchievDescription=Win 5 levels", "SCValue=100", "HCValue=0", "ExpValue=50", "AchievProgress=5/5", "AchievClaim=Claim" }, Host.ActiveTexts(winner.gameObject));
+                Assert.False(Elem<Transform>("AchievementsContent").GetChild(1).GetComponent<GUIElement>().GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
+
+                winner.GetElemByName<Button>("AchievClaim").onClick.Invoke();
+                Assert.Equal((100, 50), (Save.SoftCurrency.GetValue(), Save.Experience.GetValue()));
+                Assert.Contains("AchievProgress=Done!", Host.ActiveTexts(winner.gameObject));
+                Assert.False(winner.GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
+                Do("press CloseAchievements", "press OpenAchievements");
+                Assert.False(winner.GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
+                Assert.Contains("Coins=100", Texts("MainMenu"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void LevelStartShowsTheLoadingScreenUntilTheLevelSceneReplacesIt()
+        {
+            StartGame();
+            Do("press PlayStory");
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
+            Elem<Button>("StartLevel").onClick.Invoke();
+            Assert.Equal("LoadingLevel", Current);
+            Assert.Contains("ProgressText=Loading...", Texts("LoadingLevel"));
+            Assert.Equal(0f, Elem<LoadingLevelScreen>("LoadingLevel").progressBar.value);
+            Host.Step();
+            Assert.Equal("monday", Host.SceneName);
+        }
+
+        [Fact]
+        public void MenusPlayTheAmbientTheSetupPreviewsTheSongButtonsClickAndTheHudIsQuiet()
+        {
+            StartGame();
+            var sound = Manager<GUISoundManager>.Instance();
+            AudioSource music = sound.ambientMusicAudioSource;
+            Assert.True(music.isPlaying);
+            Assert.Same(sound.menuAmbient, music.clip);
+            Host.OneShots.Clear();
+            Do("press PlayStory");
+            Assert.Equal(new[] { "AnyButtonClick" }, Host.OneShots);
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
+            Assert.Same(LevelSaveManager.Instance.GetLevelMetaInf("monday").songPreview, music.clip);
+            Assert.NotNull(music.clip);
+            Do("press Back");
+            Assert.Same(sound.menuAmbient, music.clip);
+
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
+            Do("press StartLevel", "wait 1");
+            Assert.Equal("GameplayUI", Current);
+            Assert.False(music.isPlaying);
+        }
+
+        // ---- the rules the jobs rest on ----
+
+        [Fact]
+        public void BackStackHoldsOnlyStackableScreensAndFadeInSwapsScreensAfterTheFade()
+        {
+            StartGame();
+            Do("press PlayStory", "press OpenCalibration");
+            Do("press CalibrationBack");
+            Assert.Equal("ChooseLevels", Current);
+            Do("press Back");
+            Assert.Equal("MainMenu", Current);
+            Do("press Back");
+            Assert.Equal("ChooseLevels", Current);
+
+            var fade = Screens.FadeIn("DressingRoom");
+            Screens.StartCoroutine(fade);
+            Host.Run(0.45f);
+            Assert.Null(Screens.GetCurrent());
+            Assert.Equal(0f, Elem<CanvasGroup>("ChooseLevels").alpha);
+            Assert.InRange(Elem<CanvasGroup>("DressingRoom").alpha, 0f, 0.99f);
+            Host.Run(1);
+            Assert.Equal("DressingRoom", Current);
+            Assert.Equal(1f, Elem<CanvasGroup>("DressingRoom").alpha);
+            Do("press Back");
+            Assert.Equal("ChooseLevels", Current);
+        }
+
+        [Fact]
+        public void ServerScreensOpenOnlyWithTheirDataAndAFailureOffersARetryWithAPrompt()
+        {
+            StartGame();
+            Host.OneShots.Clear();
+            Do("press OpenRanking");
+            Assert.Null(Popup);
+            Assert.Equal(new[] { "AnyButtonClick", "OpenPromptClick" }, Host.OneShots.OrderBy(n => n));
+            var box = Texts("MessageBox");
+            Assert.Equal(new[] { "MessageBoxHeader=Connection problem", "MessageBoxBody=Could not reach the server.", "MessageBoxOK=Retry" }, box);
+            Assert.False(Elem<CanvasGroup>("MainMenu").interactable);
+            Do("press MessageBoxOK");
+            Assert.True(Elem<Dialog>("MessageBox").IsActive());
+            Assert.Null(Popup);
+        }
+
+        [Fact]
+        public void ElementsAreFoundByNameInactiveOnesTooAndAMissingOneIsNull()
+        {
+            StartGame();
+            var menu = Screens.GetCurrent();
+            Assert.Same(Elem<Ranking>("Ranking"), Screens.GetPopup("Ranking"));
+            Assert.False(Elem<Transform>("CurrentUserSpecialSlotContainer").gameObject.activeSelf);
+            Assert.NotNull(Elem<Button>("ClickableBackground"));
+            Assert.Equal("StartCalibration", Elem<Button>("Start").name);
+            Assert.Null(menu.GetElemByName<Slider>("Coins"));
+            Assert.Null(menu.SetText("NoSuchText", "x").GetElemByName<Text>("NoSuchText"));
+            Assert.Contains((LogType.Warning, "MainMenu: no Slider 'Coins'"), Host.Logs);
+        }
+    }
+}

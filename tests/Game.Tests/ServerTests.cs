@@ -1,0 +1,306 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Assets.Scripts.Managers;
+using Example;
+using StandIn.GameServer;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.StandIn;
+using UnityEngine.StandIn.Ads;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Cloud save, gifts, ranking, shop, asset bundles, ads and Google Play Games, from the start of the program
+    /// against the game server stand-in on a free loopback port.
+    /// </summary>
+    public class ServerTests : IDisposable
+    {
+        readonly string dataPathBefore = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
+        Server server;
+
+        public ServerTests()
+        {
+            server = StartServer();
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+            Host.Reset();
+            AdService.SetRewardedAdForTest(false, false);
+            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", null);
+            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", null);
+            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_NAME", null);
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPathBefore);
+        }
+
+        static Server StartServer(string dataFile = null)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new Server(dataFile);
+            server.Start(port);
+            return server;
+        }
+
+        static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid());
+
+        /// <summary>A fresh program (engine, the game's statics) on the given data folder, signed in as the player.</summary>
+        void StartGame(string player = "ann", string dataFolder = null, string address = null, Action prepare = null)
+        {
+            Host.Reset();
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataFolder ?? NewDataFolder());
+            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", address ?? server.Address);
+            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", player);
+            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_NAME", player.ToUpperInvariant());
+            typeof(LevelSaveManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            MainManager.chosenLevelName = string.Empty;
+            MainManager.StoryMode = true;
+            PlayerPrefs.SetFloat("MusicDelay", 0);
+            Program.Start();
+            prepare?.Invoke();
+            Host.Run(1);
+        }
+
+        static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
+        static bool Interactable(string name) => GameObject.Find(name).GetComponent<Button>().interactable;
+        static GameSaveObject Save() => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject;
+        static ScreenManager Screens() => ScreenManager.Instance();
+
+        static void Press(string button, float seconds = 0.2f)
+        {
+            Program.Execute("press " + button);
+            Host.Run(seconds);
+        }
+
+        /// <summary>The player's best score on a level, then the save sent to the server as the game does.</summary>
+        static void Score(string level, int points)
+        {
+            LevelSaveManager.MergeLevelsFromJSON("{\"" + level + "\":{\"highscores\":{\"Easy\":{\"bestScore\":" + points + ",\"bestStars\":2}}}}");
+            Manager<MainManager>.Instance().UpdateLevelPointsTotal();
+            Manager<MainManager>.Instance().SaveGameState();
+            Host.Run(0.2f);
+        }
+
+        [Fact]
+        public void CloudSaveSignsInLogsInPushesAndPullsANewerSaveOnAnotherDevice()
+        {
+            StartGame();
+            Assert.Equal("Sign out", Text("debug.btn.sign"));
+            Assert.Contains("Signed in as:ANN", Text("debug.btn.auth"));
+            Assert.Contains("SERVER: Hello userId:ann", Text("debug.btn.auth"));
+            Assert.True(Interactable("Button.BackendSave") && Interactable("Button.BackendLoad") && Interactable("Button.GPSAchievs"));
+
+            Save().SoftCurrency.SetValue(777);
+            Press("Button.BackendSave");
+            Assert.Contains("SERVER: UserSaveSend: True", Text("debug.btn.auth"));
+            Assert.True(Save().syncTimestamp > 0);
+
+            // Another device of the same player: the server's save is newer than its own, so it is pulled and merged.
+            StartGame();
+            Assert.Contains("SERVER: UserSaveLoad: True", Text("debug.btn.auth"));
+            Assert.Equal(777, Save().SoftCurrency.GetValue());
+
+            // Signing out turns the server and social buttons off.
+            Press("Button.SignIn");
+            Assert.Equal("Sign in", Text("debug.btn.sign"));
+            Assert.Contains("Signed out", Text("debug.btn.auth"));
+            Assert.False(Manager<BackendService>.Instance().Authenticated);
+            Assert.False(Interactable("Button.BackendSave") || Interactable("Button.GPSAchievs"));
+        }
+
+        [Fact]
+        public void ServerSaveIsMergedOnlyWhenNewerThanTheLastSync()
+        {
+            string folder = NewDataFolder();
+            StartGame(dataFolder: folder);
+            Save().SoftCurrency.SetValue(500);
+            Press("Button.BackendSave");
+
+            // The same device again, its last sync as new as the server's save: nothing is pulled.
+            StartGame(dataFolder: folder, prepare: () => Save().SoftCurrency.SetValue(100));
+            Assert.DoesNotContain("UserSaveLoad", Text("debug.btn.auth"));
+            Assert.Equal(100, Save().SoftCurrency.GetValue());
+
+            // The load button pulls it anyway; the merge keeps the larger numbers.
+            Save().HardCurrency.SetValue(50);
+            Press("Button.BackendLoad");
+            Assert.Equal(500, Save().SoftCurrency.GetValue());
+            Assert.Equal(50, Save().HardCurrency.GetValue());
+        }
+
+        [Fact]
+        public void UnreachableServerOrRefusedLoginLeavesThePlayerSignedOutOfTheServer()
+        {
+            var closed = StartServer();
+            closed.Stop();
+            StartGame(address: closed.Address);
+            Assert.Contains("SERVER: Status:False", Text("debug.btn.auth"));
+            Assert.DoesNotContain("Hello", Text("debug.btn.auth"));
+            Assert.False(Manager<BackendService>.Instance().Authenticated);
+            Assert.False(Interactable("Button.BackendSave"));
+
+            // Signed out of Google Play Games the auth code is missing, and the server refuses the login.
+            StartGame();
+            Press("Button.SignIn");
+            Manager<BackendService>.Instance().ServerLogin();
+            Host.Run(0.2f);
+            Assert.False(Manager<BackendService>.Instance().Authenticated);
+            Assert.False(Interactable("Button.BackendSave"));
+        }
+
+        [Fact]
+        public void GiftsAddTheServersCheckpointStartsUpToTen()
+        {
+            StartGame(prepare: () => Save().CheckpointStarts.SetValue(2));
+            Assert.Equal(5, Save().CheckpointStarts.GetValue());
+            Assert.Contains(Host.Logs, l => l.text == "checkpoint starts fetched: 3");
+
+            // A new player's gift on a device already holding 8: capped at 10.
+            StartGame("bob", prepare: () => Save().CheckpointStarts.SetValue(8));
+            Assert.Equal(10, Save().CheckpointStarts.GetValue());
+        }
+
+        [Fact]
+        public void RankingListsThePlayersByTheirPushedPointsWithThePlayersPosition()
+        {
+            StartGame("bob");
+            Score("monday", 900);
+            StartGame("ann");
+            Score("monday", 300);
+            Score("when-it-comes", 200);
+
+            Press("OpenRanking");
+            var ranking = Screens().GetCurrentPopup();
+            Assert.Equal("Ranking", ranking.name);
+            var rows = ranking.transform.Find("RankingViewport/RankingContent").Cast<Transform>()
+                .Select(slot => string.Join(" ", Host.ActiveTexts(slot.gameObject).Select(t => t.Split('=')[1]))).ToList();
+            Assert.Equal(new[] { "1 BOB 900", "2 ANN 500" }, rows);
+            Assert.Equal("ANN", ranking.transform.Find("CurrentUserSpecialSlotContainer/CurrentUserSpecialSlot/UserNick").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void ShopShowsServerProductsWithStorePricesAndGrantsOnlyPaidPurchases()
+        {
+            StartGame(prepare: () => Save().CheckpointStarts.SetValue(0));
+            Press("OpenShop");
+            string shop = Program.Show();
+            Assert.Contains("screen Shop", shop);
+            Assert.Contains("SCPriceStartsAt=From $0.99", shop);
+            Assert.Contains("HCPriceStartsAt=From $1.99", shop);
+            Assert.Contains("BundlePrice=$2.99", shop);
+
+            // The store answers unpaid: nothing is granted or recorded.
+            Press("BuyBundle");
+            Assert.Equal(10, Save().HardCurrency.GetValue());
+            Assert.Equal(3, Save().CheckpointStarts.GetValue());
+
+            StandInStore.PayNextPurchase();
+            Press("BuyBundle");
+            Assert.Equal(1000, Save().SoftCurrency.GetValue());
+            Assert.Equal(30, Save().HardCurrency.GetValue());
+            Assert.Equal(8, Save().CheckpointStarts.GetValue());
+            Assert.Contains("shake-it-off", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
+            Assert.Equal(SkinData.State.Obtained, Manager<InventoryManager>.Instance().GetSkinState("skin_rocker"));
+            Assert.Contains(Host.Logs, l => l.text == "Purchase recorded: starter_bundle");
+
+            // A coin pack from its list.
+            Press("BuyMoreSC");
+            StandInStore.PayNextPurchase();
+            Press("ProductSlot(Clone)");
+            Assert.Equal(1500, Save().SoftCurrency.GetValue());
+
+            // The server keeps the bundle as bought: on another device it is offered no more.
+            StartGame();
+            Press("OpenShop");
+            Press("BuyBundle");
+            Assert.Contains("MessageBoxBody=You already own this bundle.", Program.Show());
+        }
+
+        [Fact]
+        public void PurchaseBeforeTheStoreIsReadyAsksToRetry()
+        {
+            StartGame();
+            var product = ShopManager.SCProduct.FromJSON(SimpleJSON.JSON.Parse("{\"id\":\"coins_small\",\"quantity\":500}"));
+            Manager<ShopManager>.Instance().PurchaseProduct(product);
+            Host.Run(0.1f);
+            Assert.Contains("MessageBoxBody=The shop is not ready yet.", Program.Show());
+            Assert.Equal(0, Save().SoftCurrency.GetValue());
+        }
+
+        [Fact]
+        public void ListedLevelIsDownloadedWithProgressAndItsSceneLoadedFromTheBundle()
+        {
+            string folder = NewDataFolder();
+            StartGame(dataFolder: folder);
+            var downloads = (DownloadingScreen)Screens().GetScreenByName("Downloads");
+            Assert.Equal(1f, downloads.progressBar.value);
+            Assert.Equal("Loaded", downloads.progressText.text);
+            Assert.True(Manager<AssetBundlesManager>.Instance().SceneIsInBundle("shake-it-off"));
+
+            Manager<MainManager>.Instance().LoadLevelScene("shake-it-off", MainManager.DifficultyLevel.Easy);
+            Host.Run(0.5f);
+            Assert.Contains(Host.Logs, l => l.text == "Bundle tophits-shake-it-off downloaded and loaded, start scene");
+            Assert.Equal("shake-it-off", Host.SceneName);
+
+            // A malformed list from the server keeps the stored one.
+            string broken = Path.Combine(folder, "broken-data.json");
+            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            data["assetbundles"] = "not a list";
+            File.WriteAllText(broken, data.ToJsonString());
+            server.Stop();
+            server = StartServer(broken);
+            StartGame(dataFolder: folder);
+            Assert.True(Manager<AssetBundlesManager>.Instance().SceneIsInBundle("shake-it-off"));
+        }
+
+        [Fact]
+        public void FailPopupsWatchedAdAddsACheckpointStartOnlyWhenAnAdIsReadyAndWatched()
+        {
+            StartGame();
+            Save().CheckpointStarts.SetValue(0);
+            Screens().OpenGameplayPopup("YouFailedPopup");
+            Assert.False(Interactable("WatchAd"));
+
+            AdService.SetRewardedAdForTest(true, false);
+            Screens().OpenGameplayPopup("YouFailedPopup");
+            Press("WatchAd");
+            Assert.Equal(0, Save().CheckpointStarts.GetValue());
+
+            AdService.SetRewardedAdForTest(true, true);
+            Screens().OpenGameplayPopup("YouFailedPopup");
+            Press("WatchAd");
+            Assert.Equal(1, Save().CheckpointStarts.GetValue());
+            Assert.Equal("1", Text("CheckpointStarts"));
+            Assert.True(Interactable("RepeatFromCheckpoint"));
+        }
+
+        [Fact]
+        public void PlayGamesUisLogAndScoresAreReportedOnlyWhileSignedIn()
+        {
+            StartGame();
+            Press("Button.GPSAchievs");
+            Press("Button.GPSLadders");
+            Manager<BackendService>.Instance().PostLeaderboardScore("global", 1234);
+            Assert.Contains(Host.Logs, l => l.text == "PlayGames: achievements UI");
+            Assert.Contains(Host.Logs, l => l.text == "PlayGames: leaderboard UI global");
+            Assert.Contains(new System.Collections.Generic.KeyValuePair<string, long>("global", 1234), GooglePlayGames.PlayGamesPlatform.ReportedScores);
+
+            // Signed out, neither the UIs nor the scores reach Google Play Games.
+            Press("Button.SignIn");
+            int logs = Host.Logs.Count;
+            Manager<BackendService>.Instance().ShowAchievements();
+            Manager<BackendService>.Instance().PostLeaderboardScore("global", 99);
+            Assert.Equal(logs, Host.Logs.Count);
+            Assert.DoesNotContain(GooglePlayGames.PlayGamesPlatform.ReportedScores, score => score.Value == 99);
+        }
+    }
+}
