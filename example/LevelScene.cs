@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using Assets.Scripts.Managers.Classes;
 using Player;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -22,7 +20,7 @@ namespace Example
 		/// <summary>
 		/// The layout played by every scene that has none of its own.
 		/// </summary>
-		public const string SampleLayout = "monday";
+		const string SampleLayout = "monday";
 
 		/// <summary>
 		/// The levels TestManager plays.
@@ -44,9 +42,9 @@ namespace Example
 		/// </summary>
 		public static void Register()
 		{
-			var content = JsonUtility.FromJson<ContentData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "ContentData.json")));
+			var content = MainScene.ReadContentData();
 			var names = content.storyMode.Concat(content.topHits).Select(level => level.sceneName).Concat(TestLevels)
-				.Concat(Directory.GetFiles(LevelsFolder(), "*.txt").Select(Path.GetFileNameWithoutExtension));
+				.Concat(Directory.GetFiles(LevelsFolder, "*.txt").Select(Path.GetFileNameWithoutExtension));
 			foreach (string name in names.Distinct())
 			{
 				string scene = name;
@@ -66,20 +64,16 @@ namespace Example
 		/// <summary>
 		/// example/Levels/scene.txt, or the sample layout for a scene without one.
 		/// </summary>
-		public static string LayoutPath(string scene)
+		static string LayoutPath(string scene)
 		{
-			string path = Path.Combine(LevelsFolder(), scene + ".txt");
-			return File.Exists(path) ? path : Path.Combine(LevelsFolder(), SampleLayout + ".txt");
+			string path = Path.Combine(LevelsFolder, scene + ".txt");
+			return File.Exists(path) ? path : Path.Combine(LevelsFolder, SampleLayout + ".txt");
 		}
 
 		/// <summary>
-		/// Levels/ beside the program, or beside this source file (a build with its output elsewhere).
+		/// Levels/ beside the program, copied there by the build.
 		/// </summary>
-		static string LevelsFolder([CallerFilePath] string source = "")
-		{
-			string path = Path.Combine(AppContext.BaseDirectory, "Levels");
-			return Directory.Exists(path) ? path : Path.Combine(Path.GetDirectoryName(source), "Levels");
-		}
+		static readonly string LevelsFolder = Path.Combine(AppContext.BaseDirectory, "Levels");
 
 		/// <summary>
 		/// The whole level scene: what every scene carries, then the level from the layout text.

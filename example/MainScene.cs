@@ -399,8 +399,7 @@ namespace Example
 		/// </summary>
 		static void BuildManagers(ScreenManager ui, Transform prefabs)
 		{
-			string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
-			var content = JsonUtility.FromJson<ContentData>(File.ReadAllText(Path.Combine(resources, "ContentData.json")));
+			var content = ReadContentData();
 			// Each level's song preview: a blank placeholder, as the missing sound assets are.
 			foreach (var level in content.storyMode.Concat(content.topHits))
 				level.songPreview = AudioClip.Create(level.sceneName + "-preview", 44100 * 10, 1, 44100, false);
@@ -432,6 +431,10 @@ namespace Example
 			Make<AdsManager>("AdsManager");
 			Make<TestManager>("TestManager");
 		}
+
+		/// <summary>The content asset MainManager is given, read from the game's Resources as Unity loads an asset.</summary>
+		public static ContentData ReadContentData() =>
+			JsonUtility.FromJson<ContentData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "ContentData.json")));
 
 		static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 

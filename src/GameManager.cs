@@ -111,14 +111,11 @@ public class GameManager : MonoBehaviourWrapper
             originalNames[enemy.gameObject] = enemy.gameObject.name;
         }
 
-        LevelSaveSystem().Cleanup();
-        LevelSaveSystem().coins = 0;
         LevelSaveSystem().stars = 0;
 
         if (!player.InventoryAttached)
         {
             Manager<InventoryManager>.Instance().AttachActivePowerup(player);
-            player.InventoryAttached = true;
         }
 
         Repeat();
@@ -203,6 +200,7 @@ public class GameManager : MonoBehaviourWrapper
         checkpointPointersHit = checkpointPointersMissed = 0;
 
         RestartRun(false);
+        BuildSpikes(lastPlayerX);
         // The player stands on the ground from the start; the ground it overlaps before the run
         // gives no landing.
         player.PutOnGround();
@@ -251,7 +249,6 @@ public class GameManager : MonoBehaviourWrapper
         player.enabled = true;
         player.Reset();
         lastPlayerX = player.GetPosition().x;
-        BuildSpikes(lastPlayerX);
 
         EventManager.TriggerEvent("Reset");
     }
@@ -327,6 +324,11 @@ public class GameManager : MonoBehaviourWrapper
         LevelSaveManager.Instance.MarkLevelCompleted(CurrentLevelName);
         LevelSaveManager.UpdateUnlocked();
         LevelSaveSystem().SaveToStorage();
+        if (MainManager.TutorialMode)
+        {
+            GameSaveSystem().Data().GameSaveObject.tutorialDone = true;
+            Manager<MainManager>.Instance().SaveGameState();
+        }
 
         ScreenManager.Instance().OpenGameplayPopup("YouWinPopup");
     }
@@ -390,7 +392,7 @@ public class GameManager : MonoBehaviourWrapper
     {
         if (!musicStarted)
         {
-            return player != null ? lastPlayerX / player.GetSpeed() : 0f;
+            return player != null ? player.GetTimeByCurrentPosition() : 0f;
         }
         return soundtrack.time + MusicDelay;
     }

@@ -210,7 +210,7 @@ public class MainManager : Manager<MainManager>
 
     public bool CanBuyLevel()
     {
-        return GameSaveSystem().Data().GameSaveObject.HardCurrency.GetValue() >= LevelPriceHC;
+        return InventoryManager.CanAffordHardCurrency(LevelPriceHC);
     }
 
     public void BuyLevel(string levelName, Action done)
@@ -229,7 +229,10 @@ public class MainManager : Manager<MainManager>
     {
         chosenLevelName = levelName;
         SetDifficultyLevel(difficulty);
+        TutorialMode = !GameSaveSystem().Data().GameSaveObject.tutorialDone;
         LevelSaveSystem().Cleanup();
+        // A level started without the setup screen (TestManager's) gets its records here.
+        LevelSaveManager.Instance.LoadSaves(levelName);
         LevelSaveManager.Instance.SetLastSelectedLevelName();
         QuestManager.PrepareToStartSession();
 

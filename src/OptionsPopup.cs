@@ -100,7 +100,7 @@ public class OptionsPopup : Popup
 
     public void ResetSaves()
     {
-        // Resets game save, level saves, quests and inventory; QuestManager.ResetAllQuest reloads
+        // Resets game save, level saves, quests, inventory and achievements; QuestManager.ResetAllQuest reloads
         // quests afterwards.
         GameSaveSystem().ResetSave();
         LevelSaveManager.Instance.ResetSaves();

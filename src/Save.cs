@@ -4,10 +4,6 @@
 [System.Serializable]
 public class Save
 {
-    public Save()
-    {
-    }
-
     public virtual void BeforeSaveToStorage()
     {
     }

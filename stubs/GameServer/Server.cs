@@ -1,6 +1,6 @@
 // Stands in for the game server: answers the REST routes under /api/rest/v1/ on 127.0.0.1 and keeps what is
 // pushed to it in memory (users and their access tokens, saves, purchases, gifts). Its starting data (products,
-// quests, achievements, the asset-bundle list and bundle files, the gift a new user gets) is read from data.json.
+// quests, achievements, the asset-bundle list and bundle files, the gift a new user gets once) is read from data.json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +20,7 @@ namespace StandIn.GameServer
             public string Name, Token;
             public JsonObject Save;
             public DateTimeOffset UpdatedAt;
-            public int GiftedCheckpointStarts;
+            public JsonNode Gift;
             public readonly List<string> Purchases = new List<string>();
         }
 
@@ -112,15 +112,15 @@ namespace StandIn.GameServer
             if (get && route == "products") return Products(user);
             if (post && parts.Length == 3 && parts[0] == "products" && parts[2] == "purchase")
             {
-                if (!ProductIds("softCurrency", "hardCurrency", "bundles").Contains(parts[1])) return Error(404, "unknown product");
+                if (!data["products"].AsObject().SelectMany(kind => ProductIds(kind.Value)).Contains(parts[1])) return Error(404, "unknown product");
                 user.Purchases.Add(parts[1]);
                 return Json(new JsonObject { ["productId"] = parts[1] });
             }
             if (get && route == "gifts")
             {
-                var gifts = new JsonObject { ["checkpointStarts"] = user.GiftedCheckpointStarts };
-                user.GiftedCheckpointStarts = 0;
-                return Json(gifts);
+                JsonNode gift = user.Gift ?? new JsonObject();
+                user.Gift = null;
+                return Json(gift);
             }
             if (get && route == "ranking") return Ranking(user);
             if (get && parts.Length == 3 && parts[0] == "assetbundles")
@@ -138,7 +138,7 @@ namespace StandIn.GameServer
             if (string.IsNullOrEmpty(id) || login["authCode"]?.GetValue<string>() != "authcode-" + id) return Error(401, "invalid auth code");
             if (!users.TryGetValue(id, out User user))
             {
-                user = new User { GiftedCheckpointStarts = data["newUserGift"]["checkpointStarts"].GetValue<int>() };
+                user = new User { Gift = data["newUserGift"].DeepClone() };
                 users[id] = user;
             }
             user.Name = login["userName"]?.GetValue<string>() ?? id;
@@ -146,14 +146,13 @@ namespace StandIn.GameServer
             return Json(new JsonObject { ["userId"] = id, ["accessToken"] = user.Token });
         }
 
-        IEnumerable<string> ProductIds(params string[] kinds) =>
-            kinds.SelectMany(kind => data["products"][kind].AsArray().Select(product => product["id"].GetValue<string>()));
+        static IEnumerable<string> ProductIds(JsonNode list) => list.AsArray().Select(product => product["id"].GetValue<string>());
 
         (int, byte[]) Products(User user)
         {
             JsonObject products = data["products"].DeepClone().AsObject();
             var bought = new JsonArray();
-            foreach (string id in user.Purchases.Intersect(ProductIds("bundles"))) bought.Add(id);
+            foreach (string id in user.Purchases.Intersect(ProductIds(data["products"][data["nonConsumableProducts"].GetValue<string>()]))) bought.Add(id);
             products["purchasedNonConsumables"] = bought;
             return Json(products);
         }

@@ -2,7 +2,7 @@
 namespace SimpleJSON
 {
 	/// <summary>
-	/// Reads as empty. Writing a value, a key or an item through it adds the value (or a new
+	/// Reads as empty. Writing a number, a key or an item through it adds the value (or a new
 	/// object or array holding it) to its parent under its key, or appends it when it has none.
 	/// </summary>
 	public class JSONLazyCreator : JSONNode
@@ -28,7 +28,6 @@ namespace SimpleJSON
 			m_Made.Add(aKey, aItem);
 		}
 
-		public override string Value { set { m_Made = Make(new JSONString(value)); } }
 		public override double AsDouble { set { m_Made = Make(new JSONNumber(value)); } }
 	}
 }

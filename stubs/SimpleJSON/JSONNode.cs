@@ -7,7 +7,7 @@ using System.Text;
 
 namespace SimpleJSON
 {
-	public enum JSONBinaryTag { Array = 1, Class = 2, Value = 3 }
+	public enum JSONBinaryTag { Array = 1, Value = 3 }
 
 	public static class JSON
 	{

@@ -1,7 +1,6 @@
 // Stands in for the SimpleJSON library: the object node (keys kept in insertion order).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace SimpleJSON
@@ -26,17 +25,6 @@ namespace SimpleJSON
 		public override string ToString()
 		{
 			return "{" + string.Join(",", m_Dict.Select(p => Escape(p.Key) + ":" + p.Value.ToString())) + "}";
-		}
-
-		public override void Serialize(BinaryWriter aWriter)
-		{
-			aWriter.Write((byte)JSONBinaryTag.Class);
-			aWriter.Write(m_Dict.Count);
-			foreach (var p in m_Dict)
-			{
-				aWriter.Write(p.Key);
-				p.Value.Serialize(aWriter);
-			}
 		}
 	}
 }

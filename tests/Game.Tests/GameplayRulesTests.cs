@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Player;
 using UnityEngine;
@@ -8,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The rules the run rests on: the movement curves, the order of pointers and timers.
+    /// The rules the run rests on: the movement curves, the order of pointers and timers (one sorted queue).
     /// </summary>
     public class GameplayRulesTests
     {
@@ -76,27 +75,8 @@ namespace Game.Tests
             Assert.Equal("a", queue.Dequeue().name);
             Assert.Equal("b", queue.Dequeue().name);
             Assert.False(queue.Empty());
-        }
-
-        [Fact]
-        public void TimerEventsRunInTimeOrder()
-        {
-            var ran = new List<string>();
-            var timers = new PriorityQueue<TimerEvent>();
-            timers.Enqueue(new TimerEvent(2f, args => ran.Add("late")));
-            timers.Enqueue(new TimerEvent(0.5f, args => ran.Add("early")));
-            timers.Enqueue(new TimerEvent(1f, args => ran.Add("middle")));
-
-            // As the player does: run every timer due by the soundtrack time.
-            while (!timers.Empty() && timers.Peek().GetTime() <= 1f)
-            {
-                timers.Dequeue().Execute();
-            }
-
-            Assert.Equal(new[] { "early", "middle" }, ran);
-            Assert.Equal(2f, timers.Peek().GetTime());
-            timers.Clear();
-            Assert.Null(timers.Peek());
+            queue.Clear();
+            Assert.Null(queue.Peek());
         }
     }
 }

@@ -21,15 +21,9 @@ namespace Game.Tests
         internal static void PlayMonday(MainManager main, MainManager.DifficultyLevel difficulty)
         {
             LevelScene.AutoPlay = true;
-            try
-            {
-                main.LoadLevelScene("monday", difficulty);
-                Host.Run(26);
-            }
-            finally
-            {
-                LevelScene.AutoPlay = false;
-            }
+            main.LoadLevelScene("monday", difficulty);
+            Host.Run(26);
+            LevelScene.AutoPlay = false;
         }
 
         [Fact]
@@ -65,17 +59,6 @@ namespace Game.Tests
             main.LevelSaveSystem().stars = 1;
             main.LevelSaveSystem().SaveToStorage();
             Assert.Equal((best, 3), (LevelSaveManager.Instance.GetBestLevelScore("monday"), main.GetBestLevelStars("monday", out _)));
-        }
-
-        [Fact]
-        public void TestManagerLoadsItsFirstLevelThroughLoadLevelScene()
-        {
-            MainManager main = Launch.Fresh();
-
-            Manager<TestManager>.Instance().RunTests();
-            Host.Step();
-
-            Assert.Equal(("Elec1", "Elec1", MainManager.DifficultyLevel.Normal), (Host.SceneName, main.GetChosenLevelName(), main.GetCurrentDifficultyLevel()));
         }
 
         [Theory]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Quests;
 using Player;
@@ -46,14 +45,9 @@ finish 52 0";
         /// A fresh game; the level "monday" chosen on the setup screen on Normal and started, with the
         /// given layout in place of the sample's.
         /// </summary>
-        static void Load(string layout)
+        static void Load(string layout, bool tutorial = false)
         {
-            FreshStart();
-            if (layout != null)
-            {
-                Host.RegisterScene("monday", () => LevelScene.Build(layout));
-            }
-            Host.Run(0.5f);
+            Launch.Fresh(0.5f, prepare: layout == null ? null : () => Host.RegisterScene("monday", () => LevelScene.Build(layout)), tutorial: tutorial);
             Host.CallMethod("ChooseLevels", "OpenGamePlaySetup", "monday");
             Host.CallMethod("MainManager", "SetDifficultyLevel", "Normal");
             Program.Execute("press StartLevel");
@@ -62,18 +56,6 @@ finish 52 0";
             gameplayEvents.Clear();
             EventManager.StartListening("MetaEvent", ev => metaEvents.Add((MetaEvent)ev));
             EventManager.StartListening("GameplayEvent", ev => gameplayEvents.Add((GameplayEventType)((GameplayEvent)ev).EventType));
-        }
-
-        /// <summary>
-        /// The program started anew, with a fresh data folder and no level progress kept in memory.
-        /// </summary>
-        static void FreshStart()
-        {
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(Path.GetTempPath(), "level-tests-" + Guid.NewGuid()));
-            Host.Reset();
-            typeof(LevelSaveManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            LevelScene.AutoPlay = false;
-            Program.Start();
         }
 
         /// <summary>
@@ -247,6 +229,23 @@ finish 60 0";
         }
 
         [Fact]
+        public void TheFirstLevelIsTheTutorialUntilOneIsWon()
+        {
+            Load(null, tutorial: true);
+            Assert.True(MainManager.TutorialMode);
+            Assert.False(ScreenManager.Instance().GetCurrentPopup().GetElemByName<RectTransform>("QuestsPanel").gameObject.activeSelf);
+            Host.CallMethod("AutoPlayer", "Enable", "true");
+            Start();
+            RunToEnd();
+            Assert.Equal("YouWinPopup", Popup);
+
+            MainManager main = Launch.Restart(0.5f, tutorial: true);
+            Assert.True(main.GameSaveSystem().Data().GameSaveObject.tutorialDone);
+            main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
+            Assert.False(MainManager.TutorialMode);
+        }
+
+        [Fact]
         public void CameraActionsMoveTheCameraAndTheBackgroundsFollowByDepth()
         {
             Load(@"
@@ -287,16 +286,16 @@ finish 12 0");
         [Fact]
         public void TestManagerPlaysItsLevelsWithTheAutoPlayerLogsEachAndQuits()
         {
-            FreshStart();
-            Host.Run(0.5f);
+            MainManager main = Launch.Fresh(0.5f);
             File.Delete("/tmp/autotest.log");
 
             LevelScene.RunTests();
+            Host.Step();
+            Assert.Equal(("Elec1", "Elec1", MainManager.DifficultyLevel.Normal), (Host.SceneName, main.GetChosenLevelName(), main.GetCurrentDifficultyLevel()));
             for (int i = 0; i < 200 * 60 && !Host.QuitRequested; i++)
             {
                 Host.Step();
             }
-            LevelScene.AutoPlay = false;
 
             // The file is shared with any other run at the same time, so only its lines are looked for.
             Assert.True(Host.QuitRequested);

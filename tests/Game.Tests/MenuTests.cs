@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Assets.Scripts.Quests;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Managers;
@@ -18,50 +15,8 @@ namespace Game.Tests
     /// <summary>
     /// The menus on the main scene as the program builds and opens it, driven as a player does.
     /// </summary>
-    public class MenuTests : IDisposable
+    public class MenuTests
     {
-        public void Dispose()
-        {
-            Host.Reset();
-            LevelScene.AutoPlay = false;
-            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", null);
-        }
-
-        /// <summary>
-        /// A new process: fresh engine, the game's statics as at launch, the given data folder (a new one by default),
-        /// optionally a calibration already done, no server unless given; then the program's start and its loading time.
-        /// </summary>
-        static string StartGame(bool calibrated = true, string data = null, string server = null, float run = 3.2f)
-        {
-            Host.Reset();
-            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", server ?? "http://127.0.0.1:" + FreePort());
-            data = data ?? Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid());
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", data);
-            typeof(LevelSaveManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            MainManager.chosenLevelName = string.Empty;
-            MainManager.StoryMode = true;
-            MainManager.TutorialMode = false;
-            LevelScene.AutoPlay = false;
-            UnityEngine.StandIn.Ads.AdService.SetRewardedAdForTest(false, false);
-            if (calibrated)
-            {
-                PlayerPrefs.SetFloat("MusicDelay", 0);
-                PlayerPrefs.Save();
-            }
-            Program.Start();
-            Host.Run(run);
-            return data;
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         static ScreenManager Screens => UnityEngine.Object.FindObjectOfType<ScreenManager>();
         static string Current => Screens.GetCurrent()?.name;
         static string Popup => Screens.GetCurrentPopup()?.name;
@@ -109,7 +64,7 @@ namespace Game.Tests
         [Fact]
         public void FirstRunPlaysTheIntroThenCalibratesAndLaterStartsAtTheMenu()
         {
-            string data = StartGame(calibrated: false, run: 1);
+            Launch.Fresh(1);
             Assert.Equal("MainScreen", Current);
             Assert.Contains("ProgressText=Loading...", Texts("MainScreen"));
             Do("wait 2.5");
@@ -118,20 +73,20 @@ namespace Game.Tests
             Assert.False(Elem<Button>("CalibrationBack").gameObject.activeSelf);
             Assert.True(Save.initialScreensSeen);
 
-            StartGame(calibrated: false, data: data);
+            Launch.Restart(3.2f);
             Assert.DoesNotContain((LogType.Log, "Handheld.PlayFullScreenMovie intro.mp4"), Host.Logs);
             Assert.Equal("Calibration", Current);
 
             PlayerPrefs.SetFloat("MusicDelay", -0.1f);
             PlayerPrefs.Save();
-            StartGame(calibrated: false, data: data);
+            Launch.Restart(3.2f);
             Assert.Equal("MainMenu", Current);
         }
 
         [Fact]
         public void NavigationKeepsTheBackStackAndBlocksTheScreenUnderAPopup()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Assert.Equal("MainMenu", Current);
             Assert.False(Elem<Button>("Back").gameObject.activeInHierarchy);
 
@@ -157,7 +112,7 @@ namespace Game.Tests
         [Fact]
         public void ChooserFillsSlotsAndRemembersTheCentredLevel()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Do("press PlayStory");
             var chooser = (ChooseLevels)Screens.GetCurrent();
             var slot = chooser.scrollSnap.contents[0].GetComponent<GUIElement>();
@@ -180,7 +135,7 @@ namespace Game.Tests
         [Fact]
         public void SetupBuysThePowerupAndStartsTheLevelButHardIsComingSoon()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Manager<MainManager>.Instance().GivePrize(new Prize(80, 0, 0));
             Do("press PlayStory");
             ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
@@ -216,7 +171,7 @@ namespace Game.Tests
         [Fact]
         public void DressingRoomTriesBuysAndSelectsSkins()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Manager<MainManager>.Instance().GivePrize(new Prize(600, 0, 0));
             Do("press OpenDressingRoom");
             var room = (DressingRoom)Screens.GetCurrent();
@@ -239,13 +194,13 @@ namespace Game.Tests
         [Fact]
         public void OptionsGiveCoinsUnlockAllLevelsAndResetSaves()
         {
-            string data = StartGame();
+            Launch.Fresh(3.2f, true);
             int unlockedAtStart = LevelSaveManager.PrepareLocalUnlockedLevels().Count;
             Do("press OpenOptions", "press GiveCoins", "press UnlockAllLevels", "press CloseOptions");
             Assert.Contains("Coins=9999999", Host.ActiveTexts(Screens.GetCurrent().gameObject));
             Assert.Equal(14, LevelSaveManager.PrepareLocalUnlockedLevels().Count);
 
-            StartGame(data: data);
+            Launch.Restart(3.2f, true);
             Assert.Equal(14, LevelSaveManager.PrepareLocalUnlockedLevels().Count);
             Do("press OpenOptions", "press ResetSaves", "press CloseOptions");
             Assert.Contains("Coins=0", Host.ActiveTexts(Screens.GetCurrent().gameObject));
@@ -255,7 +210,7 @@ namespace Game.Tests
         [Fact]
         public void OptionsAppliedInAPausedLevelSetTheLivesAndTheAutoPlayer()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             PlayStory();
             Do("press TapToStart", "wait 3.5", "press Pause", "press OpenOptions");
             var options = (OptionsPopup)Screens.GetCurrentPopup();
@@ -270,7 +225,7 @@ namespace Game.Tests
         [Fact]
         public void CalibrationMeasuresTapsAgainstTheClicksAndStoresTheDelay()
         {
-            StartGame(calibrated: false);
+            Launch.Fresh(3.2f);
             Do("press StartCalibration");
             Host.OneShots.Clear();
             Do("wait 1.7");
@@ -287,7 +242,7 @@ namespace Game.Tests
         [Fact]
         public void HudCountsDownAndShowsTheRunAndTheButtonsOfTheDifficulty()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             PlayStory();
             Assert.Equal(("GameplayUI", "TapToStartPopup"), (Current, Popup));
             var hud = Texts("GameplayUI");
@@ -312,7 +267,7 @@ namespace Game.Tests
         [Fact]
         public void TapToStartShowsTheQuestsAndExchangesAnUnfinishedOne()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Manager<MainManager>.Instance().GivePrize(new Prize(100, 0, 0));
             PlayStory();
             var popup = Texts("TapToStartPopup");
@@ -329,17 +284,15 @@ namespace Game.Tests
         [Fact]
         public void QuestsSummaryPaysTheCompletedQuestWithItsAnimationsThenMovesOn()
         {
-            string data = Path.Combine(Path.GetTempPath(), "menu-tests-server-" + Guid.NewGuid() + ".json");
-            var content = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            var quests = content["quests"]["questSaveObjects"].AsArray();
-            quests.RemoveAt(2);
-            quests[1]["desiredCount"] = 1;
-            File.WriteAllText(data, content.ToJsonString());
-            var server = new StandIn.GameServer.Server(data);
-            server.Start(FreePort());
+            var server = Launch.StartServer(data =>
+            {
+                var quests = data["quests"]["questSaveObjects"].AsArray();
+                quests.RemoveAt(2);
+                quests[1]["desiredCount"] = 1;
+            });
             try
             {
-                StartGame(server: server.Address);
+                Launch.Fresh(3.2f, true, server.Address);
                 WinStory();
                 Do("press Continue", "wait 0.1");
                 Assert.Equal("QuestsSummary", Popup);
@@ -367,7 +320,7 @@ namespace Game.Tests
         [Fact]
         public void WinPopupAnimatesInOrderAndNextStageGoesToTheNextStageOrEndsTheStory()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             var win = WinStory();
             var canvas = Screens.GetCurrent();
             var finals = new Func<bool>[] {
@@ -397,11 +350,10 @@ namespace Game.Tests
         [Fact]
         public void AchievementsBoardListsProgressAndPaysAClaimOnce()
         {
-            var server = new StandIn.GameServer.Server();
-            server.Start(FreePort());
+            var server = Launch.StartServer();
             try
             {
-                StartGame(server: server.Address);
+                Launch.Fresh(3.2f, true, server.Address);
                 for (int i = 0; i < 5; i++)
                     EventManager.TriggerEvent("MetaEvent", new MetaEvent(MetaEventType.GameWon, new StringToStringDictionary { { "level", "1" }, { "stars", "1" }, { "difficulty", "1" }, { "mapName", "monday" } }));
                 Do("press OpenAchievements");
@@ -427,7 +379,7 @@ namespace Game.Tests
         [Fact]
         public void LevelStartShowsTheLoadingScreenUntilTheLevelSceneReplacesIt()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Do("press PlayStory");
             ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
             Elem<Button>("StartLevel").onClick.Invoke();
@@ -441,7 +393,7 @@ namespace Game.Tests
         [Fact]
         public void MenusPlayTheAmbientTheSetupPreviewsTheSongButtonsClickAndTheHudIsQuiet()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             var sound = Manager<GUISoundManager>.Instance();
             AudioSource music = sound.ambientMusicAudioSource;
             Assert.True(music.isPlaying);
@@ -466,7 +418,7 @@ namespace Game.Tests
         [Fact]
         public void BackStackHoldsOnlyStackableScreensAndFadeInSwapsScreensAfterTheFade()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Do("press PlayStory", "press OpenCalibration");
             Do("press CalibrationBack");
             Assert.Equal("ChooseLevels", Current);
@@ -491,7 +443,7 @@ namespace Game.Tests
         [Fact]
         public void ServerScreensOpenOnlyWithTheirDataAndAFailureOffersARetryWithAPrompt()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             Host.OneShots.Clear();
             Do("press OpenRanking");
             Assert.Null(Popup);
@@ -507,7 +459,7 @@ namespace Game.Tests
         [Fact]
         public void ElementsAreFoundByNameInactiveOnesTooAndAMissingOneIsNull()
         {
-            StartGame();
+            Launch.Fresh(3.2f, true);
             var menu = Screens.GetCurrent();
             Assert.Same(Elem<Ranking>("Ranking"), Screens.GetPopup("Ranking"));
             Assert.False(Elem<Transform>("CurrentUserSpecialSlotContainer").gameObject.activeSelf);

@@ -1,53 +1,13 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Quests;
-using Example;
 using SimpleJSON;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>
-    /// The game as the program starts it, in a data folder of its own. Restart is the program started again on the
-    /// same folder: the engine, and the game's statics as a new process has them (the shared game save, the level
-    /// save manager, the chosen level...).
-    /// </summary>
-    static class Launch
-    {
-        static string folder;
-
-        public static MainManager Fresh()
-        {
-            folder = Path.Combine(Path.GetTempPath(), "progress-tests-" + Guid.NewGuid());
-            return Restart();
-        }
-
-        public static MainManager Restart()
-        {
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", folder);
-            Host.Reset();
-            var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-            typeof(MonoBehaviourWrapper).GetField("gameSaveSystem", statics).SetValue(null, null);
-            typeof(LevelSaveManager).GetField("instance", statics).SetValue(null, null);
-            MainManager.chosenLevelName = string.Empty;
-            MainManager.StoryMode = true;
-            MainManager.TutorialMode = false;
-            Program.Start();
-            Host.Run(0.2f);
-            return Manager<MainManager>.Instance();
-        }
-
-        /// <summary>A file of the save folder, as a previous session (or another install) left it.</summary>
-        public static void WriteSave(string fileName, string json)
-        {
-            File.WriteAllText(Path.Combine(folder, fileName), json);
-        }
-    }
-
     /// <summary>
     /// Saves written by the game come back when the program starts again; OptionsPopup.ResetSaves clears them.
     /// </summary>

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Assets.Scripts.Managers;
 using Example;
 using StandIn.GameServer;
@@ -21,53 +18,11 @@ namespace Game.Tests
     /// </summary>
     public class ServerTests : IDisposable
     {
-        readonly string dataPathBefore = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
-        Server server;
-
-        public ServerTests()
-        {
-            server = StartServer();
-        }
+        Server server = Launch.StartServer();
 
         public void Dispose()
         {
             server.Stop();
-            Host.Reset();
-            AdService.SetRewardedAdForTest(false, false);
-            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", null);
-            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", null);
-            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_NAME", null);
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPathBefore);
-        }
-
-        static Server StartServer(string dataFile = null)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new Server(dataFile);
-            server.Start(port);
-            return server;
-        }
-
-        static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid());
-
-        /// <summary>A fresh program (engine, the game's statics) on the given data folder, signed in as the player.</summary>
-        void StartGame(string player = "ann", string dataFolder = null, string address = null, Action prepare = null)
-        {
-            Host.Reset();
-            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataFolder ?? NewDataFolder());
-            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", address ?? server.Address);
-            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", player);
-            Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_NAME", player.ToUpperInvariant());
-            typeof(LevelSaveManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            MainManager.chosenLevelName = string.Empty;
-            MainManager.StoryMode = true;
-            PlayerPrefs.SetFloat("MusicDelay", 0);
-            Program.Start();
-            prepare?.Invoke();
-            Host.Run(1);
         }
 
         static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
@@ -93,7 +48,7 @@ namespace Game.Tests
         [Fact]
         public void CloudSaveSignsInLogsInPushesAndPullsANewerSaveOnAnotherDevice()
         {
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Assert.Equal("Sign out", Text("debug.btn.sign"));
             Assert.Contains("Signed in as:ANN", Text("debug.btn.auth"));
             Assert.Contains("SERVER: Hello userId:ann", Text("debug.btn.auth"));
@@ -105,7 +60,7 @@ namespace Game.Tests
             Assert.True(Save().syncTimestamp > 0);
 
             // Another device of the same player: the server's save is newer than its own, so it is pulled and merged.
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Assert.Contains("SERVER: UserSaveLoad: True", Text("debug.btn.auth"));
             Assert.Equal(777, Save().SoftCurrency.GetValue());
 
@@ -120,13 +75,12 @@ namespace Game.Tests
         [Fact]
         public void ServerSaveIsMergedOnlyWhenNewerThanTheLastSync()
         {
-            string folder = NewDataFolder();
-            StartGame(dataFolder: folder);
+            Launch.Fresh(1, true, server.Address, "ann");
             Save().SoftCurrency.SetValue(500);
             Press("Button.BackendSave");
 
             // The same device again, its last sync as new as the server's save: nothing is pulled.
-            StartGame(dataFolder: folder, prepare: () => Save().SoftCurrency.SetValue(100));
+            Launch.Restart(1, true, server.Address, "ann", () => Save().SoftCurrency.SetValue(100));
             Assert.DoesNotContain("UserSaveLoad", Text("debug.btn.auth"));
             Assert.Equal(100, Save().SoftCurrency.GetValue());
 
@@ -140,16 +94,14 @@ namespace Game.Tests
         [Fact]
         public void UnreachableServerOrRefusedLoginLeavesThePlayerSignedOutOfTheServer()
         {
-            var closed = StartServer();
-            closed.Stop();
-            StartGame(address: closed.Address);
+            Launch.Fresh(1, true, player: "ann"); // no server: a closed port
             Assert.Contains("SERVER: Status:False", Text("debug.btn.auth"));
             Assert.DoesNotContain("Hello", Text("debug.btn.auth"));
             Assert.False(Manager<BackendService>.Instance().Authenticated);
             Assert.False(Interactable("Button.BackendSave"));
 
             // Signed out of Google Play Games the auth code is missing, and the server refuses the login.
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Press("Button.SignIn");
             Manager<BackendService>.Instance().ServerLogin();
             Host.Run(0.2f);
@@ -160,21 +112,21 @@ namespace Game.Tests
         [Fact]
         public void GiftsAddTheServersCheckpointStartsUpToTen()
         {
-            StartGame(prepare: () => Save().CheckpointStarts.SetValue(2));
+            Launch.Fresh(1, true, server.Address, "ann", () => Save().CheckpointStarts.SetValue(2));
             Assert.Equal(5, Save().CheckpointStarts.GetValue());
             Assert.Contains(Host.Logs, l => l.text == "checkpoint starts fetched: 3");
 
             // A new player's gift on a device already holding 8: capped at 10.
-            StartGame("bob", prepare: () => Save().CheckpointStarts.SetValue(8));
+            Launch.Fresh(1, true, server.Address, "bob", () => Save().CheckpointStarts.SetValue(8));
             Assert.Equal(10, Save().CheckpointStarts.GetValue());
         }
 
         [Fact]
         public void RankingListsThePlayersByTheirPushedPointsWithThePlayersPosition()
         {
-            StartGame("bob");
+            Launch.Fresh(1, true, server.Address, "bob");
             Score("monday", 900);
-            StartGame("ann");
+            Launch.Fresh(1, true, server.Address, "ann");
             Score("monday", 300);
             Score("when-it-comes", 200);
 
@@ -190,7 +142,7 @@ namespace Game.Tests
         [Fact]
         public void ShopShowsServerProductsWithStorePricesAndGrantsOnlyPaidPurchases()
         {
-            StartGame(prepare: () => Save().CheckpointStarts.SetValue(0));
+            Launch.Fresh(1, true, server.Address, "ann", () => Save().CheckpointStarts.SetValue(0));
             Press("OpenShop");
             string shop = Program.Show();
             Assert.Contains("screen Shop", shop);
@@ -219,7 +171,7 @@ namespace Game.Tests
             Assert.Equal(1500, Save().SoftCurrency.GetValue());
 
             // The server keeps the bundle as bought: on another device it is offered no more.
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Press("OpenShop");
             Press("BuyBundle");
             Assert.Contains("MessageBoxBody=You already own this bundle.", Program.Show());
@@ -228,7 +180,7 @@ namespace Game.Tests
         [Fact]
         public void PurchaseBeforeTheStoreIsReadyAsksToRetry()
         {
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             var product = ShopManager.SCProduct.FromJSON(SimpleJSON.JSON.Parse("{\"id\":\"coins_small\",\"quantity\":500}"));
             Manager<ShopManager>.Instance().PurchaseProduct(product);
             Host.Run(0.1f);
@@ -239,8 +191,7 @@ namespace Game.Tests
         [Fact]
         public void ListedLevelIsDownloadedWithProgressAndItsSceneLoadedFromTheBundle()
         {
-            string folder = NewDataFolder();
-            StartGame(dataFolder: folder);
+            Launch.Fresh(1, true, server.Address, "ann");
             var downloads = (DownloadingScreen)Screens().GetScreenByName("Downloads");
             Assert.Equal(1f, downloads.progressBar.value);
             Assert.Equal("Loaded", downloads.progressText.text);
@@ -252,20 +203,16 @@ namespace Game.Tests
             Assert.Equal("shake-it-off", Host.SceneName);
 
             // A malformed list from the server keeps the stored one.
-            string broken = Path.Combine(folder, "broken-data.json");
-            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            data["assetbundles"] = "not a list";
-            File.WriteAllText(broken, data.ToJsonString());
             server.Stop();
-            server = StartServer(broken);
-            StartGame(dataFolder: folder);
+            server = Launch.StartServer(data => data["assetbundles"] = "not a list");
+            Launch.Restart(1, true, server.Address, "ann");
             Assert.True(Manager<AssetBundlesManager>.Instance().SceneIsInBundle("shake-it-off"));
         }
 
         [Fact]
         public void FailPopupsWatchedAdAddsACheckpointStartOnlyWhenAnAdIsReadyAndWatched()
         {
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Save().CheckpointStarts.SetValue(0);
             Screens().OpenGameplayPopup("YouFailedPopup");
             Assert.False(Interactable("WatchAd"));
@@ -286,7 +233,7 @@ namespace Game.Tests
         [Fact]
         public void PlayGamesUisLogAndScoresAreReportedOnlyWhileSignedIn()
         {
-            StartGame();
+            Launch.Fresh(1, true, server.Address, "ann");
             Press("Button.GPSAchievs");
             Press("Button.GPSLadders");
             Manager<BackendService>.Instance().PostLeaderboardScore("global", 1234);

@@ -11,8 +11,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool keepOnLoad;
 
-		public GameObject() : this("New Game Object") { }
-
 		/// <summary>A RectTransform among the types replaces the plain Transform.</summary>
 		public GameObject(string name, params Type[] components)
 		{
@@ -23,12 +21,10 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get; private set; }
-		public GameObject gameObject => this;
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
 		public bool activeSelf { get; internal set; } = true;
 		public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		/// <summary>Objects that become active get Awake/OnEnable, those that become inactive OnDisable and lose their coroutines.</summary>
 		public void SetActive(bool value)
@@ -71,11 +67,7 @@ namespace UnityEngine
 		/// <summary>Adds the RequireComponent types first. Awake/OnEnable run at once on an active object.</summary>
 		public Component AddComponent(Type componentType)
 		{
-			if (typeof(Transform).IsAssignableFrom(componentType))
-			{
-				if (componentType == typeof(RectTransform) && !(transform is RectTransform)) transform.ReplaceWith(new RectTransform());
-				return transform;
-			}
+			if (typeof(Transform).IsAssignableFrom(componentType)) return transform;
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
@@ -83,8 +75,6 @@ namespace UnityEngine
 			Attach(c);
 			return c;
 		}
-
-		internal void ReplaceTransform(Transform t) { components[0] = t; transform = t; t.gameObject = this; }
 
 		public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -98,14 +88,13 @@ namespace UnityEngine
 			return default;
 		}
 
-		/// <summary>An active object by name, or by path "A/B" (a leading '/' starts at a root).</summary>
+		/// <summary>An active object by name, or by path "A/B".</summary>
 		public static GameObject Find(string name)
 		{
-			bool rooted = name.StartsWith("/");
-			string[] parts = name.Split('/', StringSplitOptions.RemoveEmptyEntries);
+			string[] parts = name.Split('/');
 			foreach (var g in Host.Objects.ToArray())
 			{
-				if (g.destroyed || g.name != parts[0] || !g.activeInHierarchy || (rooted && g.transform.parent != null)) continue;
+				if (g.destroyed || g.name != parts[0] || !g.activeInHierarchy) continue;
 				Transform t = g.transform;
 				for (int i = 1; i < parts.Length && t != null; i++)
 					t = t.children.Find(c => c.name == parts[i] && c.gameObject.activeInHierarchy);
@@ -115,7 +104,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 		public static GameObject[] FindGameObjectsWithTag(string tag) =>
 			Host.Objects.Where(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
 	}

@@ -22,20 +22,15 @@ namespace UnityEngine.StandIn
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static int building;
 
-		/// <summary>Called after each fixed step (the 2D physics stand-in's trigger pass).</summary>
-		internal static Action AfterFixedStep = Physics2D.StepTriggers;
 		/// <summary>Called at the start of each frame (the web request stand-in completes finished requests).</summary>
 		internal static Action FrameStart = Networking.UnityWebRequest.PollAll;
 		public static readonly List<(LogType type, string text)> Logs = new List<(LogType, string)>();
 		/// <summary>The names of the clips played with AudioSource.PlayOneShot, as a listener would hear them.</summary>
 		public static readonly List<string> OneShots = new List<string>();
-		public static event Action<LogType, string> LogReceived;
 		public static bool QuitRequested { get; set; }
-		public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
 		public static string SceneName { get; private set; } = "";
 
 		public static void RegisterScene(string name, Action builder) => scenes[name] = builder;
-		public static void LoadFirst() => LoadScene(scenes.Keys.First());
 
 		/// <summary>Removes the objects not kept with DontDestroyOnLoad and builds the named scene at once.</summary>
 		public static void LoadScene(string name)
@@ -79,7 +74,7 @@ namespace UnityEngine.StandIn
 				{
 					Time.fixedNow += Time.fixedDeltaTime;
 					Time.inFixedStep = true;
-					try { Broadcast("FixedUpdate"); AfterFixedStep?.Invoke(); }
+					try { Broadcast("FixedUpdate"); Physics2D.StepTriggers(); }
 					finally { Time.inFixedStep = false; }
 					RunStarts();
 				}
@@ -150,7 +145,6 @@ namespace UnityEngine.StandIn
 			string text = message?.ToString() ?? "Null";
 			Logs.Add((type, text));
 			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-			LogReceived?.Invoke(type, text);
 		}
 
 		// ---- messages ----

@@ -23,30 +23,23 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 10;
 
-		public static string ToJson(object obj) => ToJson(obj, false);
-
-		public static string ToJson(object obj, bool prettyPrint)
+		public static string ToJson(object obj)
 		{
 			if (obj == null) return "";
 			var stream = new MemoryStream();
-			var options = new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+			var options = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 			using (var w = new Utf8JsonWriter(stream, options)) WriteObject(w, obj, 0);
 			return Encoding.UTF8.GetString(stream.ToArray());
 		}
 
-		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
 		/// <summary>A type without a parameterless constructor is created without running its field initializers.</summary>
-		public static object FromJson(string json, Type type)
+		public static T FromJson<T>(string json)
 		{
-			if (string.IsNullOrWhiteSpace(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-			var root = Parse(json);
-			var target = Object.New(type);
-			Read(root, target);
-			return target;
+			if (string.IsNullOrWhiteSpace(json)) return default;
+			var target = Object.New(typeof(T));
+			Read(Parse(json), target);
+			return (T)target;
 		}
-
-		public static void FromJsonOverwrite(string json, object objectToOverwrite) => Read(Parse(json), objectToOverwrite);
 
 		static JsonElement Parse(string json)
 		{
@@ -105,8 +98,6 @@ namespace UnityEngine
 			if (t == typeof(string)) w.WriteStringValue((string)v ?? "");
 			else if (t == typeof(bool)) w.WriteBooleanValue((bool)v);
 			else if (t == typeof(float)) w.WriteNumberValue((float)v);
-			else if (t == typeof(double)) w.WriteNumberValue((double)v);
-			else if (t == typeof(ulong)) w.WriteNumberValue((ulong)v);
 			else if (t.IsPrimitive || t.IsEnum) w.WriteNumberValue(Convert.ToInt64(v));
 			else if (e != null)
 			{
@@ -140,8 +131,6 @@ namespace UnityEngine
 				case JsonValueKind.True when t == typeof(bool): return true;
 				case JsonValueKind.False when t == typeof(bool): return false;
 				case JsonValueKind.Number when t == typeof(float): return (float)v.GetDouble();
-				case JsonValueKind.Number when t == typeof(double): return v.GetDouble();
-				case JsonValueKind.Number when t == typeof(ulong): return v.GetUInt64();
 				case JsonValueKind.Number when t.IsEnum: return Enum.ToObject(t, v.TryGetInt64(out var n) ? n : (long)v.GetDouble());
 				case JsonValueKind.Number when t.IsPrimitive && t != typeof(bool): return Convert.ChangeType(v.TryGetInt64(out var i) ? i : (long)v.GetDouble(), t);
 				case JsonValueKind.Array when e != null:

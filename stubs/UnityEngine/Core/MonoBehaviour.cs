@@ -68,7 +68,7 @@ namespace UnityEngine
 	public class WaitForSecondsRealtime : CustomYieldInstruction
 	{
 		double until = -1;
-		public float waitTime { get; set; }
+		readonly float waitTime;
 		public WaitForSecondsRealtime(float time) { waitTime = time; }
 		public override bool keepWaiting
 		{

@@ -31,11 +31,8 @@ namespace UnityEngine
 
 		/// <summary>Takes effect at the end of the frame (or after t seconds of scaled time).</summary>
 		public static void Destroy(Object obj, float t = 0f) { if (!ReferenceEquals(obj, null)) Host.QueueDestroy(obj, t); }
-		public static void DontDestroyOnLoad(Object target)
-		{
-			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
-			if (g != null) g.transform.root.gameObject.keepOnLoad = true;
-		}
+		/// <summary>Keeps the object's whole root hierarchy through scene loads.</summary>
+		public static void DontDestroyOnLoad(Object target) => ((GameObject)target).transform.root.gameObject.keepOnLoad = true;
 
 		public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -44,38 +41,19 @@ namespace UnityEngine
 			Host.Objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray<Object>();
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
-		public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, true);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
-		{
-			T clone = Clone(original, parent, false);
-			Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return clone;
-		}
-
-		static T Clone<T>(T original, Transform parent, bool keepLocal) where T : Object
+		/// <summary>Clones the whole hierarchy of a GameObject or Component under the parent, keeping its local placement.</summary>
+		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
 			if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-			if (!(original is GameObject) && !(original is Component))
-			{
-				var copy = (Object)New(original.GetType());
-				CopyFields(original, copy, map, true);
-				copy.name = original.name + "(Clone)";
-				return (T)copy;
-			}
 			GameObject src = original as GameObject ?? ((Component)(Object)original).gameObject;
-			GameObject root = null;
 			Host.Build(() =>
 			{
-				root = CloneTree(src, map);
+				GameObject root = CloneTree(src, map);
 				foreach (var pair in map.ToArray())
-					if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map, false);
+					if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
 				root.name = src.name + "(Clone)";
-				Vector3 world = src.transform.position;
 				root.transform.SetParent(parent, false);
-				if (!keepLocal) root.transform.position = world;
 			});
 			return (T)map[original];
 		}
@@ -99,15 +77,14 @@ namespace UnityEngine
 			return c;
 		}
 
-		static bool IsCore(Type t) => t == typeof(object) || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour)
-			|| t == typeof(MonoBehaviour) || t == typeof(ScriptableObject) || t == typeof(GameObject) || t == typeof(Transform);
+		static bool IsCore(Type t) => t == typeof(object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour);
 
 		/// <summary>Stand-in (engine) types keep all their state; the game's types only their serialized fields.</summary>
-		static void CopyFields(object from, object to, Dictionary<object, object> map, bool engine)
+		static void CopyFields(object from, object to, Dictionary<object, object> map)
 		{
 			for (Type t = from.GetType(); !IsCore(t); t = t.BaseType)
 			{
-				bool all = engine || t.Assembly == typeof(Object).Assembly;
+				bool all = t.Assembly == typeof(Object).Assembly;
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (all || JsonUtility.IsSerialized(f)) f.SetValue(to, CopyValue(f.GetValue(from), map));
 			}
@@ -138,10 +115,9 @@ namespace UnityEngine
 				foreach (var e in l) n.Add(CopyValue(e, map));
 				return n;
 			}
-			bool engine = t.Assembly == typeof(Object).Assembly;
-			if (!engine && !JsonUtility.CanSerialize(t)) return v;
+			if (t.Assembly != typeof(Object).Assembly && !JsonUtility.CanSerialize(t)) return v;
 			var copy = New(t);
-			CopyFields(v, copy, map, engine);
+			CopyFields(v, copy, map);
 			return copy;
 		}
 
@@ -159,15 +135,12 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
 		internal override Object NameOwner => (Object)gameObject ?? this;
-		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public bool CompareTag(string tag) => gameObject.tag == tag;
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => gameObject.GetComponent(type);
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component

@@ -22,13 +22,11 @@ namespace UnityEngine
 		public static float smoothDeltaTime => step * timeScale;
 		public static float unscaledDeltaTime => step;
 		public static float time => (float)(inFixedStep ? fixedNow : now);
-		public static float fixedTime => (float)fixedNow;
-		public static float unscaledTime => (float)unscaled;
 		public static float realtimeSinceStartup => (float)unscaled;
 		public static int frameCount { get; internal set; }
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Debug
 	{
@@ -45,15 +43,14 @@ namespace UnityEngine
 		public static void InitState(int seed) => rng = new System.Random(seed);
 		public static float value => (float)rng.NextDouble();
 		public static int Range(int minInclusive, int maxExclusive) => minInclusive < maxExclusive ? rng.Next(minInclusive, maxExclusive) : minInclusive;
-		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum RuntimePlatform { Android = 11 }
 
 	public static class Application
 	{
 		public static bool isPlaying => true;
-		public static RuntimePlatform platform => Host.Platform;
+		public static RuntimePlatform platform => RuntimePlatform.Android;
 
 		/// <summary>The folder named by UNITY_DATA_PATH (default: a folder under the temp dir); created on use.</summary>
 		public static string persistentDataPath
@@ -93,23 +90,15 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) => Data[key] = "f" + value.ToString("R", CultureInfo.InvariantCulture);
 		public static float GetFloat(string key, float defaultValue = 0) => Get(key, 'f') is string s ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
 		public static bool HasKey(string key) => Data.ContainsKey(key);
-		public static void DeleteKey(string key) => Data.Remove(key);
-		public static void DeleteAll() => Data.Clear();
 		public static void Save() { if (data != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(data)); }
 	}
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-
 	/// <summary>Scenes are built by builders registered with the host; a load happens at the end of the frame.</summary>
 	public static class SceneManager
 	{
-		public static Scene GetActiveScene() => new Scene { name = Host.SceneName };
 		public static void LoadScene(string sceneName) => Host.RequestLoad(sceneName, null);
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{

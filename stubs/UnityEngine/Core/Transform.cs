@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Transform and RectTransform: the parent/child tree and a simple placement model
 // (world position = parent's world position + local position; rotation and scale are not inherited).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -20,7 +19,7 @@ namespace UnityEngine
 			get => parentT == null ? local : parentT.position + local;
 			set => localPosition = parentT == null ? value : value - parentT.position;
 		}
-		public Quaternion rotation { get => rot; set { rot = value; euler = ToEuler(value); hasChanged = true; } }
+		public Quaternion rotation { get => rot; set { rot = value; euler = value.eulerAngles; hasChanged = true; } }
 		public Vector3 eulerAngles { get => euler; set { euler = value; rot = Quaternion.Euler(value); hasChanged = true; } }
 		public Vector3 localScale { get => scale; set { scale = value; hasChanged = true; } }
 		public Vector3 lossyScale => parentT == null ? scale : Vector3.Scale(parentT.lossyScale, scale);
@@ -61,30 +60,6 @@ namespace UnityEngine
 		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
 		internal void CopyFrom(Transform t) { local = t.local; scale = t.scale; euler = t.euler; rot = t.rot; (this as RectTransform)?.CopySize(t as RectTransform); }
-
-		internal void ReplaceWith(Transform t)
-		{
-			t.CopyFrom(this);
-			t.parentT = parentT;
-			if (parentT != null) parentT.children[parentT.children.IndexOf(this)] = t;
-			foreach (var c in children) { c.parentT = t; t.children.Add(c); }
-			gameObject.ReplaceTransform(t);
-			destroyed = true;
-		}
-
-		/// <summary>Unity's Z-X-Y Euler angles in degrees (0..360) of a rotation.</summary>
-		static Vector3 ToEuler(Quaternion q)
-		{
-			double sx = Math.Clamp(2 * (q.w * q.x - q.y * q.z), -1, 1), x = Math.Asin(sx), y, z;
-			if (Math.Abs(sx) < 0.9999)
-			{
-				y = Math.Atan2(2 * (q.x * q.z + q.w * q.y), 1 - 2 * (q.x * q.x + q.y * q.y));
-				z = Math.Atan2(2 * (q.x * q.y + q.w * q.z), 1 - 2 * (q.x * q.x + q.z * q.z));
-			}
-			else { y = Math.Atan2(-2 * (q.x * q.z - q.w * q.y), 1 - 2 * (q.y * q.y + q.z * q.z)); z = 0; }
-			static float Deg(double r) { double d = r * 180 / Math.PI % 360; return (float)(d < 0 ? d + 360 : d); }
-			return new Vector3(Deg(x), Deg(y), Deg(z));
-		}
 	}
 
 	/// <summary>The rect is centred on the position; its size is sizeDelta, set by the host.</summary>

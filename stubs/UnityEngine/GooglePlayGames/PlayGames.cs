@@ -6,16 +6,13 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames.BasicApi
 {
+    /// <summary>The stand-in always gives a server auth code, so the configuration holds nothing.</summary>
     public class PlayGamesClientConfiguration
     {
-        public bool RequestServerAuthCode { get; private set; }
-
         public class Builder
         {
-            bool serverAuthCode;
-
-            public Builder RequestServerAuthCode(bool forceRefresh) { serverAuthCode = true; return this; }
-            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration { RequestServerAuthCode = serverAuthCode };
+            public Builder RequestServerAuthCode(bool forceRefresh) => this;
+            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration();
         }
     }
 }
@@ -50,8 +47,7 @@ namespace GooglePlayGames
             return Instance;
         }
 
-        /// <summary>Signs in the local player at once, silently or not.</summary>
-        /// <summary>The answer comes on the next frame, as the plug-in's does.</summary>
+        /// <summary>Signs in the local player, silently or not; the answer comes on the next frame, as the plug-in's does.</summary>
         public void Authenticate(Action<bool> callback, bool silent)
         {
             Action answer = null;

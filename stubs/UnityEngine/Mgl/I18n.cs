@@ -1,4 +1,4 @@
-// Stands in for Mgl.I18n, the i18n library: looks keys up in Locales/<locale>.json of the game's Resources folder.
+// Stands in for Mgl.I18n, the i18n library: looks keys up in Locales/<locale>.json of the game's Resources (copied beside the program).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,9 +18,9 @@ namespace Mgl
 		public string __(string key, params object[] args)
 		{
 			string text;
-			if (key != null && Texts().TryGetValue(key, out text))
+			if (Texts().TryGetValue(key, out text))
 				return args == null || args.Length == 0 ? text : string.Format(text, args);
-			if (key == null || args == null || args.Length == 0)
+			if (args == null || args.Length == 0)
 				return key;
 			try { return string.Format(key, args); }
 			catch (FormatException) { return key; }
@@ -31,32 +31,13 @@ namespace Mgl
 			if (texts != null)
 				return texts;
 			texts = new Dictionary<string, string>();
-			string file = FindLocaleFile("Locales/" + locale + ".json");
-			if (file == null)
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Locales", locale + ".json");
+			if (!File.Exists(file))
 				return texts;
 			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
 				foreach (JsonProperty p in doc.RootElement.EnumerateObject())
 					texts[p.Name] = p.Value.GetString();
 			return texts;
-		}
-
-		/// <summary>
-		/// Resources beside the program first, then a src/Resources folder above the program or
-		/// the current directory.
-		/// </summary>
-		private static string FindLocaleFile(string relative)
-		{
-			string file = Path.Combine(AppContext.BaseDirectory, "Resources", relative);
-			if (File.Exists(file))
-				return file;
-			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-				{
-					file = Path.Combine(dir.FullName, "src", "Resources", relative);
-					if (File.Exists(file))
-						return file;
-				}
-			return null;
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Trigger = 9 }
 
     public class AnimatorControllerParameter
     {
@@ -38,7 +38,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { if (!triggers.Contains(name)) triggers.Add(name); }
         public void SetBool(string name, bool value) { values[name] = value; }
         public void SetInteger(string name, int value) { values[name] = value; }
-        public void SetFloat(string name, float value) { values[name] = value; }
 
         /// <summary>Back to defaults: parameter values and pending triggers are dropped.</summary>
         public void Rebind() { values.Clear(); triggers.Clear(); }

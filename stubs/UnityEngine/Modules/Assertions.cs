@@ -28,7 +28,6 @@ namespace UnityEngine.Assertions
             Check(EqualityComparer<T>.Default.Equals(actual, expected), "Values are not equal.\nExpected: " + expected + " == " + actual, message);
         public static void AreNotEqual<T>(T expected, T actual, string message = null) =>
             Check(!EqualityComparer<T>.Default.Equals(actual, expected), "Values are equal.\nExpected: " + expected + " != " + actual, message);
-        public static void IsNull(object value, string message = null) => Check(value is Object o ? !o : value == null, "Value was not Null", message);
         public static void IsNotNull(object value, string message = null) => Check(value is Object o ? (bool)o : value != null, "Value was Null", message);
     }
 }

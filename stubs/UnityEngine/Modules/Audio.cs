@@ -8,7 +8,7 @@ namespace UnityEngine
         /// <summary>A silent clip of lengthSamples samples at frequency Hz.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
     }
 

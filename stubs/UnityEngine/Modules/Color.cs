@@ -30,21 +30,12 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        /// <summary>Reads "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".</summary>
+        /// <summary>Reads "#RRGGBB".</summary>
         public static bool TryParseHtmlString(string html, out Color color)
         {
             color = new Color(0, 0, 0, 1);
-            if (html == null || !html.StartsWith("#")) return false;
-            string h = html.Substring(1);
-            if (h.Length == 3 || h.Length == 4)
-            {
-                string d = "";
-                foreach (char c in h) d += new string(c, 2);
-                h = d;
-            }
-            if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
-            if (h.Length == 6) v = (v << 8) | 0xFF;
-            color = new Color((v >> 24) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
+            if (html.Length != 7 || html[0] != '#' || !uint.TryParse(html.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
+            color = new Color((v >> 16) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
             return true;
         }
     }

@@ -9,8 +9,8 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
     }
 
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieControlMode { Hidden }
+    public enum FullScreenMovieScalingMode { AspectFit }
 
     public static class Handheld
     {

@@ -43,7 +43,7 @@ namespace UnityEngine.Networking
         {
             get
             {
-                if (request?.error != null || data == null) return null;
+                if (request.error != null || data == null) return null;
                 bool png = data.Length >= 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G';
                 int Int(int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
                 return new Texture2D(png ? Int(16) : 8, png ? Int(20) : 8) { name = request.url };
@@ -62,7 +62,7 @@ namespace UnityEngine.Networking
         {
             get
             {
-                if (bundle == null && request?.error == null && data != null)
+                if (bundle == null && request.error == null && data != null)
                     bundle = new AssetBundle { name = request.url.Split('?')[0].TrimEnd('/').Split('/').Last() };
                 return bundle;
             }
@@ -81,7 +81,6 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         Task<(byte[] body, string error)> task;
         UnityWebRequestAsyncOperation operation;
-        DownloadHandler download;
 
         public string url { get; }
         public string method { get; }
@@ -90,18 +89,15 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public float downloadProgress => isDone ? 1 : 0;
 
-        public DownloadHandler downloadHandler
-        {
-            get { return download; }
-            set { download = value; if (value != null) value.request = this; }
-        }
+        public DownloadHandler downloadHandler { get; }
 
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler = null, UploadHandler uploadHandler = null)
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler = null)
         {
             this.url = url;
             this.method = method;
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
+            downloadHandler.request = this;
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
@@ -112,7 +108,7 @@ namespace UnityEngine.Networking
         {
             operation = new UnityWebRequestAsyncOperation();
             var message = new HttpRequestMessage(new HttpMethod(method), url);
-            if (uploadHandler?.data != null)
+            if (uploadHandler != null)
             {
                 message.Content = new ByteArrayContent(uploadHandler.data);
                 message.Content.Headers.TryAddWithoutValidation("Content-Type", headers.TryGetValue("Content-Type", out string type) ? type : "application/octet-stream");
@@ -151,7 +147,7 @@ namespace UnityEngine.Networking
         void Finish((byte[] body, string error) answer)
         {
             error = answer.error;
-            if (download != null) download.data = answer.body;
+            downloadHandler.data = answer.body;
             isDone = true;
             operation.Complete();
         }

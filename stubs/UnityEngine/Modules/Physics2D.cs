@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public static class LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Ground" };
-
-        public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
+        /// <summary>The layers the stand-in knows: "Default" (0) and "Ground" (8).</summary>
+        public static int NameToLayer(string layerName) => layerName == "Default" ? 0 : layerName == "Ground" ? 8 : -1;
     }
 
     public class Rigidbody2D : Component
@@ -40,7 +39,7 @@ namespace UnityEngine
         protected abstract Vector2 Size(Vector2 scale);
 
         /// <summary>The Rigidbody2D on this object or the nearest parent holding one.</summary>
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        public Rigidbody2D attachedRigidbody => gameObject.GetComponentInParent<Rigidbody2D>();
     }
 
     public class BoxCollider2D : Collider2D

@@ -4,16 +4,15 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum ProductType { Consumable, NonConsumable }
+    public enum InitializationFailureReason { PurchasingUnavailable }
+    public enum PurchaseFailureReason { ProductUnavailable, PaymentDeclined }
+    public enum PurchaseProcessingResult { Complete }
 
     public class ProductMetadata
     {
         public decimal localizedPrice { get; set; }
         public string localizedPriceString { get; set; }
-        public string isoCurrencyCode { get; set; }
     }
 
     public class ProductDefinition
@@ -83,7 +82,7 @@ namespace UnityEngine.Purchasing
             foreach (var d in builder.products)
             {
                 StandInStore.prices.TryGetValue(d.id, out ProductMetadata m);
-                controller.products.list.Add(new Product { definition = d, metadata = m ?? new ProductMetadata { localizedPriceString = "", isoCurrencyCode = "" } });
+                controller.products.list.Add(new Product { definition = d, metadata = m ?? new ProductMetadata { localizedPriceString = "" } });
             }
             listener.OnInitialized(controller, new StandInStore.Extensions());
         }
@@ -102,9 +101,9 @@ namespace UnityEngine.Purchasing
 
         public ProductCollection products { get; } = new ProductCollection();
 
-        public static void SetPrice(string id, decimal price, string priceString, string isoCurrencyCode = "USD")
+        public static void SetPrice(string id, decimal price, string priceString)
         {
-            prices[id] = new ProductMetadata { localizedPrice = price, localizedPriceString = priceString, isoCurrencyCode = isoCurrencyCode };
+            prices[id] = new ProductMetadata { localizedPrice = price, localizedPriceString = priceString };
         }
 
         /// <summary>Makes the next purchase pay (only a test's own call does this).</summary>

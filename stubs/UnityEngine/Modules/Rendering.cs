@@ -17,8 +17,6 @@ namespace UnityEngine
     public class SpriteRenderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class Camera : Behaviour
@@ -41,15 +39,14 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Counts as playing for duration seconds of game time after Play, or until Stop when it loops.</summary>
+    /// <summary>Counts as playing for duration seconds of game time after Play, or until Stop.</summary>
     public class ParticleSystem : Component
     {
         float started;
         bool running;
 
         public float duration { get; set; } = 1;
-        public bool loop { get; set; }
-        public bool isPlaying => running && (loop || Time.time - started < duration);
+        public bool isPlaying => running && Time.time - started < duration;
 
         ParticleSystem[] Systems(bool withChildren) => withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>() : new[] { this };
 

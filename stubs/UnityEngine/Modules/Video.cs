@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Video: a VideoPlayer that prepares at once and counts frames while playing.
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip, Url }
-    public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
+    public enum VideoSource { VideoClip }
+    public enum VideoAudioOutputMode { None, AudioSource }
 
     public class VideoClip : Object
     {

@@ -197,8 +197,7 @@ namespace Assets.Scripts.Managers
                 return false;
             }
 
-            ObtainSkin( skinId );
-            UpdateSkinsTotalComboBonus();
+            BuySkinProductFromBundle( skinId );
             return true;
         }
 
