@@ -246,7 +246,7 @@ finish 60 0";
         }
 
         [Fact]
-        public void CameraActionsMoveTheCameraAndTheBackgroundsFollowByDepth()
+        public void CameraActionsMoveTheCameraAnimationTriggersFireAndTheBackgroundsFollowByDepth()
         {
             Load(@"
 ground -10 0 60
@@ -254,9 +254,13 @@ background 0 4 10
 background 0 4 20
 camera 5 0 Zoom 20 0.02
 camera 20 0 SmoothReset 10
+animation 10 0 Bump
 finish 30 0");
+            Animator animated = GameObject.Find("AnimationTrigger/Animated").GetComponent<Animator>();
             Start();
+            Assert.False(animated.IsTriggerSet("Bump"));
             RunTo(15f);
+            Assert.True(animated.IsTriggerSet("Bump"));
             Assert.Equal(6.4f, Camera.main.orthographicSize, 3);
             float[] x = GameObject.FindGameObjectsWithTag("Background").Select(b => b.transform.position.x).ToArray();
             Assert.True(x[0] < -5f);

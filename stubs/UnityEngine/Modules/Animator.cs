@@ -36,6 +36,8 @@ namespace UnityEngine
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController?.parameters ?? new AnimatorControllerParameter[0];
 
         public void SetTrigger(string name) { if (!triggers.Contains(name)) triggers.Add(name); }
+        /// <summary>Host side (the engine has no getter): whether the trigger is set and not yet consumed.</summary>
+        public bool IsTriggerSet(string name) => triggers.Contains(name);
         public void SetBool(string name, bool value) { values[name] = value; }
         public void SetInteger(string name, int value) { values[name] = value; }
 
