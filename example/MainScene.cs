@@ -118,8 +118,10 @@ namespace Example
 			skinSlot.gameObject.AddComponent<Button>();
 			Add<Image>("Label.SkinPreview", skinSlot.transform);
 			Btn("ComboBonus", skinSlot.transform, null, "").gameObject.SetActive(false);
+			// A button for each state, named after it; the slot shows the one of the skin's state.
+			var stateCaptions = new[] { "Selected", "Wear", "Buy with coins", "Buy with gems", "Score needed", "Unavailable" };
 			foreach (SkinData.State state in Enum.GetValues(typeof(SkinData.State)))
-				Btn(state.ToString(), skinSlot.transform, null, state.ToString());
+				Btn(state.ToString(), skinSlot.transform, null, stateCaptions[(int)state]);
 			dressing.slotPrefab = skinSlot.transform;
 			dressing.slotDummy = Ui("SkinSlotDummy", prefabs).transform;
 
@@ -199,7 +201,7 @@ namespace Example
 			Btn("Continue", fail.transform, fail.Next, "Continue");
 
 			var summary = Popup<QuestsSummary>("QuestsSummary", root);
-			summary.nextScreenName = "ChooseLevels";
+			summary.nextScreenName = "MainMenu";
 			QuestSlots(summary.transform, summary.GetComponent<QuestsGUIAPI>());
 
 			var options = Popup<OptionsPopup>("OptionsPopup", root);
@@ -249,6 +251,7 @@ namespace Example
 			Label("MessageBoxHeader", box.transform);
 			Label("MessageBoxBody", box.transform);
 			Btn("MessageBoxOK", box.transform, box.Next, "OK");
+			Btn("MessageBoxClose", box.transform, sm.CloseDialog, "Close");
 
 			Btn("PlayStory", menu.transform, story.Open, "Story mode");
 			Btn("PlayTopHits", menu.transform, hits.Open, "Top hits");
@@ -363,9 +366,10 @@ namespace Example
 			return screen;
 		}
 
+		/// <summary>A loading screen: the game itself leaves it, so it has no Back.</summary>
 		static T ProgressScreen<T>(string name, Transform root) where T : SingleProgressBarScreen
 		{
-			var screen = Screen<T>(name, root, false);
+			var screen = Screen<T>(name, root, false, false);
 			screen.progressBar = Add<Slider>("ProgressBar", screen.transform);
 			screen.progressText = Label("ProgressText", screen.transform);
 			screen.loadingText = "{Loading}";
@@ -403,7 +407,8 @@ namespace Example
 			// Each level's song preview: a blank placeholder, as the missing sound assets are.
 			foreach (var level in content.storyMode.Concat(content.topHits))
 				level.songPreview = AudioClip.Create(level.sceneName + "-preview", 44100 * 10, 1, 44100, false);
-			Spine.SkeletonData.SkinNames.AddRange(content.skins.Select(s => s.spineName).Except(Spine.SkeletonData.SkinNames).ToList());
+			// The skeleton's skins: the content's and the tutorial's (Player.Reset).
+			Spine.SkeletonData.SkinNames.AddRange(content.skins.Select(s => s.spineName).Append("classic_headphones").Except(Spine.SkeletonData.SkinNames).ToList());
 			foreach (var (id, price) in new[] { ("coins_small", 0.99m), ("coins_large", 4.99m), ("gems_small", 1.99m), ("gems_large", 9.99m), ("starter_bundle", 2.99m) })
 				StandInStore.SetPrice(id, price, "$" + price.ToString(System.Globalization.CultureInfo.InvariantCulture));
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -59,6 +60,9 @@ namespace Example
 				case "press":
 					Press(words[1], words.Length > 2 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0);
 					break;
+				case "swipe":
+					Swipe(words[1], int.Parse(words[2], CultureInfo.InvariantCulture));
+					break;
 				case "wait":
 					float seconds = float.Parse(words[1], CultureInfo.InvariantCulture);
 					for (int i = (int)Math.Ceiling(seconds / Time.unscaledDeltaTime - 1e-6); i > 0 && !Host.QuitRequested; i--)
@@ -71,7 +75,7 @@ namespace Example
 					Application.Quit();
 					return false;
 				default:
-					Console.WriteLine("commands: call <object> <method> [arg], press <button> [n], wait <seconds>, show, quit");
+					Console.WriteLine("commands: call <object> <method> [arg], press <button> [n], swipe <carousel> <index>, wait <seconds>, show, quit");
 					return true;
 			}
 			Host.Step();
@@ -97,6 +101,17 @@ namespace Example
 				}
 			}
 			throw new ArgumentException("No active button named " + name);
+		}
+
+		/// <summary>
+		/// As a drag that brings the carousel's index-th element to its centre: the carousel of that name on the
+		/// current screen selects it and tells its screen, as its Update does.
+		/// </summary>
+		static void Swipe(string carousel, int index)
+		{
+			var snap = UnityEngine.Object.FindObjectOfType<ScreenManager>().GetCurrent().GetElemByName<ScrollSnap>(carousel);
+			snap.SelectedIndex = index;
+			typeof(ScrollSnap).GetMethod("PushElementChange", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snap, new object[] { index });
 		}
 
 		static Dialog OpenDialog() => UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.IsActive());

@@ -302,7 +302,8 @@ public class GameManager : MonoBehaviourWrapper
     public void GameOver()
     {
         StopRun();
-        ScreenManager.Instance().OpenGameplayPopup("YouFailedPopup");
+        // With the checkpoint starts left; a restart from a checkpoint needs one.
+        ScreenManager.Instance().OpenGameplayPopup("YouFailedPopup").HandleCheckpoints();
     }
 
     /// <summary>

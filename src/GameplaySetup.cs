@@ -284,6 +284,8 @@ public class GameplaySetup : SingleScreen
 
     private void BuySelectedPowerups()
     {
+        // A power-up is bought for one level: the last level's ends here.
+        Manager<InventoryManager>.Instance().ResetPowerups();
         powerupsSelected.ForEach(itemId => { Manager<InventoryManager>.Instance().BuyPowerupProduct(itemId); });
         powerupsSelected.Clear();
         RefreshPlayerStatsUI();

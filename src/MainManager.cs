@@ -98,11 +98,13 @@ public class MainManager : Manager<MainManager>
         ScreenManager screens = ScreenManager.Instance();
         screens.MainScreen.Reset();
         screens.Open(screens.MainScreen);
-        // Loading ends when the asset-bundle list has come and its downloads are done, or when
-        // the server has not answered in time.
+        // Loading ends when the asset-bundle list has come and its downloads, which wait for the
+        // login, are done, or when the server has not answered in time.
         AssetBundlesManager bundles = Manager<AssetBundlesManager>.Instance();
         float giveUpTime = Time.realtimeSinceStartup + 3f;
-        yield return new WaitUntil(() => !bundles.IsDownloading() && (bundles.IsInitialized || Time.realtimeSinceStartup > giveUpTime));
+        yield return new WaitUntil(() => bundles.IsInitialized && Manager<BackendService>.Instance().Authenticated || Time.realtimeSinceStartup > giveUpTime);
+        yield return null;
+        yield return new WaitUntil(() => !bundles.IsDownloading());
         screens.MainScreen.SetProgress(1);
 
         GameSaveObject save = GameSaveSystem().Data().GameSaveObject;

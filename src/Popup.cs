@@ -13,7 +13,16 @@ public class Popup : GUIElement
 	{
 		if (MainManager.StoryMode)
 			LevelSaveManager.Instance.CompletedStoryModeStage = GameObjects.GetGameManager().CurrentLevelName;
-		ScreenManager.Instance().Open(MainManager.StoryMode ? "ChooseLevels" : "ChooseTopHits");
+		OpenChooser(MainManager.StoryMode ? "ChooseLevels" : "ChooseTopHits");
+	}
+
+	/// <summary>
+	/// The chooser is opened over the main menu, so that its Back leads there.
+	/// </summary>
+	static void OpenChooser(string chooser)
+	{
+		ScreenManager.Instance().Open("MainMenu");
+		ScreenManager.Instance().Open(chooser);
 	}
 
 	/// <summary>
@@ -23,7 +32,7 @@ public class Popup : GUIElement
 	{
 		LevelSaveManager.Instance.CompletedStoryModeStage = string.Empty;
 		MainManager.StoryMode = false;
-		ScreenManager.Instance().Open("ChooseTopHits");
+		OpenChooser("ChooseTopHits");
 	}
 
 	public void GivePrize(Prize prize)

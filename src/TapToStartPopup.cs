@@ -39,7 +39,7 @@ public class TapToStartPopup : Popup
 
 			if (!activePowerupId.Equals("null"))
 			{
-				GetElemByName<Text>("ActivePowerupValue").text = im.GetPowerupData(activePowerupId).title;
+				GetElemByName<Text>("ActivePowerupValue").text = i18n.__(im.GetPowerupData(activePowerupId).title);
 
 				List<string> powerupIds = new List<string>();
 				im.PowerupsData.ForEach(e =>

@@ -52,9 +52,11 @@ namespace Game.Tests
             Prize prize = MainManager.CalculateLevelPrize(MainManager.DifficultyLevel.Normal, 3, main.GetLevelNumber("monday"));
             Assert.Equal((prize.softCurrency + coins, prize.experience), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue()));
 
-            // A worse run keeps the best.
+            // The difficulty is kept for each level; a worse run keeps the best.
+            MainManager.chosenLevelName = "when-it-comes";
+            Assert.Equal(MainManager.DifficultyLevel.Easy, main.GetCurrentDifficultyLevel());
             MainManager.chosenLevelName = "monday";
-            main.SetDifficultyLevel(MainManager.DifficultyLevel.Normal);
+            Assert.Equal(MainManager.DifficultyLevel.Normal, main.GetCurrentDifficultyLevel());
             main.LevelSaveSystem().points = best - 1;
             main.LevelSaveSystem().stars = 1;
             main.LevelSaveSystem().SaveToStorage();
@@ -127,9 +129,9 @@ namespace Game.Tests
             Assert.False(inventory.CanAffordPowerup("pu_lifeup1"));
             Assert.False(inventory.BuyPowerupProduct("pu_lifeup1"));
 
-            main.GivePrize(new Prize(60, 0, 0));
+            main.GivePrize(new Prize(110, 0, 0));
             Assert.True(inventory.BuyPowerupProduct("pu_lifeup1"));
-            Assert.Equal(10, Save(main).SoftCurrency.GetValue());
+            Assert.Equal(60, Save(main).SoftCurrency.GetValue());
             Assert.True(inventory.IsPowerupEnabled("pu_lifeup1"));
 
             main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
@@ -138,6 +140,16 @@ namespace Game.Tests
             Player.Player player = GameObjects.GetPlayer();
             Assert.Equal(4, player.maxLivesCount);
             Assert.True(player.InventoryAttached);
+
+            // It lasts for that level only: the next, started from the setup screen without one, has none.
+            ScreenManager.Instance().Open("MainMenu");
+            foreach (string command in new[] { "press PlayStory", "call ChooseLevels SelectLevel monday", "press StartLevel", "wait 1" })
+                Program.Execute(command);
+            Assert.Equal((3, 10), (GameObjects.GetPlayer().maxLivesCount, GameObjects.GetPlayer().comboMultiplierUpEventsNum));
+            Assert.True(inventory.BuyPowerupProduct("pu_comboless1"));
+            main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
+            Host.Run(0.5f);
+            Assert.Equal((3, 9), (GameObjects.GetPlayer().maxLivesCount, GameObjects.GetPlayer().comboMultiplierUpEventsNum));
         }
     }
 }

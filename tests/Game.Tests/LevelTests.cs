@@ -42,12 +42,12 @@ finish 52 0";
         static string Popup => ScreenManager.Instance().GetCurrentPopup()?.name;
 
         /// <summary>
-        /// A fresh game; the level "monday" chosen on the setup screen on Normal and started, with the
+        /// A fresh, calibrated game at its main menu; the level "monday" chosen on the setup screen on Normal and started, with the
         /// given layout in place of the sample's.
         /// </summary>
         static void Load(string layout, bool tutorial = false)
         {
-            Launch.Fresh(0.5f, prepare: layout == null ? null : () => Host.RegisterScene("monday", () => LevelScene.Build(layout)), tutorial: tutorial);
+            Launch.Fresh(3.2f, true, prepare: layout == null ? null : () => Host.RegisterScene("monday", () => LevelScene.Build(layout)), tutorial: tutorial);
             Host.CallMethod("ChooseLevels", "OpenGamePlaySetup", "monday");
             Host.CallMethod("MainManager", "SetDifficultyLevel", "Normal");
             Program.Execute("press StartLevel");
@@ -170,6 +170,7 @@ finish 60 0";
             RunToEnd();
 
             Assert.Equal("YouFailedPopup", Popup);
+            Assert.Contains("CheckpointStarts=10", Program.Show());
             Assert.Equal(new[] { GameplayEventType.LifeLose, GameplayEventType.LifeLose, GameplayEventType.LifeLose, GameplayEventType.Death },
                 gameplayEvents.Where(e => e == GameplayEventType.LifeLose || e == GameplayEventType.Death));
             Assert.Empty(metaEvents);

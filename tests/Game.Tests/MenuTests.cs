@@ -53,14 +53,6 @@ namespace Game.Tests
             return (YouWinPopup)Screens.GetCurrentPopup();
         }
 
-        /// <summary>What the carousel does when the player drags another element into its centre.</summary>
-        static void Swipe(ScrollSnap snap, int index)
-        {
-            snap.SelectedIndex = index;
-            snap.listener.OnScrollElementChanged(snap.listener is GameplaySetup && snap.name == "DifficultyScroll" ? 1 : 0, index);
-            Host.Step();
-        }
-
         [Fact]
         public void FirstRunPlaysTheIntroThenCalibratesAndLaterStartsAtTheMenu()
         {
@@ -81,6 +73,24 @@ namespace Game.Tests
             PlayerPrefs.Save();
             Launch.Restart(3.2f);
             Assert.Equal("MainMenu", Current);
+        }
+
+        [Fact]
+        public void WithTheServerTheFirstScreensComeAfterTheLoginAndTheBundleDownloads()
+        {
+            var server = Launch.StartServer();
+            try
+            {
+                Launch.Fresh(2, false, server.Address);
+                Assert.Equal("Calibration", Current);
+                Assert.Equal("Loaded", Elem<DownloadingScreen>("Downloads").progressText.text);
+                // Each opening of the calibration looks for the Back button it lacks: once, not again when the downloads end.
+                Assert.Single(Host.Logs, l => l.text == "Calibration: no Button 'Back'");
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
@@ -120,7 +130,7 @@ namespace Game.Tests
             Assert.Equal(1, slot.GetElemByName<Transform>("Skulls").Cast<Transform>().Count(t => t.gameObject.activeSelf));
             Assert.Equal(0, slot.GetComponentInChildren<StarChanger>(true).transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 
-            Swipe(chooser.scrollSnap, 2);
+            Do("swipe LevelsScroll 2");
             chooser.AfterResolutionChanged();
             Assert.Equal(2, chooser.scrollSnap.SelectedIndex);
 
@@ -144,13 +154,13 @@ namespace Game.Tests
             Assert.Contains("BestPoints=0 pts", Host.ActiveTexts(setup.gameObject));
             Assert.Equal(new[] { "Name=Easy", "Name=Normal", "Name=Hard" }, Texts("DifficultyScroll"));
 
-            Swipe(setup.powerupsScrollSnap, 1);
+            Do("swipe PowerupsScroll 1");
             Assert.Contains("BuyPUPrice=50", Host.ActiveTexts(setup.gameObject));
             Do("press BuyPU");
             Assert.Contains("BuyPU=Selected", Host.ActiveTexts(setup.gameObject));
             Assert.False(Elem<Button>("BuyPU").interactable);
 
-            Swipe(setup.difficultyScrollSnap, 2);
+            Do("swipe DifficultyScroll 2");
             Do("press StartLevel");
             Assert.Equal("MessageBox", Screens.GetCurrent().GetComponentsInChildren<Dialog>().Single().name);
             Assert.Contains("MessageBoxBody=Coming soon!", Texts("MessageBox"));
@@ -159,13 +169,13 @@ namespace Game.Tests
             Assert.False(Elem<Dialog>("MessageBox").IsActive());
             Assert.Equal(80, Save.SoftCurrency.GetValue());
 
-            Swipe(setup.difficultyScrollSnap, 0);
+            Do("swipe DifficultyScroll 0");
             Elem<Button>("StartLevel").onClick.Invoke();
             Assert.Equal(30, Save.SoftCurrency.GetValue());
             Assert.Equal(new List<string> { "pu_comboup1" }, Manager<InventoryManager>.Instance().PowerupsSelected);
             Do("wait 1");
             Assert.Equal(("monday", "TapToStartPopup"), (Host.SceneName, Popup));
-            Assert.True(Elem<Transform>("ActivePowerup").gameObject.activeInHierarchy);
+            Assert.Contains("ActivePowerupValue=Combo Up", Texts("TapToStartPopup"));
         }
 
         [Fact]
@@ -176,7 +186,7 @@ namespace Game.Tests
             Do("press OpenDressingRoom");
             var room = (DressingRoom)Screens.GetCurrent();
             var ninja = room.slotsContent.GetChild(2).GetComponent<GUIElement>();
-            Assert.Equal(new[] { "Name=Ninja", "Description=A ninja outfit.", "PriceSC=500", "PriceHC=0", "ScoreRequired=0", "PriceLockedSC=PriceLockedSC" },
+            Assert.Equal(new[] { "Name=Ninja", "Description=A ninja outfit.", "PriceSC=500", "PriceHC=0", "ScoreRequired=0", "PriceLockedSC=Buy with coins" },
                 Host.ActiveTexts(ninja.gameObject).Where(t => !t.StartsWith("ComboBonus")));
 
             ninja.GetComponent<Button>().onClick.Invoke();
@@ -265,20 +275,30 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TapToStartShowsTheQuestsAndExchangesAnUnfinishedOne()
+        public void TapToStartShowsTheQuestsExchangesAnUnfinishedOneAndSkipsTheWaitOfACompletedOne()
         {
             Launch.Fresh(3.2f, true);
             Manager<MainManager>.Instance().GivePrize(new Prize(100, 0, 0));
+            var completed = Manager<QuestManager>.Instance().GetActiveQuests()[1].QuestSaveObject;
+            completed.status = (int)QuestStatus.Completed;
+            completed.questTimestamp = DateTime.Now.Ticks;
             PlayStory();
             var popup = Texts("TapToStartPopup");
             Assert.Contains("Header.0=Quest 1", popup);
             string quest = popup.Single(t => t.StartsWith("Description.0="));
             Assert.True(Elem<Button>("ExchangeUnfinishedQuest.0").gameObject.activeSelf);
             Assert.False(Elem<Button>("SkipWaitingQuest.0").gameObject.activeSelf);
+            Assert.False(Elem<Button>("ExchangeUnfinishedQuest.1").gameObject.activeSelf);
+            Assert.Matches(@"^TimeToNewQuestTimer\.1=\d\d:\d\d:\d\d$", popup.Single(t => t.StartsWith("TimeToNewQuestTimer.1=")));
 
             Do("press ExchangeUnfinishedQuest.0");
             Assert.DoesNotContain(quest, Texts("TapToStartPopup"));
             Assert.Equal(100 - QuestManager.SkipQuestCostInSoftCurrency, Save.SoftCurrency.GetValue());
+
+            Do("press SkipWaitingQuest.1");
+            Assert.Equal(10 - QuestManager.SkipWaitingCostInHardCurrency, Save.HardCurrency.GetValue());
+            Assert.True(Elem<Button>("ExchangeUnfinishedQuest.1").gameObject.activeSelf);
+            Assert.False(Elem<Transform>("TimeToNewQuest.1").gameObject.activeSelf);
         }
 
         [Fact]
@@ -309,7 +329,7 @@ namespace Game.Tests
                 Do("wait 3");
                 Assert.Equal("QuestsSummary", Popup);
                 Do("wait 5");
-                Assert.Equal("ChooseLevels", Current);
+                Assert.Equal("MainMenu", Current);
             }
             finally
             {
@@ -345,6 +365,8 @@ namespace Game.Tests
             Do("press NextStage");
             Assert.Equal("ChooseTopHits", Current);
             Assert.Contains("LevelName=7 Nation Army", Texts("ChooseTopHits"));
+            Do("press Back");
+            Assert.Equal("MainMenu", Current);
         }
 
         [Fact]
@@ -419,12 +441,11 @@ namespace Game.Tests
         public void BackStackHoldsOnlyStackableScreensAndFadeInSwapsScreensAfterTheFade()
         {
             Launch.Fresh(3.2f, true);
-            Do("press PlayStory", "press OpenCalibration");
-            Do("press CalibrationBack");
+            Do("press PlayStory", "call Calibration Open", "press CalibrationBack");
             Assert.Equal("ChooseLevels", Current);
             Do("press Back");
             Assert.Equal("MainMenu", Current);
-            Do("press Back");
+            Screens.Back(); // an empty stack: the last opened screen
             Assert.Equal("ChooseLevels", Current);
 
             var fade = Screens.FadeIn("DressingRoom");
@@ -449,11 +470,14 @@ namespace Game.Tests
             Assert.Null(Popup);
             Assert.Equal(new[] { "AnyButtonClick", "OpenPromptClick" }, Host.OneShots.OrderBy(n => n));
             var box = Texts("MessageBox");
-            Assert.Equal(new[] { "MessageBoxHeader=Connection problem", "MessageBoxBody=Could not reach the server.", "MessageBoxOK=Retry" }, box);
+            Assert.Equal(new[] { "MessageBoxHeader=Connection problem", "MessageBoxBody=Could not reach the server.", "MessageBoxOK=Retry", "MessageBoxClose=Close" }, box);
             Assert.False(Elem<CanvasGroup>("MainMenu").interactable);
             Do("press MessageBoxOK");
             Assert.True(Elem<Dialog>("MessageBox").IsActive());
             Assert.Null(Popup);
+            Do("press MessageBoxClose");
+            Assert.False(Elem<Dialog>("MessageBox").IsActive());
+            Assert.True(Elem<CanvasGroup>("MainMenu").interactable);
         }
 
         [Fact]

@@ -218,5 +218,25 @@ namespace Game.Tests
             MetaEvent("monday", 1);
             Assert.Equal(2, Achievement(2).collected);
         }
+
+        [Fact]
+        public void TheServersAchievementListKeepsTheLocalProgressAndWonGamesById()
+        {
+            var server = Launch.StartServer();
+            try
+            {
+                Launch.Fresh(1, server: server.Address);
+                MetaEvent("monday", 1);
+                MetaEvent("when-it-comes", 1);
+                Launch.Restart(1, server: server.Address);
+                MetaEvent("monday", 1);
+
+                Assert.Equal(new[] { (101, 3), (102, 2), (103, 0) }, Manager<AchievementManager>.Instance().GetAchievements.Select(a => (a.id, a.collected)));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
