@@ -215,6 +215,8 @@ namespace Example
 			options.MusicDelaySlider = Add<Slider>("MusicDelaySlider", options.transform);
 			options.MusicDelaySlider.minValue = -0.5f;
 			options.MusicDelaySlider.maxValue = 0.5f;
+			options.PlayerHealthSlider.onValueChanged.AddListener(_ => options.SliderHealthChanged());
+			options.MusicDelaySlider.onValueChanged.AddListener(_ => options.SliderMusicDelayChanged());
 			options.AutoPlayerToggle = Add<Toggle>("AutoPlayerToggle", options.transform);
 			options.IndicatorsToggle = Add<Toggle>("IndicatorsToggle", options.transform);
 			options.IndicatorsToggle.isOn = true;

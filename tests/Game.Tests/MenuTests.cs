@@ -245,6 +245,7 @@ namespace Game.Tests
 
             Assert.Contains("Messages=Calibration complete!", Texts("Calibration"));
             Assert.InRange(Manager<MainManager>.Instance().MusicDelay, -0.17f, -0.14f);
+            Assert.Contains(Texts("OptionsPopup"), t => t.StartsWith("MusicDelay=Music delay: -0.1"));
             Do("press Next");
             Assert.Equal("MainMenu", Current);
         }

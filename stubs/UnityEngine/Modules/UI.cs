@@ -33,11 +33,19 @@ namespace UnityEngine.UI
         public float maxValue { get { return max; } set { max = value; this.value = current; } }
         public bool wholeNumbers { get { return whole; } set { whole = value; this.value = current; } }
 
-        /// <summary>Kept within [minValue, maxValue], rounded when wholeNumbers is set.</summary>
+        public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        /// <summary>Kept within [minValue, maxValue], rounded when wholeNumbers is set; a change is told to onValueChanged.</summary>
         public float value
         {
             get { return current; }
-            set { float v = Mathf.Clamp(value, min, max); current = whole ? Mathf.Round(v) : v; }
+            set
+            {
+                float v = Mathf.Clamp(value, min, max), before = current;
+                current = whole ? Mathf.Round(v) : v;
+                if (current != before) onValueChanged.Invoke(current);
+            }
         }
     }
 
