@@ -87,12 +87,16 @@ namespace Example
 			camera.transform.position = new Vector3(0f, 0f, -10f);
 			Make("EnvironmentManager", 0f, 0f).AddComponent<EnvironmentManager>();
 
+			// The player comes first, as in the scene: its triggers run before those of the objects it meets.
+			string[] start = layout.Split('\n').Select(Words).FirstOrDefault(w => w.Length > 2 && w[0] == "player") ?? new[] { "player", "0", "0" };
+			BuildPlayer(float.Parse(start[1], CultureInfo.InvariantCulture), float.Parse(start[2], CultureInfo.InvariantCulture) + GroundOffset);
+
 			var objects = new Dictionary<string, GameObject>();
 			var tests = new List<(PlayerIntegrationTest test, string target)>();
-			float songLength = 0f, lastX = 0f, startX = 0f, startY = 0f;
+			float songLength = 0f, lastX = 0f;
 			foreach (string raw in layout.Split('\n'))
 			{
-				string[] words = raw.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				string[] words = Words(raw);
 				if (words.Length == 0)
 				{
 					continue;
@@ -110,8 +114,7 @@ namespace Example
 						songLength = x;
 						break;
 					case "player":
-						startX = x;
-						startY = y;
+						// Built first, above.
 						break;
 					case "ground":
 					case "deathboundary":
@@ -221,7 +224,6 @@ namespace Example
 				test.testObject = objects[target];
 			}
 
-			BuildPlayer(startX, startY + GroundOffset);
 			// The soundtrack: a silent clip of the song's length (by default the run to the last object and 2 s more).
 			var gameManager = Make("GameManager", 0f, 0f);
 			var soundtrack = gameManager.AddComponent<AudioSource>();
@@ -269,6 +271,11 @@ namespace Example
 			}
 		}
 
+		/// <summary>
+		/// The words of a layout line, without its comment.
+		/// </summary>
+		static string[] Words(string line) => line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+
 		static GameObject Make(string name, float x, float y, string tag = null, GameObject parent = null)
 		{
 			var go = new GameObject(name);
@@ -299,6 +306,8 @@ namespace Example
 		static GameObject Pointer(GameObject go, Dictionary<string, string> settings)
 		{
 			var pointer = go.AddComponent<Pointer>();
+			// Blank placeholder art, shown or hidden by the options' Indicators toggle.
+			go.AddComponent<SpriteRenderer>();
 			float[] tolerance = (settings.TryGetValue("tol", out string tol) ? tol : "1,0.3,0.3,1").Split(',')
 				.Select(t => float.Parse(t, CultureInfo.InvariantCulture)).ToArray();
 			pointer.tolerance = new InputEventTolerance { leftLow = tolerance[0], leftHigh = tolerance[1], rightHigh = tolerance[2], rightLow = tolerance[3] };
@@ -311,7 +320,8 @@ namespace Example
 
 		/// <summary>
 		/// An enemy with its animator; path=dx,dy;dx,dy... moves it as the player runs from from=x on
-		/// (MovementPath), or all the time around a loop with cyclic=speed (CyclicMovementPath).
+		/// (MovementPath), or all the time around a loop with cyclic=speed (CyclicMovementPath);
+		/// actions=vertex:Action;... runs an enemy action when it reaches a vertex (from 0) of that path.
 		/// </summary>
 		static GameObject Enemy<T>(GameObject go, Dictionary<string, string> settings) where T : Enemy.Enemy
 		{
@@ -331,6 +341,11 @@ namespace Example
 				{
 					var linear = go.AddComponent<Enemy.MovementPath>();
 					linear.points = points;
+					if (settings.TryGetValue("actions", out string actions))
+					{
+						linear.vertexActions = actions.Split(';').Select(a => a.Split(':')).Select(a => new Enemy.MovementPath.VertexActionSetting
+							{ vertex = int.Parse(a[0], CultureInfo.InvariantCulture), action = (Enemy.Action)Enum.Parse(typeof(Enemy.Action), a[1]) }).ToArray();
+					}
 					if (settings.TryGetValue("from", out string from))
 					{
 						linear.trigger = Make("PathTrigger", float.Parse(from, CultureInfo.InvariantCulture), 0f);

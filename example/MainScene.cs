@@ -225,7 +225,7 @@ namespace Example
 			Btn("UnlockAllLevels", options.transform, options.UnlockAllLevels, "Unlock all levels");
 			Btn("ResetSaves", options.transform, options.ResetSaves, "Reset saves");
 			Btn("CloseOptions", options.transform, sm.ClosePopup, "Close");
-			DebugObjects(options.transform);
+			DebugObjects(root);
 
 			var achievements = Popup<AchievementsBoard>("AchievementsBoard", root);
 			achievements.slotsContent = Ui("AchievementsContent", achievements.transform).transform;
@@ -434,14 +434,16 @@ namespace Example
 			var clicks = Manager<GUISoundManager>.Prepared() ? Manager<GUISoundManager>.Instance() : sound;
 			foreach (var button in ui.GetComponentsInChildren<Button>(true).Concat(prefabs.GetComponentsInChildren<Button>(true)))
 				button.onClick.AddListener(clicks.AnyButtonClickSound);
-			Make<SongsLyricsParts>("SongsLyricsParts").texts = new string[0];
+			Make<SongsLyricsParts>("SongsLyricsParts").texts = File.ReadAllLines(ResourcePath("SongsLyrics.txt"));
 			Make<AdsManager>("AdsManager");
 			Make<TestManager>("TestManager");
 		}
 
 		/// <summary>The content asset MainManager is given, read from the game's Resources as Unity loads an asset.</summary>
-		public static ContentData ReadContentData() =>
-			JsonUtility.FromJson<ContentData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "ContentData.json")));
+		public static ContentData ReadContentData() => JsonUtility.FromJson<ContentData>(File.ReadAllText(ResourcePath("ContentData.json")));
+
+		/// <summary>A data file of the game's Resources, beside the program.</summary>
+		static string ResourcePath(string name) => Path.Combine(AppContext.BaseDirectory, "Resources", name);
 
 		static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 

@@ -302,6 +302,7 @@ public class GameManager : MonoBehaviourWrapper
     public void GameOver()
     {
         StopRun();
+        Manager<QuestManager>.Instance().Save();
         // With the checkpoint starts left; a restart from a checkpoint needs one.
         ScreenManager.Instance().OpenGameplayPopup("YouFailedPopup").HandleCheckpoints();
     }
@@ -325,6 +326,7 @@ public class GameManager : MonoBehaviourWrapper
         LevelSaveManager.Instance.MarkLevelCompleted(CurrentLevelName);
         LevelSaveManager.UpdateUnlocked();
         LevelSaveSystem().SaveToStorage();
+        Manager<QuestManager>.Instance().Save();
         if (MainManager.TutorialMode)
         {
             GameSaveSystem().Data().GameSaveObject.tutorialDone = true;

@@ -100,13 +100,12 @@ public class OptionsPopup : Popup
 
     public void ResetSaves()
     {
-        // Resets game save, level saves, quests, inventory and achievements; QuestManager.ResetAllQuest reloads
+        // Resets game save, level saves, quests and inventory; QuestManager.ResetAllQuest reloads
         // quests afterwards.
         GameSaveSystem().ResetSave();
         LevelSaveManager.Instance.ResetSaves();
         Manager<QuestManager>.Instance().ResetAllQuest();
         Manager<InventoryManager>.Instance().ResetInventory();
-        Manager<AchievementManager>.Instance().ResetAchievements();
     }
 
     /// <summary>

@@ -215,7 +215,7 @@ namespace Enemy
             // call so the preview point is taken at zero progress, then put back.
             if (cyclicPathEditorEnabled == true && cyclicPathStartingPointOffset != 0)
             {
-                // The pivot, whose x GetPlayerX reads; playerObj was never set before.
+                // The pivot, whose x GetPlayerX reads.
                 playerObj = GameObjects.GetPlayer().transform.gameObject;
                 Vector3 playerPos = playerObj.transform.position;
                 playerObj.transform.position = Vector3.zero;

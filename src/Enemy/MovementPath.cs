@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace Enemy
@@ -11,12 +12,27 @@ namespace Enemy
         public GameObject trigger;
         protected bool animatorSetToMoving = false;
 
+        /// <summary>
+        /// An enemy action that runs when the enemy reaches the vertex of that index.
+        /// </summary>
+        [System.Serializable]
+        public class VertexActionSetting
+        {
+            public int vertex;
+            public Action action;
+        }
+
+        public VertexActionSetting[] vertexActions = new VertexActionSetting[0];
+        // The actions still to run on this run; each runs once and is created again on a reset.
+        private VertexAction[] pendingActions = new VertexAction[0];
+
         protected float TriggerOffset => trigger == null ? 0f : trigger.transform.position.x;
 
         public override void Reset()
         {
             base.Reset();
             animatorSetToMoving = false;
+            pendingActions = System.Array.ConvertAll(vertexActions, setting => VertexAction.GetAction(setting.action));
         }
 
         private void Update()
@@ -27,6 +43,22 @@ namespace Enemy
             // units per unit of player x.
             float distance = speed * (GetPlayerX() - TriggerOffset);
             Move(distance);
+            RunVertexActions(distance);
+        }
+
+        /// <summary>
+        /// Runs the pending action of each vertex the enemy has reached.
+        /// </summary>
+        private void RunVertexActions(float distance)
+        {
+            for (int i = 0; i < pendingActions.Length; i++)
+            {
+                if (pendingActions[i] != null && distance > edgesLengths.Take(vertexActions[i].vertex).Sum())
+                {
+                    pendingActions[i].Action(gameObject);
+                    pendingActions[i] = null;
+                }
+            }
         }
 
         protected void Move(float distance)

@@ -1290,7 +1290,6 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        // false keeps the air curve; a new one would jump again mid-air.
                         ChangeState(State.HighJump, false);
                     }
                     break;
@@ -1314,7 +1313,6 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        // false keeps the air curve; a new one would jump again mid-air.
                         ChangeState(State.Fall, false);
                     }
                     break;
@@ -1344,7 +1342,6 @@ namespace Player
                         {
                             StopRollParticles();
                         }
-                        // false keeps the air curve; a new one would jump again mid-air.
                         ChangeState(State.HighFall, false);
                     }
                     break;

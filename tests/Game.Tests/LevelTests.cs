@@ -154,7 +154,7 @@ spike 8.5 0
 checkpoint 12 0
 coin 14 1.5
 spike 20 0
-spike 35 0
+hunter 35 0 0.01
 spike 50 0
 finish 60 0";
 
@@ -227,6 +227,8 @@ finish 60 0";
             Assert.InRange(GameObject.Find("Caterpillar").transform.position.y, 0.7f, 0.9f);
             Assert.NotEqual(new Vector3(75f, 9.5f, 0f), GameObject.Find("Looping").transform.position);
             Assert.Contains(Host.Logs, log => log.text == "<color=green>Test: ObjectIsDestroyed Passed</color>");
+            // The caterpillar's attack at the end of its path broke the stone ahead of the player.
+            Assert.Contains(Host.Logs, log => log.text == "<color=green>Test: CaterpillarShouldDestroyObstacle Passed</color>");
         }
 
         [Fact]

@@ -94,6 +94,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SongsLyricsPartsDrawsTheLinesOfItsDataFile()
+        {
+            Launch.Fresh();
+            string[] lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "SongsLyrics.txt"));
+            Assert.Contains(Manager<SongsLyricsParts>.Instance().GetRandomText(), lines);
+            Assert.Contains(Manager<SongsLyricsParts>.Instance().GetRandomText(), lines);
+        }
+
+        [Fact]
         public void NavigationKeepsTheBackStackAndBlocksTheScreenUnderAPopup()
         {
             Launch.Fresh(3.2f, true);

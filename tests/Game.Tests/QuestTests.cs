@@ -80,15 +80,14 @@ namespace Game.Tests
             int stones = Slot(1).collected;
             Assert.InRange(stones, 1, 4);
             Assert.InRange(Slot(2).collected, 50, 500);
-            int softCurrency = SoftCurrency.GetValue();
-            Program.Execute("press Continue");
+            // Left by Next stage, before the quests' summary: the next session finds the level's progress and pays the done quest.
             Host.Run(12);
-            Assert.Equal((int)QuestStatus.Completed, Slot(0).status);
-            Assert.Equal(softCurrency + 50, SoftCurrency.GetValue());
-
+            int softCurrency = SoftCurrency.GetValue();
+            Program.Execute("press NextStage");
             Launch.Restart();
             Assert.Equal(new[] { 101, 102, 103 }, ActiveIds());
             Assert.Equal(((int)QuestStatus.Completed, stones), (Slot(0).status, Slot(1).collected));
+            Assert.Equal(softCurrency + 50, SoftCurrency.GetValue());
             Quests.PrepareQuestsForNewSession();
             Assert.Equal(new[] { 101, 102, 103 }, ActiveIds());
 

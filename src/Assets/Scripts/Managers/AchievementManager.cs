@@ -39,15 +39,6 @@ namespace Assets.Scripts.Managers
         }
 
         /// <summary>
-        /// The saved list is deleted and the achievements are prepared again.
-        /// </summary>
-        public void ResetAchievements()
-        {
-            achievementSaveSystem.ResetSave();
-            Prepare();
-        }
-
-        /// <summary>
         /// On failure the local list stays as it is.
         /// </summary>
         protected override void Prepare()
