@@ -207,6 +207,12 @@ namespace Game.Tests
             server = Launch.StartServer(data => data["assetbundles"] = "not a list");
             Launch.Restart(1, true, server.Address, "ann");
             Assert.True(Manager<AssetBundlesManager>.Instance().SceneIsInBundle("shake-it-off"));
+
+            // Without the server, the kept bundle starts the level again.
+            server.Stop();
+            Launch.Restart(1, true).LoadLevelScene("shake-it-off", MainManager.DifficultyLevel.Easy);
+            Host.Run(0.5f);
+            Assert.Equal("shake-it-off", Host.SceneName);
         }
 
         [Fact]

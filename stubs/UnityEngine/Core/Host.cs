@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.StandIn
 {
@@ -124,9 +123,7 @@ namespace UnityEngine.StandIn
 					.Where(x => x.Name == method && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).FirstOrDefault();
 				if (m == null) continue;
 				var ps = m.GetParameters();
-				object[] args = ps.Length == 0 ? null : new[] { Convert(arg, ps[0].ParameterType) };
-				try { return m.Invoke(c, args); }
-				catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+				return Invoke(c, m, ps.Length == 0 ? null : new[] { Convert(arg, ps[0].ParameterType) });
 			}
 			throw new ArgumentException("No component of " + objectName + " has a public method " + method);
 		}
@@ -164,10 +161,10 @@ namespace UnityEngine.StandIn
 		}
 
 		/// <summary>Calls the method with as many of the arguments as it takes; an exception is logged, as Unity does.</summary>
-		internal static object Invoke(MonoBehaviour mb, MethodInfo m, params object[] args)
+		internal static object Invoke(Component c, MethodInfo m, params object[] args)
 		{
 			int n = m.GetParameters().Length;
-			try { return m.Invoke(mb, n == 0 ? null : args.Length >= n ? args.Take(n).ToArray() : null); }
+			try { return m.Invoke(c, n == 0 ? null : args.Length >= n ? args.Take(n).ToArray() : null); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
 		}
 

@@ -96,7 +96,7 @@ namespace UnityEngine
 		public override bool keepWaiting => predicate();
 	}
 
-	/// <summary>Completed by its owner during a frame; `completed` added after completion is called at once.</summary>
+	/// <summary>Completed by its owner during a frame (an exception of `completed` is logged); `completed` added after completion is called at once.</summary>
 	public class AsyncOperation : YieldInstruction
 	{
 		Action<AsyncOperation> onCompleted;
@@ -113,7 +113,8 @@ namespace UnityEngine
 			if (isDone) return;
 			isDone = true;
 			progress = 1;
-			onCompleted?.Invoke(this);
+			try { onCompleted?.Invoke(this); }
+			catch (Exception e) { Debug.LogException(e); }
 		}
 	}
 }

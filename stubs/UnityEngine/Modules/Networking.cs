@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Networking (UnityWebRequest and its handlers) and UnityEngine.AssetBundle: real HTTP through HttpClient.
+// Stand-in for UnityEngine.Networking (UnityWebRequest and its handlers) and UnityEngine.AssetBundle: real HTTP through HttpClient;
+// asset bundles kept by name and version in the data folder, as Unity's cache does.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -57,13 +59,18 @@ namespace UnityEngine.Networking
     {
         AssetBundle bundle;
 
+        /// <summary>Unity's cache: the file in the data folder that keeps the bundle of this name and version once downloaded.</summary>
+        internal string keptFile;
+
+        internal static string Name(string url) => url.Split('?')[0].TrimEnd('/').Split('/').Last();
+
         /// <summary>The bundle named after the last part of the URL; null after a failed request.</summary>
         public AssetBundle assetBundle
         {
             get
             {
                 if (bundle == null && request.error == null && data != null)
-                    bundle = new AssetBundle { name = request.url.Split('?')[0].TrimEnd('/').Split('/').Last() };
+                    bundle = new AssetBundle { name = Name(request.url) };
                 return bundle;
             }
         }
@@ -115,7 +122,8 @@ namespace UnityEngine.Networking
             }
             foreach (var h in headers)
                 if (h.Key != "Content-Type") message.Headers.TryAddWithoutValidation(h.Key, h.Value);
-            task = Send(message);
+            string kept = (downloadHandler as DownloadHandlerAssetBundle)?.keptFile;
+            task = File.Exists(kept) ? Task.FromResult((File.ReadAllBytes(kept), (string)null)) : Send(message);
             pending.Add(this);
             return operation;
         }
@@ -148,6 +156,11 @@ namespace UnityEngine.Networking
         {
             error = answer.error;
             downloadHandler.data = answer.body;
+            if (error == null && downloadHandler is DownloadHandlerAssetBundle bundle && !File.Exists(bundle.keptFile))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(bundle.keptFile));
+                File.WriteAllBytes(bundle.keptFile, answer.body);
+            }
             isDone = true;
             operation.Complete();
         }
@@ -162,6 +175,10 @@ namespace UnityEngine.Networking
 
     public static class UnityWebRequestAssetBundle
     {
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) => new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle());
+        /// <summary>A bundle kept by its name (the last part of the uri) and version completes from the data folder, without the network.</summary>
+        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) => new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle
+        {
+            keptFile = Path.Combine(Application.persistentDataPath, "UnityCache", DownloadHandlerAssetBundle.Name(uri), version.ToString())
+        });
     }
 }
