@@ -10,6 +10,9 @@ using StandIn.GameServer;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.StandIn.Ads;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests
 {
@@ -58,10 +61,27 @@ namespace Game.Tests
             }
             Program.Start();
             if (!tutorial)
-                Assets.Scripts.Managers.Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject.tutorialDone = true;
+                Save().tutorialDone = true;
             prepare?.Invoke();
             Host.Run(run);
             return Assets.Scripts.Managers.Manager<MainManager>.Instance();
+        }
+
+        /// <summary>The game save of the running game.</summary>
+        public static GameSaveObject Save() => Assets.Scripts.Managers.Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject;
+
+        /// <summary>Player commands, as typed into the program: press, call, wait.</summary>
+        public static void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+                Program.Execute(command);
+        }
+
+        /// <summary>A button pressed as the program's press command does, then the game run for the given time.</summary>
+        public static void Press(string button, float seconds = 0.2f)
+        {
+            Program.Execute("press " + button);
+            Host.Run(seconds);
         }
 
         /// <summary>A file of the save folder, as a previous session (or another install) left it.</summary>
@@ -86,7 +106,7 @@ namespace Game.Tests
             return server;
         }
 
-        static int FreePort()
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

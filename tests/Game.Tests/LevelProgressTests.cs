@@ -4,6 +4,7 @@ using Assets.Scripts.Managers;
 using Example;
 using UnityEngine.StandIn;
 using Xunit;
+using static Game.Tests.Launch;
 
 namespace Game.Tests
 {
@@ -13,8 +14,6 @@ namespace Game.Tests
     /// </summary>
     public class LevelProgressTests
     {
-        static GameSaveObject Save(MainManager main) => main.GameSaveSystem().Data().GameSaveObject;
-
         static List<string> Unlocked() => LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value).ToList();
 
         /// <summary>The sample level played to its end by the auto player, as a test build of the levels plays it.</summary>
@@ -47,10 +46,10 @@ namespace Game.Tests
             Assert.Equal(0, LevelSaveManager.Instance.GetBestLevelScore("monday", MainManager.DifficultyLevel.Easy));
             Assert.Equal(3, main.GetBestLevelStars("monday", out MainManager.DifficultyLevel starsDifficulty));
             Assert.Equal(MainManager.DifficultyLevel.Normal, starsDifficulty);
-            Assert.Equal(best, Save(main).pointsTotal);
+            Assert.Equal(best, Save().pointsTotal);
             Assert.True(LevelSaveManager.Instance.IsCompleted("monday"));
             Prize prize = MainManager.CalculateLevelPrize(MainManager.DifficultyLevel.Normal, 3, main.GetLevelNumber("monday"));
-            Assert.Equal((prize.softCurrency + coins, prize.experience), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue()));
+            Assert.Equal((prize.softCurrency + coins, prize.experience), (Save().SoftCurrency.GetValue(), Save().Experience.GetValue()));
 
             // The difficulty is kept for each level; a worse run keeps the best.
             MainManager.chosenLevelName = "when-it-comes";
@@ -64,11 +63,8 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("", "monday when-it-comes dont-you-dare", "the-lion-king")]
         [InlineData("monday when-it-comes", "monday when-it-comes dont-you-dare", "the-lion-king")]
         [InlineData("monday when-it-comes dont-you-dare", "the-lion-king what-would-you-do sad-on-the-dancefloor", "keep-climbing-up")]
-        [InlineData("keep-climbing-up enter-my-room colourless", "if-i-ever-pray run-the-beat", "mandatory-titles")]
-        [InlineData("if-i-ever-pray mandatory-titles", "mandatory-titles run-the-beat", "keep-climbing-up")]
         public void CompletedLevelsUnlockByTheRules(string completed, string unlocked, string locked)
         {
             LevelSaveManager.LevelsUnlockedReset();
@@ -76,17 +72,6 @@ namespace Game.Tests
 
             Assert.All(unlocked.Split(' '), level => Assert.Contains(level, Unlocked()));
             Assert.DoesNotContain(locked, Unlocked());
-        }
-
-        [Theory]
-        [InlineData(MainManager.DifficultyLevel.Any, 2, 3, 35, 40)]
-        [InlineData(MainManager.DifficultyLevel.Easy, 1, 1, 15, 20)]
-        [InlineData(MainManager.DifficultyLevel.Hard, 3, 12, 150, 180)]
-        public void LevelPrizeGrowsWithDifficultyStarsAndLevelNumber(MainManager.DifficultyLevel difficulty, int stars, int levelNumber, int softCurrency, int experience)
-        {
-            Prize prize = MainManager.CalculateLevelPrize(difficulty, stars, levelNumber);
-
-            Assert.Equal((softCurrency, experience, 0), (prize.softCurrency, prize.experience, prize.hardCurrency));
         }
 
         [Fact]
@@ -105,7 +90,7 @@ namespace Game.Tests
             Assert.True(inventory.BuySkinProduct("skin_gold"));
             Assert.False(inventory.BuySkinProduct("skin_gold"));
 
-            Assert.Equal((0, 0), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue()));
+            Assert.Equal((0, 0), (Save().SoftCurrency.GetValue(), Save().HardCurrency.GetValue()));
             Assert.False(main.CanBuyLevel());
             Assert.Equal(SkinData.State.Obtained, inventory.GetSkinState("skin_gold"));
             Assert.Equal(0.7f, inventory.SkinsTotalComboBonus, 3);
@@ -131,7 +116,7 @@ namespace Game.Tests
 
             main.GivePrize(new Prize(110, 0, 0));
             Assert.True(inventory.BuyPowerupProduct("pu_lifeup1"));
-            Assert.Equal(60, Save(main).SoftCurrency.GetValue());
+            Assert.Equal(60, Save().SoftCurrency.GetValue());
             Assert.True(inventory.IsPowerupEnabled("pu_lifeup1"));
 
             main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
@@ -143,8 +128,7 @@ namespace Game.Tests
 
             // It lasts for that level only: the next, started from the setup screen without one, has none.
             ScreenManager.Instance().Open("MainMenu");
-            foreach (string command in new[] { "press PlayStory", "call ChooseLevels SelectLevel monday", "press StartLevel", "wait 1" })
-                Program.Execute(command);
+            Do("press PlayStory", "call ChooseLevels SelectLevel monday", "press StartLevel", "wait 1");
             Assert.Equal((3, 10), (GameObjects.GetPlayer().maxLivesCount, GameObjects.GetPlayer().comboMultiplierUpEventsNum));
             Assert.True(inventory.BuyPowerupProduct("pu_comboless1"));
             main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);

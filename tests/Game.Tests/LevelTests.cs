@@ -63,8 +63,7 @@ finish 52 0";
         /// </summary>
         static void Start()
         {
-            Program.Execute("press TapToStart");
-            Host.Run(3f);
+            Launch.Press("TapToStart", 3f);
         }
 
         /// <summary>
@@ -200,7 +199,7 @@ finish 60 0";
 
         static int Starts()
         {
-            return GameObjects.GetPlayer().GameSaveSystem().Data().GameSaveObject.CheckpointStarts.GetValue();
+            return Launch.Save().CheckpointStarts.GetValue();
         }
 
         [Fact]
@@ -241,7 +240,7 @@ finish 60 0";
             Assert.Equal("YouWinPopup", Popup);
 
             MainManager main = Launch.Restart(0.5f, tutorial: true);
-            Assert.True(main.GameSaveSystem().Data().GameSaveObject.tutorialDone);
+            Assert.True(Launch.Save().tutorialDone);
             main.LoadLevelScene("monday", MainManager.DifficultyLevel.Easy);
             Assert.False(MainManager.TutorialMode);
         }

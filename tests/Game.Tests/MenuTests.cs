@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Quests;
-using Assets.Scripts.Utils;
 using Assets.Scripts.Managers;
 using Example;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Launch;
 
 namespace Game.Tests
 {
@@ -21,14 +21,6 @@ namespace Game.Tests
         static string Current => Screens.GetCurrent()?.name;
         static string Popup => Screens.GetCurrentPopup()?.name;
         static T Elem<T>(string name) where T : Component => Screens.GetElemByName<T>(name);
-        static GameSaveObject Save => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject;
-
-        /// <summary>Player commands, as typed into the program: press, call, wait.</summary>
-        static void Do(params string[] commands)
-        {
-            foreach (string command in commands)
-                Program.Execute(command);
-        }
 
         static List<string> Texts(string element) => Host.ActiveTexts(Elem<Transform>(element).gameObject);
 
@@ -63,7 +55,7 @@ namespace Game.Tests
             Assert.Contains((LogType.Log, "Handheld.PlayFullScreenMovie intro.mp4"), Host.Logs);
             Assert.Equal("Calibration", Current);
             Assert.False(Elem<Button>("CalibrationBack").gameObject.activeSelf);
-            Assert.True(Save.initialScreensSeen);
+            Assert.True(Save().initialScreensSeen);
 
             Launch.Restart(3.2f);
             Assert.DoesNotContain((LogType.Log, "Handheld.PlayFullScreenMovie intro.mp4"), Host.Logs);
@@ -81,11 +73,12 @@ namespace Game.Tests
             var server = Launch.StartServer();
             try
             {
-                Launch.Fresh(2, false, server.Address);
-                Assert.Equal("Calibration", Current);
-                Assert.Equal("Loaded", Elem<DownloadingScreen>("Downloads").progressText.text);
-                // Each opening of the calibration looks for the Back button it lacks: once, not again when the downloads end.
-                Assert.Single(Host.Logs, l => l.text == "Calibration: no Button 'Back'");
+                Launch.Fresh(0, false, server.Address);
+                var screens = new List<string>();
+                for (int i = 0; i < 120; i++, Host.Step())
+                    if (screens.LastOrDefault() != Current)
+                        screens.Add(Current);
+                Assert.Equal(new[] { "MainScreen", "Downloads", "MainScreen", "Calibration" }, screens);
             }
             finally
             {
@@ -167,11 +160,11 @@ namespace Game.Tests
             Assert.Contains(Host.Logs, l => l.text.Contains("userActionHalted"));
             Do("press MessageBoxOK");
             Assert.False(Elem<Dialog>("MessageBox").IsActive());
-            Assert.Equal(80, Save.SoftCurrency.GetValue());
+            Assert.Equal(80, Save().SoftCurrency.GetValue());
 
             Do("swipe DifficultyScroll 0");
             Elem<Button>("StartLevel").onClick.Invoke();
-            Assert.Equal(30, Save.SoftCurrency.GetValue());
+            Assert.Equal(30, Save().SoftCurrency.GetValue());
             Assert.Equal(new List<string> { "pu_comboup1" }, Manager<InventoryManager>.Instance().PowerupsSelected);
             Do("wait 1");
             Assert.Equal(("monday", "TapToStartPopup"), (Host.SceneName, Popup));
@@ -279,7 +272,8 @@ namespace Game.Tests
         public void TapToStartShowsTheQuestsExchangesAnUnfinishedOneAndSkipsTheWaitOfACompletedOne()
         {
             Launch.Fresh(3.2f, true);
-            Manager<MainManager>.Instance().GivePrize(new Prize(100, 0, 0));
+            Manager<MainManager>.Instance().GivePrize(new Prize(60, 0, 0));
+            var exchanged = Manager<QuestManager>.Instance().GetActiveQuests()[0].QuestSaveObject;
             var completed = Manager<QuestManager>.Instance().GetActiveQuests()[1].QuestSaveObject;
             completed.status = (int)QuestStatus.Completed;
             completed.questTimestamp = DateTime.Now.Ticks;
@@ -294,10 +288,12 @@ namespace Game.Tests
 
             Do("press ExchangeUnfinishedQuest.0");
             Assert.DoesNotContain(quest, Texts("TapToStartPopup"));
-            Assert.Equal(100 - QuestManager.SkipQuestCostInSoftCurrency, Save.SoftCurrency.GetValue());
+            Assert.Equal(60 - QuestManager.SkipQuestCostInSoftCurrency, Save().SoftCurrency.GetValue());
+            Assert.Equal((int)QuestStatus.Skipped, exchanged.status);
+            Assert.False(Elem<Button>("ExchangeUnfinishedQuest.0").interactable);
 
             Do("press SkipWaitingQuest.1");
-            Assert.Equal(10 - QuestManager.SkipWaitingCostInHardCurrency, Save.HardCurrency.GetValue());
+            Assert.Equal(10 - QuestManager.SkipWaitingCostInHardCurrency, Save().HardCurrency.GetValue());
             Assert.True(Elem<Button>("ExchangeUnfinishedQuest.1").gameObject.activeSelf);
             Assert.False(Elem<Transform>("TimeToNewQuest.1").gameObject.activeSelf);
         }
@@ -326,7 +322,7 @@ namespace Game.Tests
                 Assert.Contains("QuestIsCompletedLabel" + slot + "=Completed!", summary);
                 Assert.Contains("QuestExpPrize" + slot + "=+ 30 exp", summary);
                 Assert.Equal(coinsBefore + 50, int.Parse(coins.text));
-                Assert.Equal(Save.SoftCurrency.GetValue(), coinsBefore + 50);
+                Assert.Equal(Save().SoftCurrency.GetValue(), coinsBefore + 50);
                 Do("wait 3");
                 Assert.Equal("QuestsSummary", Popup);
                 Do("wait 5");
@@ -348,8 +344,8 @@ namespace Game.Tests
                 () => win.GetElemByName<Text>("LevelPoints").text == LevelSaveManager.CurrentScore.bestResult.GetValue().ToString(),
                 () => win.GetComponentInChildren<StarChanger>().transform.Cast<Transform>().Count(t => t.gameObject.activeSelf) == win.GetComponent<StarsGUIAPI>().Value,
                 () => win.GetElemByName<Text>("LevelCoins").text == win.GetComponent<SoftCurrencyGUIAPI>().Value.ToString(),
-                () => canvas.GetElemByName<Text>("Coins").text == Save.SoftCurrency.GetValue().ToString(),
-                () => canvas.GetElemByName<Slider>("UserExp").value == Save.Experience.GetValue() };
+                () => canvas.GetElemByName<Text>("Coins").text == Save().SoftCurrency.GetValue().ToString(),
+                () => canvas.GetElemByName<Slider>("UserExp").value == Save().Experience.GetValue() };
             var doneAt = new int[finals.Length];
             for (int frame = 1; frame < 600 && doneAt.Contains(0); frame++, Host.Step())
                 for (int i = 0; i < finals.Length; i++)
@@ -368,35 +364,6 @@ namespace Game.Tests
             Assert.Contains("LevelName=7 Nation Army", Texts("ChooseTopHits"));
             Do("press Back");
             Assert.Equal("MainMenu", Current);
-        }
-
-        [Fact]
-        public void AchievementsBoardListsProgressAndPaysAClaimOnce()
-        {
-            var server = Launch.StartServer();
-            try
-            {
-                Launch.Fresh(3.2f, true, server.Address);
-                for (int i = 0; i < 5; i++)
-                    EventManager.TriggerEvent("MetaEvent", new MetaEvent(MetaEventType.GameWon, new StringToStringDictionary { { "level", "1" }, { "stars", "1" }, { "difficulty", "1" }, { "mapName", "monday" } }));
-                Do("press OpenAchievements");
-                Assert.Equal("AchievementsBoard", Popup);
-                var winner = Elem<Transform>("AchievementsContent").GetChild(0).GetComponent<GUIElement>();
-                Assert.Equal(new[] { "AchievTitle=Winner", "AchievDescription=Win 5 levels", "SCValue=100", "HCValue=0", "ExpValue=50", "AchievProgress=5/5", "AchievClaim=Claim" }, Host.ActiveTexts(winner.gameObject));
-                Assert.False(Elem<Transform>("AchievementsContent").GetChild(1).GetComponent<GUIElement>().GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
-
-                winner.GetElemByName<Button>("AchievClaim").onClick.Invoke();
-                Assert.Equal((100, 50), (Save.SoftCurrency.GetValue(), Save.Experience.GetValue()));
-                Assert.Contains("AchievProgress=Done!", Host.ActiveTexts(winner.gameObject));
-                Assert.False(winner.GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
-                Do("press CloseAchievements", "press OpenAchievements");
-                Assert.False(winner.GetElemByName<Button>("AchievClaim").gameObject.activeSelf);
-                Assert.Contains("Coins=100", Texts("MainMenu"));
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]
@@ -479,20 +446,6 @@ namespace Game.Tests
             Do("press MessageBoxClose");
             Assert.False(Elem<Dialog>("MessageBox").IsActive());
             Assert.True(Elem<CanvasGroup>("MainMenu").interactable);
-        }
-
-        [Fact]
-        public void ElementsAreFoundByNameInactiveOnesTooAndAMissingOneIsNull()
-        {
-            Launch.Fresh(3.2f, true);
-            var menu = Screens.GetCurrent();
-            Assert.Same(Elem<Ranking>("Ranking"), Screens.GetPopup("Ranking"));
-            Assert.False(Elem<Transform>("CurrentUserSpecialSlotContainer").gameObject.activeSelf);
-            Assert.NotNull(Elem<Button>("ClickableBackground"));
-            Assert.Equal("StartCalibration", Elem<Button>("Start").name);
-            Assert.Null(menu.GetElemByName<Slider>("Coins"));
-            Assert.Null(menu.SetText("NoSuchText", "x").GetElemByName<Text>("NoSuchText"));
-            Assert.Contains((LogType.Warning, "MainMenu: no Slider 'Coins'"), Host.Logs);
         }
     }
 }

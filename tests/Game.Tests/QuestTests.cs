@@ -8,6 +8,7 @@ using Example;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static Game.Tests.Launch;
 
 namespace Game.Tests
 {
@@ -21,8 +22,8 @@ namespace Game.Tests
         static QuestManager Quests => Manager<QuestManager>.Instance();
         static QuestSaveObject Slot(int slotId) => Quests.GetActiveQuests()[slotId].QuestSaveObject;
         static List<int> ActiveIds() => Quests.GetActiveQuests().Select(q => q.QuestSaveObject.id).ToList();
-        static SecureInteger SoftCurrency => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject.SoftCurrency;
-        static SecureInteger HardCurrency => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject.HardCurrency;
+        static SecureInteger SoftCurrency => Save().SoftCurrency;
+        static SecureInteger HardCurrency => Save().HardCurrency;
 
         static QuestSaveObject InSlot(QuestSaveObject quest, int slotId)
         {
@@ -81,8 +82,7 @@ namespace Game.Tests
             Assert.InRange(stones, 1, 4);
             Assert.InRange(Slot(2).collected, 50, 500);
             int softCurrency = SoftCurrency.GetValue();
-            Program.Execute("press Continue");
-            Host.Run(12);
+            Press("Continue", 12);
             Assert.Equal((int)QuestStatus.Completed, Slot(0).status);
             Assert.Equal(softCurrency + 50, SoftCurrency.GetValue());
 
@@ -138,28 +138,6 @@ namespace Game.Tests
             Assert.Equal((int)QuestStatus.Done, Slot(2).status);
         }
 
-        [Fact]
-        public void ExchangingCostsSoftCurrencyAndSkippingTheWaitCostsHardCurrency()
-        {
-            StartWithQuests(InSlot(Quest.GetCoinQuest(2, Coins(50), 101), 0), InSlot(Quest.GetStoneQuest(5, Coins(50), 102), 1),
-                InSlot(Quest.GetSpikeQuest(5, Coins(50), 103), 2), Quest.GetInAirDurationQuest(10f, Coins(50), 104), Quest.GetRollDurationQuest(10f, Coins(50), 105));
-            Assert.False(Quests.CanExchangeUnfinishedQuest());
-
-            Manager<MainManager>.Instance().GivePrize(Coins(60));
-            QuestSaveObject exchanged = Slot(1);
-            Assert.True(Quests.CanExchangeUnfinishedQuest());
-            Quests.ExchangeUnfinishedQuest(1);
-            Assert.Equal((10, (int)QuestStatus.Skipped), (SoftCurrency.GetValue(), exchanged.status));
-            Assert.NotEqual(102, ActiveIds()[1]);
-
-            Slot(0).status = (int)QuestStatus.Completed;
-            Slot(0).questTimestamp = System.DateTime.Now.Ticks;
-            Assert.True(Quests.CanExchangeQuestOnDemand());
-            Quests.SkipWaitingQuest(0);
-            Assert.Equal(9, HardCurrency.GetValue());
-            Assert.NotEqual(101, ActiveIds()[0]);
-        }
-
         const string AchievementList = "{\"achievementSaveObjects\":[" +
             "{\"id\":1,\"name\":\"First win\",\"interpreterType\":0,\"desiredEventType\":1,\"mapNames\":[],\"skins\":[],\"desiredCount\":1,\"prize\":{\"softCurrency\":30,\"hardCurrency\":2}}," +
             "{\"id\":2,\"name\":\"Two maps\",\"interpreterType\":1,\"desiredEventType\":1,\"mapNames\":[],\"skins\":[],\"desiredCount\":2,\"prize\":{\"softCurrency\":40}}," +
@@ -185,10 +163,14 @@ namespace Game.Tests
             Launch.Restart();
             ScreenManager.Instance().OpenPopup("AchievementsBoard", ScreenManager.Instance().GetCurrent());
             Host.Step();
-            Assert.Contains("AchievTitle=First win", Host.ActiveTexts(ScreenManager.Instance().GetCurrentPopup().gameObject));
+            var board = ScreenManager.Instance().GetCurrentPopup().GetElemByName<Transform>("AchievementsContent");
+            var firstWin = board.GetChild(0).gameObject;
+            Assert.Equal(new[] { "AchievTitle=First win", "AchievDescription=", "SCValue=30", "HCValue=2", "ExpValue=0", "AchievProgress=1/1", "AchievClaim=Claim" }, Host.ActiveTexts(firstWin));
+            Assert.False(board.GetChild(1).Find("AchievClaim").gameObject.activeSelf);
             int softCurrency = SoftCurrency.GetValue();
             Program.Execute("press AchievClaim");
             Assert.Equal((softCurrency + 30, 12), (SoftCurrency.GetValue(), HardCurrency.GetValue()));
+            Assert.Contains("AchievProgress=Done!", Host.ActiveTexts(firstWin));
             Assert.Throws<System.ArgumentException>(() => Program.Execute("press AchievClaim"));
 
             Launch.Restart();

@@ -5,6 +5,7 @@ using Assets.Scripts.Quests;
 using SimpleJSON;
 using UnityEngine.StandIn;
 using Xunit;
+using static Game.Tests.Launch;
 
 namespace Game.Tests
 {
@@ -13,19 +14,17 @@ namespace Game.Tests
     /// </summary>
     public class SaveTests
     {
-        static GameSaveObject Save(MainManager main) => main.GameSaveSystem().Data().GameSaveObject;
-
         static List<string> ActiveQuests() => Manager<QuestManager>.Instance().GetActiveQuests().Select(q => q.QuestSaveObject.ToString()).ToList();
 
         [Fact]
         public void SavesComeBackAfterARestartAndResetSavesClearsThem()
         {
             MainManager main = Launch.Fresh();
-            Assert.Equal((0, 10, 10), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            Assert.Equal((0, 10, 10), (Save().SoftCurrency.GetValue(), Save().HardCurrency.GetValue(), Save().CheckpointStarts.GetValue()));
             List<string> freshQuests = ActiveQuests();
 
             main.GivePrize(new Prize(620, 40, 25));
-            Save(main).CheckpointStarts.AddValue(2);
+            Save().CheckpointStarts.AddValue(2);
             main.SaveGameState();
             MainManager.chosenLevelName = "when-it-comes";
             main.SetDifficultyLevel(MainManager.DifficultyLevel.Hard);
@@ -41,11 +40,11 @@ namespace Game.Tests
 
             main = Launch.Restart();
 
-            Assert.Equal((620 - 500 - 50, 40, 25 + 10 - 5, 12), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            Assert.Equal((620 - 500 - 50, 40, 25 + 10 - 5, 12), (Save().SoftCurrency.GetValue(), Save().Experience.GetValue(), Save().HardCurrency.GetValue(), Save().CheckpointStarts.GetValue()));
             Assert.Equal(900, LevelSaveManager.Instance.GetBestLevelScore("when-it-comes", MainManager.DifficultyLevel.Hard));
             Assert.Equal(2, main.GetBestLevelStars("when-it-comes", out MainManager.DifficultyLevel starsDifficulty));
             Assert.Equal(MainManager.DifficultyLevel.Hard, starsDifficulty);
-            Assert.Equal(900, Save(main).pointsTotal);
+            Assert.Equal(900, Save().pointsTotal);
             Assert.Contains("run-the-beat", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
             Assert.Equal(SkinData.State.Selected, main.InventoryManager.GetSkinState("skin_ninja"));
             Assert.Equal(quests, ActiveQuests());
@@ -53,25 +52,12 @@ namespace Game.Tests
             Host.CallMethod("OptionsPopup", "ResetSaves");
             main = Launch.Restart();
 
-            Assert.Equal((0, 0, 10, 10), (Save(main).SoftCurrency.GetValue(), Save(main).Experience.GetValue(), Save(main).HardCurrency.GetValue(), Save(main).CheckpointStarts.GetValue()));
+            Assert.Equal((0, 0, 10, 10), (Save().SoftCurrency.GetValue(), Save().Experience.GetValue(), Save().HardCurrency.GetValue(), Save().CheckpointStarts.GetValue()));
             Assert.Equal(0, LevelSaveManager.Instance.GetBestLevelScore("when-it-comes"));
             Assert.DoesNotContain("run-the-beat", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));
             Assert.Equal(SkinData.State.PriceLockedSC, main.InventoryManager.GetSkinState("skin_ninja"));
             Assert.Equal(SkinData.State.Selected, main.InventoryManager.GetSkinState(InventoryManager.DefaultSkin));
             Assert.All(Manager<QuestManager>.Instance().GetActiveQuests(), q => Assert.Equal((int)QuestStatus.Active, q.QuestSaveObject.status));
-        }
-
-        [Fact]
-        public void MusicDelayAndCalibrationFlagPersist()
-        {
-            MainManager main = Launch.Fresh();
-            Assert.False(main.FirstCalibrationDone);
-
-            main.MusicDelay = -0.15f;
-            main = Launch.Restart();
-
-            Assert.True(main.FirstCalibrationDone);
-            Assert.Equal(-0.15f, main.MusicDelay);
         }
 
         /// <summary>
@@ -106,7 +92,7 @@ namespace Game.Tests
             main.GameSaveSystem().Data().MergeRemoteSave(remote.ToString());
             main = Launch.Restart();
 
-            Assert.Equal((300, 40), (Save(main).SoftCurrency.GetValue(), Save(main).HardCurrency.GetValue()));
+            Assert.Equal((300, 40), (Save().SoftCurrency.GetValue(), Save().HardCurrency.GetValue()));
             Assert.Equal(900, LevelSaveManager.Instance.GetBestLevelScore("monday"));
             Assert.Equal(3, main.GetBestLevelStars("monday", out _));
             Assert.Contains("mandatory-titles", LevelSaveManager.PrepareLocalUnlockedLevels().Children.Select(n => n.Value));

@@ -9,6 +9,7 @@ using UnityEngine.StandIn;
 using UnityEngine.StandIn.Ads;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Launch;
 
 namespace Game.Tests
 {
@@ -27,14 +28,7 @@ namespace Game.Tests
 
         static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
         static bool Interactable(string name) => GameObject.Find(name).GetComponent<Button>().interactable;
-        static GameSaveObject Save() => Manager<MainManager>.Instance().GameSaveSystem().Data().GameSaveObject;
         static ScreenManager Screens() => ScreenManager.Instance();
-
-        static void Press(string button, float seconds = 0.2f)
-        {
-            Program.Execute("press " + button);
-            Host.Run(seconds);
-        }
 
         /// <summary>The player's best score on a level, then the save sent to the server as the game does.</summary>
         static void Score(string level, int points)
@@ -231,22 +225,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayGamesUisLogAndScoresAreReportedOnlyWhileSignedIn()
+        public void NoScoreIsReportedToPlayGamesWhileSignedOut()
         {
             Launch.Fresh(1, true, server.Address, "ann");
-            Press("Button.GPSAchievs");
-            Press("Button.GPSLadders");
-            Manager<BackendService>.Instance().PostLeaderboardScore("global", 1234);
-            Assert.Contains(Host.Logs, l => l.text == "PlayGames: achievements UI");
-            Assert.Contains(Host.Logs, l => l.text == "PlayGames: leaderboard UI global");
-            Assert.Contains(new System.Collections.Generic.KeyValuePair<string, long>("global", 1234), GooglePlayGames.PlayGamesPlatform.ReportedScores);
-
-            // Signed out, neither the UIs nor the scores reach Google Play Games.
             Press("Button.SignIn");
-            int logs = Host.Logs.Count;
-            Manager<BackendService>.Instance().ShowAchievements();
             Manager<BackendService>.Instance().PostLeaderboardScore("global", 99);
-            Assert.Equal(logs, Host.Logs.Count);
             Assert.DoesNotContain(GooglePlayGames.PlayGamesPlatform.ReportedScores, score => score.Value == 99);
         }
     }

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Game.Tests
@@ -20,10 +18,6 @@ namespace Game.Tests
             string commands = "wait 4\npress StartCalibration\nwait 1.7\n" + string.Concat(taps) + "press Next\nshow\n"
                 + "press PlayStory\ncall ChooseLevels SelectLevel monday\npress StartLevel\nwait 2\n"
                 + "call AutoPlayer Enable true\npress TapToStart\nwait 45\nshow\nquit\n";
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
 
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
             {
@@ -32,7 +26,7 @@ namespace Game.Tests
                 WorkingDirectory = AppContext.BaseDirectory
             };
             start.Environment["UNITY_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid());
-            start.Environment["GAME_SERVER_ADDRESS"] = "http://127.0.0.1:" + closedPort;
+            start.Environment["GAME_SERVER_ADDRESS"] = "http://127.0.0.1:" + Launch.FreePort();
             using var game = Process.Start(start);
             game.StandardInput.Write(commands);
             game.StandardInput.Close();
