@@ -225,7 +225,7 @@ namespace Example
 			Btn("UnlockAllLevels", options.transform, options.UnlockAllLevels, "Unlock all levels");
 			Btn("ResetSaves", options.transform, options.ResetSaves, "Reset saves");
 			Btn("CloseOptions", options.transform, sm.ClosePopup, "Close");
-			DebugObjects(options.transform);
+			DebugObjects(root);
 
 			var achievements = Popup<AchievementsBoard>("AchievementsBoard", root);
 			achievements.slotsContent = Ui("AchievementsContent", achievements.transform).transform;
@@ -342,9 +342,14 @@ namespace Example
 			var snap = panel.AddComponent<ScrollSnap>();
 			snap.listener = screen;
 			snap.rectPanel = panel.GetComponent<ScrollRect>();
-			snap.contentsPanel = (RectTransform)Ui("Contents", panel.transform).transform;
+			snap.contentsPanel = (RectTransform)Ui("Contents", panel.transform, typeof(HorizontalLayoutGroup)).transform;
 			snap.rectCenter = (RectTransform)Ui("Center", panel.transform).transform;
 			snap.forcedContentWidth = 300;
+			// The slots (100 wide) a content width apart, the first on the panel's centre, where a rect's position is
+			// counted from: so the snap's anchor offset is 0. A drag tells the snap through the ScrollRect.
+			snap.contentsPanel.GetComponent<HorizontalLayoutGroup>().spacing = snap.forcedContentWidth - 100;
+			snap.horizontalOffset = 0;
+			snap.rectPanel.onValueChanged.AddListener(_ => snap.ScrollRectMoved());
 			return snap;
 		}
 

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -14,6 +13,12 @@ namespace Example
 {
 	public static class Program
 	{
+		/// <summary>
+		/// What `call` reaches besides sliders and toggles: the methods the scene wires as persistent listeners, as
+		/// "object method" (a level slot's tap, the auto player's toggle, the Roll button's release, the calibration's opening).
+		/// </summary>
+		static readonly string[] Listeners = { "ChooseLevels SelectLevel", "ChooseTopHits SelectLevel", "AutoPlayer Enable", "GameplayUI StopRollClick", "Calibration Open" };
+
 		/// <summary>With the argument "test", a test build: TestManager plays its levels with the auto player and quits.</summary>
 		public static void Main(string[] args)
 		{
@@ -55,7 +60,7 @@ namespace Example
 			switch (words[0])
 			{
 				case "call":
-					Host.CallMethod(words[1], words[2], words.Length > 3 ? words[3] : null);
+					Call(words[1], words[2], words.Length > 3 ? words[3] : null);
 					break;
 				case "press":
 					Press(words[1], words.Length > 2 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0);
@@ -75,43 +80,70 @@ namespace Example
 					Application.Quit();
 					return false;
 				default:
-					Console.WriteLine("commands: call <object> <method> [arg], press <button> [n], swipe <carousel> <index>, wait <seconds>, show, quit");
+					Console.WriteLine("commands: call <object> <method> [arg], call <slider|toggle> <value>, press <button> [n], swipe <carousel> <index>, wait <seconds>, show, quit");
 					return true;
 			}
 			Host.Step();
 			return true;
 		}
 
-		/// <summary>The n-th active button of that name, looked for in the dialog, the popup, the screen, then anywhere.</summary>
+		/// <summary>
+		/// A listener of the list, or the value a player gives a slider or a toggle within reach (its onValueChanged
+		/// then fires); anything else is refused.
+		/// </summary>
+		static void Call(string target, string method, string arg)
+		{
+			if (Listeners.Contains(target + " " + method))
+				Host.CallMethod(target, method, arg);
+			else if (arg == null && Reachable<Slider>(target, 0) is Slider slider && slider.interactable)
+				slider.value = float.Parse(method, CultureInfo.InvariantCulture);
+			else if (arg == null && Reachable<Toggle>(target, 0) is Toggle toggle && toggle.interactable)
+				toggle.isOn = bool.Parse(method);
+			else
+				throw new ArgumentException("call takes " + string.Join(", ", Listeners) + ", or a slider or toggle within reach and its value");
+		}
+
+		/// <summary>The onClick of the n-th button of that name within reach, unless it is not interactable.</summary>
 		static void Press(string name, int n)
 		{
-			var sm = UnityEngine.Object.FindObjectOfType<ScreenManager>();
-			var places = new Component[] { OpenDialog(), sm?.GetCurrentPopup(), sm?.GetCurrent() }.Where(p => p && p.gameObject.activeInHierarchy)
-				.Select(p => p.GetComponentsInChildren<Button>()).Append(UnityEngine.Object.FindObjectsOfType<Button>());
-			foreach (var found in places)
-			{
-				var buttons = found.Where(b => b.name == name).ToList();
-				if (n < buttons.Count)
-				{
-					if (!buttons[n].interactable)
-						Console.WriteLine(name + " is not interactable");
-					else
-						buttons[n].onClick.Invoke();
-					return;
-				}
-			}
-			throw new ArgumentException("No active button named " + name);
+			var button = Reachable<Button>(name, n) ?? throw new ArgumentException("No button named " + name + " within reach");
+			if (!button.interactable)
+				Console.WriteLine(name + " is not interactable");
+			else
+				button.onClick.Invoke();
 		}
 
 		/// <summary>
-		/// As a drag that brings the carousel's index-th element to its centre: the carousel of that name on the
-		/// current screen selects it and tells its screen, as its Update does.
+		/// The n-th active one of that name a player can reach: in the open dialog, else the open popup, else the current
+		/// screen, else a shown part of the scene outside them (the HUD, the debug panel); null when there is none.
+		/// </summary>
+		static T Reachable<T>(string name, int n) where T : Selectable
+		{
+			var sm = UnityEngine.Object.FindObjectOfType<ScreenManager>();
+			var places = new Component[] { OpenDialog(), sm?.GetCurrentPopup(), sm?.GetCurrent() }.Where(p => p && p.gameObject.activeInHierarchy)
+				.Select(p => p.GetComponentsInChildren<T>()).Append(UnityEngine.Object.FindObjectsOfType<T>().Where(Shown).ToArray());
+			return places.Select(found => found.Where(s => s.name == name).ElementAtOrDefault(n)).FirstOrDefault(s => s != null);
+		}
+
+		/// <summary>Not on a hidden screen or popup: the canvas groups above it, up to one that ignores its parents', are not transparent.</summary>
+		static bool Shown(Component c)
+		{
+			for (var t = c.transform; t != null; t = t.parent)
+				if (t.GetComponent<CanvasGroup>() is CanvasGroup group && (group.alpha == 0 || group.ignoreParentGroups))
+					return group.alpha > 0;
+			return true;
+		}
+
+		/// <summary>
+		/// A drag that brings the carousel's index-th element to its centre: the content panel moved by the element's
+		/// distance from the centre, told by the ScrollRect to its listeners (ScrollSnap.ScrollRectMoved). The frame's
+		/// ScrollSnap.Update then picks the centred element and tells its screen.
 		/// </summary>
 		static void Swipe(string carousel, int index)
 		{
 			var snap = UnityEngine.Object.FindObjectOfType<ScreenManager>().GetCurrent().GetElemByName<ScrollSnap>(carousel);
-			snap.SelectedIndex = index;
-			typeof(ScrollSnap).GetMethod("PushElementChange", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snap, new object[] { index });
+			snap.contentsPanel.anchoredPosition += new Vector2(snap.rectCenter.position.x - snap.contents[index].position.x, 0);
+			snap.rectPanel.onValueChanged.Invoke(new Vector2(index / Mathf.Max(1f, snap.contents.Count - 1), 0));
 		}
 
 		static Dialog OpenDialog() => UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.IsActive());

@@ -154,7 +154,7 @@ namespace Game.Tests
             Assert.Contains("BestPoints=0 pts", Host.ActiveTexts(setup.gameObject));
             Assert.Equal(new[] { "Name=Easy", "Name=Normal", "Name=Hard" }, Texts("DifficultyScroll"));
 
-            Do("swipe PowerupsScroll 1");
+            Do("wait 0.1", "swipe PowerupsScroll 1");
             Assert.Contains("BuyPUPrice=50", Host.ActiveTexts(setup.gameObject));
             Do("press BuyPU");
             Assert.Contains("BuyPU=Selected", Host.ActiveTexts(setup.gameObject));

@@ -57,7 +57,6 @@ namespace UnityEngine.StandIn
 			foreach (var mb in awake) Activate(mb);
 		}
 
-		public static void SetFrameStep(float seconds) => Time.step = seconds;
 		public static void Run(float simulatedSeconds) => Step((int)Math.Ceiling(simulatedSeconds / Time.step - 1e-6));
 
 		/// <summary>One frame: fixed steps, Start, Update, invokes, coroutines, LateUpdate, end of frame, destroys, scene loads.</summary>

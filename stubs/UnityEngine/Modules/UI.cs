@@ -77,9 +77,32 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+        /// <summary>Told the normalized scroll position when a drag moves the content (the host's drag invokes it).</summary>
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Vector2 velocity { get; set; }
 
         public void StopMovement() { velocity = Vector2.zero; }
+    }
+
+    /// <summary>
+    /// Places the active children in a row from the rect's left edge, each its own width plus spacing after the one
+    /// before, at the end of each frame as the canvas rebuilds its layout before drawing.
+    /// </summary>
+    public class HorizontalLayoutGroup : MonoBehaviour
+    {
+        public float spacing { get; set; }
+
+        void LateUpdate()
+        {
+            float x = ((RectTransform)transform).rect.x;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform rect)) continue;
+                rect.anchoredPosition = new Vector2(x + rect.sizeDelta.x / 2, rect.anchoredPosition.y);
+                x += rect.sizeDelta.x + spacing;
+            }
+        }
     }
 }
 
