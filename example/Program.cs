@@ -15,9 +15,9 @@ namespace Example
 	{
 		/// <summary>
 		/// What `call` reaches besides sliders and toggles: the methods the scene wires as persistent listeners, as
-		/// "object method" (a level slot's tap, the auto player's toggle, the Roll button's release, the calibration's opening).
+		/// "object method" (a level slot's tap, the auto player's toggle, the Roll button's release).
 		/// </summary>
-		static readonly string[] Listeners = { "ChooseLevels SelectLevel", "ChooseTopHits SelectLevel", "AutoPlayer Enable", "GameplayUI StopRollClick", "Calibration Open" };
+		static readonly string[] Listeners = { "ChooseLevels SelectLevel", "ChooseTopHits SelectLevel", "AutoPlayer Enable", "GameplayUI StopRollClick" };
 
 		/// <summary>With the argument "test", a test build: TestManager plays its levels with the auto player and quits.</summary>
 		public static void Main(string[] args)
@@ -107,7 +107,7 @@ namespace Example
 		static void Press(string name, int n)
 		{
 			var button = Reachable<Button>(name, n) ?? throw new ArgumentException("No button named " + name + " within reach");
-			if (!button.interactable)
+			if (!button.interactable || !Group(button, group => group.interactable))
 				Console.WriteLine(name + " is not interactable");
 			else
 				button.onClick.Invoke();
@@ -121,16 +121,19 @@ namespace Example
 		{
 			var sm = UnityEngine.Object.FindObjectOfType<ScreenManager>();
 			var places = new Component[] { OpenDialog(), sm?.GetCurrentPopup(), sm?.GetCurrent() }.Where(p => p && p.gameObject.activeInHierarchy)
-				.Select(p => p.GetComponentsInChildren<T>()).Append(UnityEngine.Object.FindObjectsOfType<T>().Where(Shown).ToArray());
+				.Select(p => p.GetComponentsInChildren<T>()).Append(UnityEngine.Object.FindObjectsOfType<T>().Where(s => Group(s, group => group.alpha > 0)).ToArray());
 			return places.Select(found => found.Where(s => s.name == name).ElementAtOrDefault(n)).FirstOrDefault(s => s != null);
 		}
 
-		/// <summary>Not on a hidden screen or popup: the canvas groups above it, up to one that ignores its parents', are not transparent.</summary>
-		static bool Shown(Component c)
+		/// <summary>
+		/// Whether the canvas groups above it, up to one that ignores its parents', all allow it: are not transparent (not on a
+		/// hidden screen or popup) or are interactable (not on a screen blocked by its popup), as Unity's canvas groups do.
+		/// </summary>
+		static bool Group(Component c, Func<CanvasGroup, bool> allows)
 		{
 			for (var t = c.transform; t != null; t = t.parent)
-				if (t.GetComponent<CanvasGroup>() is CanvasGroup group && (group.alpha == 0 || group.ignoreParentGroups))
-					return group.alpha > 0;
+				if (t.GetComponent<CanvasGroup>() is CanvasGroup group && (!allows(group) || group.ignoreParentGroups))
+					return allows(group);
 			return true;
 		}
 

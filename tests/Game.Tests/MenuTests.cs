@@ -418,7 +418,9 @@ namespace Game.Tests
         public void BackStackHoldsOnlyStackableScreensAndFadeInSwapsScreensAfterTheFade()
         {
             Launch.Fresh(3.2f, true);
-            Do("press PlayStory", "call Calibration Open", "press CalibrationBack");
+            Do("press PlayStory");
+            Host.CallMethod("Calibration", "Open");
+            Do("press CalibrationBack");
             Assert.Equal("ChooseLevels", Current);
             Do("press Back");
             Assert.Equal("MainMenu", Current);
