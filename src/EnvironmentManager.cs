@@ -27,9 +27,11 @@ public class EnvironmentManager : MonoBehaviourWrapper
 
     public void ResetBackgrounds()
     {
-       // Rebuilding the list here does not refresh the saved positions, so the two lists can
-       // differ in length.
+       // The saved positions follow the rebuilt list: a known background keeps its saved x, a new
+       // one saves its current x.
+       var savedPositions = backgrounds.Select((bg, i) => new { bg, x = backgroundsPositions[i] }).ToDictionary(saved => saved.bg, saved => saved.x);
        backgrounds = GameObject.FindGameObjectsWithTag("Background").ToList();
+       backgroundsPositions = backgrounds.Select(bg => savedPositions.TryGetValue(bg, out float x) ? x : bg.transform.position.x).ToList();
     }
 
     public void ResetBackgroundsPositions()

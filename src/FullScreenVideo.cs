@@ -49,21 +49,18 @@ public class FullScreenVideo : SingleScreen
         videoPlayer.Prepare();
 
         WaitForSecondsRealtime waitTime = new WaitForSecondsRealtime(.2f);
-        // The loop body ends in break, so this waits at most one 0.2 second realtime step rather
-        // than until isPrepared is true.
+        // Checks every 0.2 seconds of realtime until isPrepared is true.
         while (!videoPlayer.isPrepared)
         {
             Debug.Log("Preparing Movie");
             yield return waitTime;
-            break;
         }
 
         Debug.Log("Done Preparing Movie");
 
         var image = videoPlayer.GetComponent<UnityEngine.UI.RawImage>();
 
-        // The texture is read right after that wait, so it reflects whatever state preparation has
-        // reached by then.
+        // The texture is read once the player is prepared.
         image.texture = videoPlayer.texture;
 
         videoPlayer.Play();
@@ -72,9 +69,9 @@ public class FullScreenVideo : SingleScreen
 
         Open();
 
-        // frame is a long and can be -1 before the first frame; the cast to ulong makes that a
-        // huge value, so the loop can end at once.
-        while ((ulong) videoPlayer.frame < videoPlayer.frameCount)
+        // frame is a long and can be -1 before the first frame, so frameCount is cast to long
+        // rather than frame to ulong.
+        while (videoPlayer.frame < (long) videoPlayer.frameCount)
         {
             Debug.Log("video frame: " + videoPlayer.frame + "/" + videoPlayer.frameCount);
             yield return null;

@@ -177,10 +177,8 @@ public class GameplaySetup : SingleScreen
     {
         var selectedLevelName = Manager<MainManager>.Instance().GetChosenLevelName();
 
-        // index is used directly on difficultyLevels, but the carousel holds only the active
-        // entries, so the two lists line up only while every entry before a selected one is
-        // active.
-        Manager<MainManager>.Instance().SetDifficultyLevel(difficultyLevels[index].difficultyId);
+        // The carousel holds only the active entries, so index counts among those.
+        Manager<MainManager>.Instance().SetDifficultyLevel(difficultyLevels.Where(level => level.active).ElementAt(index).difficultyId);
 
         // The MoreDifficulty hint shows only on the first difficulty.
         GetElemByName<Button>("MoreDifficulty").gameObject.SetActive(index <= 0);
@@ -191,13 +189,15 @@ public class GameplaySetup : SingleScreen
 
     private void InitDifficultyWing()
     {
-        // Falls back to index 0 when the last difficulty isn't in the list.
+        // Falls back to index 0 when the last difficulty isn't among the active ones the carousel
+        // holds.
+        var activeDifficultyLevels = difficultyLevels.Where(difficulty => difficulty.active).ToList();
         var lastSelectedDifficultyLevel =
-            difficultyLevels.Where(difficulty => difficulty.difficultyId == GetLastSelectedLevelDifficulty())
+            activeDifficultyLevels.Where(difficulty => difficulty.difficultyId == GetLastSelectedLevelDifficulty())
                 .FirstOrDefault();
 
         difficultyScrollSnap.SelectedIndex =
-            lastSelectedDifficultyLevel != null ? difficultyLevels.IndexOf(lastSelectedDifficultyLevel) : 0;
+            lastSelectedDifficultyLevel != null ? activeDifficultyLevels.IndexOf(lastSelectedDifficultyLevel) : 0;
 
         difficultyScrollSnap.scalingEnabled = false;
 
@@ -304,8 +304,8 @@ public class GameplaySetup : SingleScreen
 
         SetText("BuyPU", noPowerupSelected ? i18n.__("{PowerupBuy}") : i18n.__("{PowerupSelected}"));
 
-        // The price is cleared when a powerup is already selected or the centred slot is index 0.
-        // A price of zero or a missing powerup leaves the old text in place.
+        // The price is cleared when a powerup is already selected, the centred slot is index 0, or
+        // the powerup has no price.
         if (!noPowerupSelected || indexCentered < 1)
         {
             SetText("BuyPUPrice", string.Empty);
@@ -317,6 +317,10 @@ public class GameplaySetup : SingleScreen
             if (powerup != null && powerup.price > 0)
             {
                 SetText("BuyPUPrice", powerup.price.ToString());
+            }
+            else
+            {
+                SetText("BuyPUPrice", string.Empty);
             }
         }
     }

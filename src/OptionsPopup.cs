@@ -20,6 +20,7 @@ public class OptionsPopup : Popup
     protected bool autoPlayerDefault;
     protected bool indicatorsDefault;
     protected int healthDefault;
+    protected bool optionsApplied;
 
     public static OptionsPopup Instance
     {
@@ -109,13 +110,15 @@ public class OptionsPopup : Popup
     }
 
     /// <summary>
-    /// Options are pushed to live objects only when something differs from the defaults; the player
-    /// and AutoPlayer may be absent, hence the null checks.
+    /// Options are pushed to live objects only when something differs from the defaults or options
+    /// were pushed before, so that setting them back to the defaults is pushed too; the player and
+    /// AutoPlayer may be absent, hence the null checks.
     /// </summary>
     public void ApplyOptions()
     {
-        if (OptionsHasChanged())
+        if (OptionsHasChanged() || optionsApplied)
         {
+            optionsApplied = true;
             var player = GameObjects.GetPlayer();
             player?.SetMaxLivesCount((int)PlayerHealthSlider.value);
 

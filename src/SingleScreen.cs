@@ -41,7 +41,9 @@ public class SingleScreen : GUIElement {
  		if(debugTextField) {
 			debugTextField.text = msg;
 			debugTextField.color = color;
-			// A zero or negative duration falls back to debugTextClearAfter.
+			// A zero or negative duration falls back to debugTextClearAfter. A clear still pending
+			// for an earlier message is cancelled first.
+			CancelInvoke("ClearDebug");
 			Invoke("ClearDebug", timeDuration > 0 ? timeDuration : debugTextClearAfter);
 		}
  	}
@@ -49,6 +51,7 @@ public class SingleScreen : GUIElement {
  		if(debugTextField) {
 			debugTextField.text = msg;
 			debugTextField.color = Color.white;
+			CancelInvoke("ClearDebug");
 			Invoke("ClearDebug", debugTextClearAfter);
 		}
  	}

@@ -148,9 +148,9 @@ namespace Enemy
 
         Vector2 GetPositionInEditMode()
         {
-          // Preview of the shifted start point; the offset is divided by speed before it is added
-          // to the scaled distance.
-          return GetPositionAfterDistance(speed * GetPlayerX() + cyclicPathStartingPointOffset / speed);
+          // Preview of the shifted start point, the offset being a distance along the path, as
+          // AddPointAndRebuild takes it.
+          return GetPositionAfterDistance(speed * GetPlayerX() + cyclicPathStartingPointOffset);
         }
 
         private void OnDrawGizmos()

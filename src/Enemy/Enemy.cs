@@ -48,7 +48,7 @@ namespace Enemy
             GetComponent<MovementPathBase>()?.Reset();
             // Rebind puts the animator back to its default state, dropping any pending Hurt or
             // Death triggers.
-            animator.Rebind();
+            if (animator != null) animator.Rebind();
         }
 
         public override void ForceDestroy()

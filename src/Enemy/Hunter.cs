@@ -23,9 +23,9 @@ namespace Enemy
             Quaternion target_rotate = Quaternion.LookRotation(target_pos.normalized);
             // The ?? applies to the whole product, so 10 is used only when there is no player.
             float change = attackSpeed * Time.deltaTime * GameObjects.GetPlayer()?.GetSpeed() ?? 10;
-            // Takes one step per frame until the remaining x distance equals the step size, then
-            // snaps onto the target.
-            if (Mathf.Abs(Mathf.Abs(target_pos.x) - change) > 0.000001f)
+            // Takes one step per frame while the remaining x distance is more than the step size,
+            // then snaps onto the target.
+            if (Mathf.Abs(target_pos.x) > change)
             {
                 // y moves by the share of the remaining height for this step, so x and y reach the
                 // target together.

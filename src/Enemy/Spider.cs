@@ -26,7 +26,7 @@ namespace Enemy
                 }
                 else
                 {
-                    animator.SetTrigger("Attack");
+                    if (animator != null) animator.SetTrigger("Attack");
                     // Becomes invulnerable after killing the player, so later contact cannot kill
                     // it.
                     vulnerable = false;

@@ -64,6 +64,7 @@ namespace Enemy
                 // throwing.
                 DebugInfo(gameObject);
             }
+            base.Action(gameObject);
         }
 
         protected void DebugInfo(GameObject gameObject)

@@ -30,9 +30,10 @@ namespace Player {
 				);
 			}
 			// A missing Pointer component is only logged; the pointer then fires exactly on
-			// position with tolerance 1 on each side.
-			this.threshold = pointer?.testCase ?? Threshold.Perfect;
-			this.tolerance = pointer?.tolerance ?? new InputEventTolerance {
+			// position with tolerance 1 on each side. The engine's null test, not ?., also catches a
+			// missing component that is a fake-null object.
+			this.threshold = pointer != null ? pointer.testCase : Threshold.Perfect;
+			this.tolerance = (pointer != null ? pointer.tolerance : null) ?? new InputEventTolerance {
 				leftLow = 1f,
 				leftHigh = 1f,
 				rightHigh = 1f,

@@ -712,8 +712,10 @@ namespace Player
                     StopRollParticles();
 
                     // Releasing roll in the air returns to the matching non-rolling air state
-                    // right away, without waiting for the queued StopRoll.
-                    RevertToState(state);
+                    // right away, on the same air curve, without waiting for the queued StopRoll.
+                    ChangeState(state == State.JumpRoll ? State.Jump
+                        : state == State.HighJumpRoll ? State.HighJump
+                        : state == State.FallRoll ? State.Fall : State.HighFall, false);
                 }
             }
 
@@ -783,6 +785,9 @@ namespace Player
                 case State.HighJumpRoll:
                 case State.HighFallRoll:
                     ChangeState(State.HighFallRoll);
+                    break;
+                case State.Swing:
+                    ChangeState(State.Swing);
                     break;
                 case State.Roll:
                     // if in air:

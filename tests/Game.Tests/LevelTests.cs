@@ -359,6 +359,72 @@ finish 104 0");
         }
 
         /// <summary>
+        /// A roll released in the air goes back to the jump on the same curve; a roll held through a high jump lands
+        /// rolling; transparency taken on a swing ends back on the swing, from which a jump leaves it.
+        /// </summary>
+        [Fact]
+        public void AirRollsKeepTheirJumpAndLandRollingAndTransparencyEndsBackOnTheSwing()
+        {
+            Load(@"
+ground -10 0 30.05
+ground 20.05 0.25 60
+swing 36 7.25
+finish 60 0");
+            Player.transparencyDuration = 0.5f;
+            Start();
+            TapAt(5f, "Jump");
+            TapAt(6f, "Roll");
+            Host.Step();
+            Assert.Equal(State.JumpRoll, Player.GetState());
+            TapAt(6.5f, "StopRoll");
+            Host.Step();
+            Assert.Equal(State.Jump, Player.GetState());
+            RunTo(9f);
+            Assert.True(Player.InAir());
+
+            // A double tap just before a step up: the high jump roll lands on the step.
+            TapAt(18f, "Roll");
+            RunTo(19.6f);
+            var jump = GameObject.Find("Jump").GetComponent<UnityEngine.UI.Button>();
+            jump.onClick.Invoke();
+            jump.onClick.Invoke();
+            Host.Step();
+            Assert.Equal((State.Roll, false, 1.35f), (Player.GetState(), Player.InAir(), Player.GetPosition().y));
+            TapAt(22f, "StopRoll");
+
+            TapAt(30f, "Jump");
+            for (int i = 0; i < 120 && Player.GetState() != State.Swing; i++)
+                Host.Step();
+            Program.Execute("press Transparency");
+            Host.Step();
+            Assert.Equal(State.Transparency, Player.GetState());
+            Host.Run(0.6f);
+            Assert.Equal(State.Swing, Player.GetState());
+            Program.Execute("press Jump");
+            Host.Step();
+            Assert.Equal(State.HighJump, Player.GetState());
+        }
+
+        /// <summary>
+        /// A hunter right above the player snaps onto it, and an enemy without an animator starts.
+        /// </summary>
+        [Fact]
+        public void AHunterAboveThePlayerReachesItAndAnEnemyNeedsNoAnimator()
+        {
+            Load(@"
+ground -10 0 40
+hunter 0 3 0.01
+finish 30 0");
+            Vector3 hunter = UnityEngine.Object.FindObjectOfType<Enemy.Hunter>().transform.position;
+            Assert.Equal(Player.GetPosition().x, hunter.x, 3);
+            Assert.Equal(Player.GetPosition().y, hunter.y, 3);
+
+            new GameObject("Bare").AddComponent<Enemy.Enemy>();
+            Host.Step();
+            Assert.DoesNotContain(Host.Logs, log => log.type == LogType.Exception);
+        }
+
+        /// <summary>
         /// Transparency can't be used again before its duration and cooldown are over: the second
         /// press is dropped and its pointer missed; a later press is taken (and fails, with no pointer).
         /// </summary>

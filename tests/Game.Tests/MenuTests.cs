@@ -181,6 +181,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADifficultyLeftOutOfTheCarouselIsNeverSet()
+        {
+            MainManager main = Launch.Fresh(3.2f, true);
+            Screens.GetComponentInChildren<GameplaySetup>(true).difficultyLevels[0].active = false;
+            Do("press PlayStory");
+            ((ChooseLevels)Screens.GetCurrent()).scrollSnap.contents[0].GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { "Name=Normal", "Name=Hard" }, Texts("DifficultyScroll"));
+            Assert.Equal(MainManager.DifficultyLevel.Normal, main.GetCurrentDifficultyLevel());
+            Do("wait 0.1", "swipe DifficultyScroll 1", "swipe DifficultyScroll 0");
+            Assert.Equal(MainManager.DifficultyLevel.Normal, main.GetCurrentDifficultyLevel());
+        }
+
+        [Fact]
         public void DressingRoomTriesBuysAndSelectsSkins()
         {
             Launch.Fresh(3.2f, true);
@@ -232,6 +245,12 @@ namespace Game.Tests
             Assert.Contains("LivesCount=5", Texts("GameplayUI"));
             Assert.True(GameObject.Find("AutoPlayer").GetComponent<Player.AutoPlayer>().enabled);
             Assert.Equal(1f, Time.timeScale);
+
+            // Set back to the defaults, the options are pushed again.
+            Do("press Pause", "press OpenOptions", "call PlayerHealthSlider 3", "call AutoPlayerToggle false");
+            Do("press ApplyOptions", "press CloseOptions", "press Resume", "wait 0.1");
+            Assert.Contains("LivesCount=3", Texts("GameplayUI"));
+            Assert.False(GameObject.Find("AutoPlayer").GetComponent<Player.AutoPlayer>().enabled);
         }
 
         [Fact]

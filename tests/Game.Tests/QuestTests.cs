@@ -138,6 +138,20 @@ namespace Game.Tests
             Assert.Equal((int)QuestStatus.Done, Slot(2).status);
         }
 
+        [Fact]
+        public void AnExchangeNeverHandsOutAQuestBlockedByAnUnfinishedAchievement()
+        {
+            var spike = Quest.GetSpikeQuest(50, Coins(50), 104);
+            var roll = Quest.GetRollDurationQuest(10f, Coins(50), 106);
+            spike.blockedByAchievement = roll.blockedByAchievement = 9;
+            StartWithQuests(InSlot(Quest.GetCoinQuest(2, Coins(50), 101), 0), InSlot(Quest.GetStoneQuest(5, Coins(50), 102), 1),
+                InSlot(Quest.GetInAirDurationQuest(30f, Coins(50), 103), 2), spike, roll);
+
+            // Every unblocked quest of a type not on the list has been handed out: the list starts over from those.
+            Quests.ExchangeUnfinishedQuest(0);
+            Assert.Equal(new[] { 101, 102, 103 }, ActiveIds());
+        }
+
         const string AchievementList = "{\"achievementSaveObjects\":[" +
             "{\"id\":1,\"name\":\"First win\",\"interpreterType\":0,\"desiredEventType\":1,\"mapNames\":[],\"skins\":[],\"desiredCount\":1,\"prize\":{\"softCurrency\":30,\"hardCurrency\":2}}," +
             "{\"id\":2,\"name\":\"Two maps\",\"interpreterType\":1,\"desiredEventType\":1,\"mapNames\":[],\"skins\":[],\"desiredCount\":2,\"prize\":{\"softCurrency\":40}}," +

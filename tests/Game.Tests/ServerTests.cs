@@ -48,6 +48,13 @@ namespace Game.Tests
             Assert.Contains("SERVER: Hello userId:ann", Text("debug.btn.auth"));
             Assert.True(Interactable("Button.BackendSave") && Interactable("Button.BackendLoad") && Interactable("Button.GPSAchievs"));
 
+            // A login with retries stops at the first that succeeds.
+            int hellos = Text("debug.btn.auth").Split("SERVER: Hello").Length;
+            var backend = Manager<BackendService>.Instance();
+            backend.StartCoroutine(backend.ServerLoginWithRetries(3));
+            Host.Run(1);
+            Assert.Equal(hellos + 1, Text("debug.btn.auth").Split("SERVER: Hello").Length);
+
             Save().SoftCurrency.SetValue(777);
             Press("Button.BackendSave");
             Assert.Contains("SERVER: UserSaveSend: True", Text("debug.btn.auth"));
@@ -207,6 +214,14 @@ namespace Game.Tests
             Launch.Restart(1, true).LoadLevelScene("shake-it-off", MainManager.DifficultyLevel.Easy);
             Host.Run(0.5f);
             Assert.Equal("shake-it-off", Host.SceneName);
+
+            // A bundle the server does not have is answered with no scene.
+            server = Launch.StartServer(data => data["bundleFiles"] = new System.Text.Json.Nodes.JsonObject());
+            Launch.Fresh(1, true, server.Address, "ann");
+            string answer = "none yet";
+            Manager<AssetBundlesManager>.Instance().LoadAssetBundle("shake-it-off", sceneName => answer = sceneName);
+            Host.Run(0.5f);
+            Assert.Null(answer);
         }
 
         [Fact]

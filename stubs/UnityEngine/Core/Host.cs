@@ -268,6 +268,7 @@ namespace UnityEngine.StandIn
 		// ---- coroutines and invokes ----
 
 		internal static void QueueInvoke(MonoBehaviour mb, string method, float delay) => invokes.Add((mb, method, Time.now + delay));
+		internal static void CancelInvoke(MonoBehaviour mb, string method) => invokes.RemoveAll(i => i.target == mb && i.method == method);
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{

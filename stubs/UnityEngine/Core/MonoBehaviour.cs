@@ -29,6 +29,7 @@ namespace UnityEngine
 
 		/// <summary>Calls the method by name after the delay (never at once), with virtual dispatch.</summary>
 		public void Invoke(string methodName, float time) => Host.QueueInvoke(this, methodName, time);
+		public void CancelInvoke(string methodName) => Host.CancelInvoke(this, methodName);
 
 		public static void print(object message) => Debug.Log(message);
 	}

@@ -228,8 +228,7 @@ namespace Assets.Scripts.Managers
 					DownloadHandlerAssetBundle bundle = (DownloadHandlerAssetBundle)uwr.downloadHandler;
 					AssetBundle remoteAssetBundle = bundle.assetBundle;
 
-					// When no bundle is produced the coroutine ends without calling the callback,
-					// so a caller waiting for it gets no answer.
+					// When no bundle is produced the callback gets null, as documented.
 					if (remoteAssetBundle)
 					{
 						loadedAssetBundles.Add(remoteAssetBundle);
@@ -238,6 +237,7 @@ namespace Assets.Scripts.Managers
 						yield break;
 					}
 				}
+				callback(null);
 			}
 		}
 

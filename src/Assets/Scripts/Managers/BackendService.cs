@@ -417,13 +417,14 @@ namespace Assets.Scripts.Managers
 		{
 			// Each failed attempt starts a new coroutine that counts one more try; once the limit
 			// is reached loginRetries returns to 0, which releases the wait below. A successful
-			// login also starts one more coroutine, which reaches the limit and releases the wait.
+			// login sets it to 0 at once.
 			if (loginRetries < retries)
 			{
 				loginRetries++;
 				Manager<BackendService>.Instance().ServerLogin(() =>
 				{
-					StartCoroutine(ServerLoginWithRetries(retries));
+					if (Authenticated) loginRetries = 0;
+					else StartCoroutine(ServerLoginWithRetries(retries));
 				});
 
 				// The caller stays here until a chained attempt resets the counter to 0.

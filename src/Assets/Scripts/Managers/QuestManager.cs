@@ -187,7 +187,7 @@ namespace Assets.Scripts.Managers
             {
                 processedQuests.ForEach(quest => quest.Clear());
                 processedQuests.Clear();
-                questsList = AllQuests.Where(quest => !TypeOnActiveList(quest)).ToList();
+                questsList = AllQuests.Where(quest => Manager<AchievementManager>.Instance().AchievementDone(quest.blockedByAchievement) && !TypeOnActiveList(quest)).ToList();
             }
             filteredQuests = questsList;
         }

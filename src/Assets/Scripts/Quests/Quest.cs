@@ -21,8 +21,7 @@ namespace Assets.Scripts.Quests
             quest.slotId = slotId;
             questInterpreter = QuestInterpreters.GetQuestInterpreter(quest);
             
-            // Listens for Reset until the prize is given. A quest dropped before that stays
-            // subscribed.
+            // Listens for Reset until the prize is given or the quest is skipped.
             EventManager.StartListening("Reset", questInterpreter.Reset);
             rememberedCollected = 0f;
         }
@@ -193,6 +192,7 @@ namespace Assets.Scripts.Quests
         public void SetAsSkipped()
         {
             quest.status = (int)QuestStatus.Skipped;
+            EventManager.StopListening("Reset", questInterpreter.Reset);
         }
 
         /// <summary>
