@@ -29,7 +29,7 @@ public class EnvironmentManager : MonoBehaviourWrapper
     {
        // The saved positions follow the rebuilt list: a known background keeps its saved x, a new
        // one saves its current x.
-       var savedPositions = backgrounds.Select((bg, i) => new { bg, x = backgroundsPositions[i] }).ToDictionary(saved => saved.bg, saved => saved.x);
+       var savedPositions = Enumerable.Range(0, backgrounds.Count).ToDictionary(i => backgrounds[i], i => backgroundsPositions[i]);
        backgrounds = GameObject.FindGameObjectsWithTag("Background").ToList();
        backgroundsPositions = backgrounds.Select(bg => savedPositions.TryGetValue(bg, out float x) ? x : bg.transform.position.x).ToList();
     }
