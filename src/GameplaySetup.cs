@@ -33,6 +33,11 @@ public class GameplaySetup : SingleScreen
     // ReSharper disable once FieldCanBeMadeReadOnly.Global
     public List<DifficultyScrollElement> difficultyLevels = new List<DifficultyScrollElement>();
 
+    /// <summary>
+    /// The entries the difficulty carousel holds.
+    /// </summary>
+    private List<DifficultyScrollElement> ActiveDifficultyLevels => difficultyLevels.Where(level => level.active).ToList();
+
     public Transform difficultyPrefab;
 
     [Header("Powerups")] public ScrollSnap powerupsScrollSnap;
@@ -178,7 +183,7 @@ public class GameplaySetup : SingleScreen
         var selectedLevelName = Manager<MainManager>.Instance().GetChosenLevelName();
 
         // The carousel holds only the active entries, so index counts among those.
-        Manager<MainManager>.Instance().SetDifficultyLevel(difficultyLevels.Where(level => level.active).ElementAt(index).difficultyId);
+        Manager<MainManager>.Instance().SetDifficultyLevel(ActiveDifficultyLevels[index].difficultyId);
 
         // The MoreDifficulty hint shows only on the first difficulty.
         GetElemByName<Button>("MoreDifficulty").gameObject.SetActive(index <= 0);
@@ -191,7 +196,7 @@ public class GameplaySetup : SingleScreen
     {
         // Falls back to index 0 when the last difficulty isn't among the active ones the carousel
         // holds.
-        var activeDifficultyLevels = difficultyLevels.Where(difficulty => difficulty.active).ToList();
+        var activeDifficultyLevels = ActiveDifficultyLevels;
         var lastSelectedDifficultyLevel =
             activeDifficultyLevels.Where(difficulty => difficulty.difficultyId == GetLastSelectedLevelDifficulty())
                 .FirstOrDefault();
@@ -223,7 +228,7 @@ public class GameplaySetup : SingleScreen
 
             // Slots are built only on the first entry; afterwards contents is not empty and the
             // existing ones are reused.
-            difficultyLevels.Where(level => level.active).ToList().ForEach(level =>
+            ActiveDifficultyLevels.ForEach(level =>
             {
                 var difficulty = Instantiate(difficultyPrefab, scrollContentsPanel);
                 difficultyScrollSnap.contents.Add(difficulty.GetComponent<RectTransform>());
