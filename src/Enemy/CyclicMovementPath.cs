@@ -25,7 +25,7 @@ namespace Enemy
             // Move is true only while the computed point differs from where the enemy already
             // stands.
             animator.SetBool("Move", transform.position != (Vector3)position);
-            direction = transform.position.x <= ((Vector3)position).x;
+            direction = transform.position.x <= position.x;
             transform.position = position;
         }
 
@@ -58,11 +58,9 @@ namespace Enemy
 
             // Rotates the list so the new point becomes index 0, keeping the loop order. Example:
             // [A,B,N,C] becomes [N,C,A,B].
-            List<Vector2> toBeMoved = new List<Vector2>();
-
             // IndexOf matches by value, so an existing point equal to the new one would move the
             // split to that earlier point.
-            toBeMoved = newPoints.GetRange(0, newPoints.IndexOf(startingPoint));
+            List<Vector2> toBeMoved = newPoints.GetRange(0, newPoints.IndexOf(startingPoint));
 
             newPoints.AddRange(toBeMoved);
             newPoints.RemoveRange(0, toBeMoved.Count);

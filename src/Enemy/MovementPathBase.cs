@@ -122,17 +122,17 @@ namespace Enemy
 
             Log("Cała ścieżka: " + totalLength + " - Gdzie jestem na ścieżce: " + distance +
                 " - Jestem na odcinku nr: " + index + " - w pozycji: " + positionToLerp + " pcount: " + shapePoints.Length, "dist");
-            Vector2 vector1 = shapePoints[shapePoints.Length - 1];
-            Vector2 vector2 = shapePoints[0];
+            Vector2 edgeStart = shapePoints[shapePoints.Length - 1];
+            Vector2 edgeEnd = shapePoints[0];
             // When the index is the last point, the segment is the closing edge from the last
             // point back to the first.
             if (index + 1 < shapePoints.Length)
             {
-                vector1 = shapePoints[index];
-                vector2 = shapePoints[index + 1];
+                edgeStart = shapePoints[index];
+                edgeEnd = shapePoints[index + 1];
 
             }
-            return Vector2.Lerp(vector1, vector2, positionToLerp);
+            return Vector2.Lerp(edgeStart, edgeEnd, positionToLerp);
         }
 
 

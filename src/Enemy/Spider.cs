@@ -11,11 +11,10 @@ namespace Enemy
         public float bulletTriggerOffset = 3;
         protected void OnTriggerEnter2D(Collider2D c)
         {
-            bool damageDealt = true;
             if (c.gameObject == target && !IsDestroyed())
             {
                 // The comparison with true means a missing player counts as not falling.
-                if (GameObjects.GetPlayer()?.IsFalling() == damageDealt)
+                if (GameObjects.GetPlayer()?.IsFalling() == true)
                 {
                     Die();
 

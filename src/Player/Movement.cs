@@ -2,12 +2,12 @@ using UnityEngine;
 
 namespace Player {
 	/// <summary>
-	/// A path y(x) the player follows; PeekCrossed tells whether x has passed the path's peak.
+	/// A path y(x) the player follows; PeakCrossed tells whether x has passed the path's peak.
 	/// </summary>
 	public abstract class Movement {
 		public abstract float GetYPosition( float x );
 
-		public abstract bool PeekCrossed( float x );
+		public abstract bool PeakCrossed( float x );
 	}
 
 	/// <summary>
@@ -26,7 +26,7 @@ namespace Player {
 			return start.y + slope * ( x - start.x );
 		}
 
-		public override bool PeekCrossed( float x ) {
+		public override bool PeakCrossed( float x ) {
 			return false;
 		}
 	}
@@ -53,7 +53,7 @@ namespace Player {
 			return start.y + linear * u + square * u * u;
 		}
 
-		public override bool PeekCrossed( float x ) {
+		public override bool PeakCrossed( float x ) {
 			// A straight path (square 0) has no peak.
 			return square != 0f && x - start.x >= -linear / ( 2f * square );
 		}

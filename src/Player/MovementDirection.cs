@@ -52,8 +52,8 @@ namespace Player {
 			return movement.GetYPosition( currentX );
 		}
 
-		public bool PeekCrossed( float currentX ) {
-			return movement.PeekCrossed( currentX );
+		public bool PeakCrossed( float currentX ) {
+			return movement.PeakCrossed( currentX );
 		}
 	}
 }

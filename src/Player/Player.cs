@@ -559,19 +559,19 @@ namespace Player
             // Shadow should change based on offset and groundHit distance
             this.UpdateShadow(this.groundHitDistance, Player.groundOffset);
 
-            if (state == State.Jump && movementDirection.PeekCrossed(transform.position.x))
+            if (state == State.Jump && movementDirection.PeakCrossed(transform.position.x))
             {
                 ChangeState(State.Fall);
             }
-            if (state == State.JumpRoll && movementDirection.PeekCrossed(transform.position.x))
+            if (state == State.JumpRoll && movementDirection.PeakCrossed(transform.position.x))
             {
                 ChangeState(State.FallRoll);
             }
-            if (state == State.HighJump && movementDirection.PeekCrossed(transform.position.x))
+            if (state == State.HighJump && movementDirection.PeakCrossed(transform.position.x))
             {
                 ChangeState(State.HighFall);
             }
-            if (state == State.HighJumpRoll && movementDirection.PeekCrossed(transform.position.x))
+            if (state == State.HighJumpRoll && movementDirection.PeakCrossed(transform.position.x))
             {
                 ChangeState(State.HighFallRoll);
             }
@@ -599,8 +599,8 @@ namespace Player
             float deltaPositionX = speed * Time.smoothDeltaTime;
 
             float posTimeResult = speed * this.GetSoundtrackTime();
-            float prognosedX1 = position.x + deltaPositionX;
-            float diff = Mathf.Abs(posTimeResult - prognosedX1);
+            float predictedX = position.x + deltaPositionX;
+            float diff = Mathf.Abs(posTimeResult - predictedX);
 
             // Snap to the soundtrack only when the drift is between 2 and 10 units. Smaller drift
             // is left to the per-frame advance so motion stays smooth, and a drift of 10 or more
@@ -642,8 +642,8 @@ namespace Player
             if (state == State.DeathFall)
             {
                 Vector3 angleVector = (position - transform.position);
-                float angleVector2 = Quaternion.LookRotation(angleVector.normalized).z;
-                transform.eulerAngles = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, angleVector2 * 90f);
+                float rotationZ = Quaternion.LookRotation(angleVector.normalized).z;
+                transform.eulerAngles = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, rotationZ * 90f);
             }
             else
             {
@@ -658,10 +658,10 @@ namespace Player
 
         Vector3 CalcCameraPosition()
         {
-            Vector3 cameraExtent = mainCamera.transform.position;
+            Vector3 cameraPosition = mainCamera.transform.position;
 
-            Vector3 screenMin = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, cameraExtent.z));
-            Vector3 screenMax = mainCamera.ScreenToWorldPoint(new Vector3(mainCamera.pixelWidth, mainCamera.pixelHeight, cameraExtent.z));
+            Vector3 screenMin = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, cameraPosition.z));
+            Vector3 screenMax = mainCamera.ScreenToWorldPoint(new Vector3(mainCamera.pixelWidth, mainCamera.pixelHeight, cameraPosition.z));
 
             Vector3 diff = screenMax - screenMin;
             // Camera lead equal to the distance covered in one smoothing time. Example: 0.3 s ×
@@ -675,7 +675,7 @@ namespace Player
             return new Vector3(
                 transform.position.x + diff.x * (0.5f - onScreenXPos) + cameraDiff,
                 transform.position.y + diff.y * (0.5f - onScreenYPos),
-                cameraExtent.z
+                cameraPosition.z
             );
         }
 
@@ -1716,8 +1716,7 @@ namespace Player
             // Finish instead of Checkpoint
             else if (tag == "Finish")
             {
-                Checkpoint lastChkpt = c.gameObject.GetComponent<Checkpoint>();
-                CrossCheckpoint(lastChkpt);
+                CrossCheckpoint(c.gameObject.GetComponent<Checkpoint>());
 
                 LevelSaveSystem().stars = GameManager().GetStars();
 
@@ -2148,7 +2147,7 @@ namespace Player
             while (range > 0)
             {
                 // As range decreases, step (that is being counted down) decreases
-                step = cameraShakeSpeed * range / (float)cameraShakeAftershocks * cameraShakeStrength;
+                step = cameraShakeSpeed * range / cameraShakeAftershocks * cameraShakeStrength;
 
                 // How to behave after first counterclockwise turn
                 angleFrom = standardCameraParams.standardAngle - range * cameraShakeStrength;

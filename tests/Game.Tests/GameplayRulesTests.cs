@@ -38,12 +38,12 @@ namespace Game.Tests
             Assert.Equal(1f, jump.GetYPosition(10f), 4);
             Assert.Equal(3.5f, jump.GetYPosition(12.5f), 4);
             Assert.Equal(1f, jump.GetYPosition(15f), 4);
-            Assert.False(jump.PeekCrossed(12.4f));
-            Assert.True(jump.PeekCrossed(12.5f));
+            Assert.False(jump.PeakCrossed(12.4f));
+            Assert.True(jump.PeakCrossed(12.5f));
 
             // The fall from rest has its peak at its start, and the same curvature as the jump.
             var fall = new ParabolicMovement(start, new Vector2(-2.5f, -2.5f), new Vector2(2.5f, -2.5f));
-            Assert.True(fall.PeekCrossed(10f));
+            Assert.True(fall.PeakCrossed(10f));
             Assert.Equal(1f - 0.4f, fall.GetYPosition(11f), 4);
             Assert.Equal(3.5f - 0.4f, jump.GetYPosition(13.5f), 4);
         }
@@ -55,7 +55,7 @@ namespace Game.Tests
 
             Assert.Equal(1f, line.GetYPosition(2f), 4);
             Assert.Equal(3f, line.GetYPosition(6f), 4);
-            Assert.False(line.PeekCrossed(100f));
+            Assert.False(line.PeakCrossed(100f));
         }
 
         [Fact]
