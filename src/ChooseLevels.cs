@@ -104,7 +104,7 @@ public class ChooseLevels : SingleScreen
         // falling back to index 0 when that level is not in the list.
         selectedLevelIndex = selectedLevelIndex >= 0
             ? selectedLevelIndex
-            : Mathf.Max(0, levels.IndexOf(LevelSaveManager.Instance.GetChooseLevelsEnterIndex()));
+            : Mathf.Max(0, levels.IndexOf(LevelSaveManager.Instance.GetChooseLevelsEntryLevelName()));
 
         scrollSnap.SelectedIndex = selectedLevelIndex;
         // Applies the selected index to the carousel layout.

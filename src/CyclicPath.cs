@@ -87,8 +87,7 @@ public class CyclicPath : MonoBehaviourWrapper
 
         // Rotation: everything before the new vertex moves to the end, so loop order is kept while
         // it becomes index 0.
-        var tempToMove = new System.Collections.Generic.List<Vector2>();
-        tempToMove = tempList.GetRange(0, tempList.IndexOf(startingPoint));
+        var tempToMove = tempList.GetRange(0, tempList.IndexOf(startingPoint));
         tempList.AddRange(tempToMove);
         tempList.RemoveRange(0, tempToMove.Count);
         

@@ -158,7 +158,6 @@ public class GameplaySetup : SingleScreen
 
     public void RefreshScore()
     {
-        var levelName = Manager<MainManager>.Instance().GetChosenLevelName();
         SetText("BestPoints", i18n.__("{{0} pts}", LevelSaveManager.CurrentScore.bestResult.ToString()));
     }
 
@@ -180,8 +179,6 @@ public class GameplaySetup : SingleScreen
 
     private void DifficultyScrollRectChanged(int index)
     {
-        var selectedLevelName = Manager<MainManager>.Instance().GetChosenLevelName();
-
         // The carousel holds only the active entries, so index counts among those.
         Manager<MainManager>.Instance().SetDifficultyLevel(ActiveDifficultyLevels[index].difficultyId);
 

@@ -65,7 +65,7 @@ public class GameplayUI : SingleScreen
 
         // Transparency and Roll appear only at difficulty enum values of 2 and above; Jump and
         // Attack stay visible.
-        bool level2PlusUnlocked = (int) Manager<MainManager>.Instance().GetCurrentDifficultyLevel() >= 2;
+        bool level2PlusUnlocked = (int) Manager<MainManager>.Instance().GetCurrentDifficultyLevel() >= (int) MainManager.DifficultyLevel.Normal;
 
         ChangeButtonState(UserButton.Transparency, level2PlusUnlocked);
         ChangeButtonState(UserButton.Roll, level2PlusUnlocked);
@@ -124,9 +124,9 @@ public class GameplayUI : SingleScreen
     private void PrepareCheckpointsProgressIndicators()
     {
         float progressRectWidth = gameplayProgressSlider.GetComponent<RectTransform>().rect.width;
-        // time is speed multiplied by song length, which is the full run distance. If there is no
+        // runDistance is speed multiplied by song length, which is the full run distance. If there is no
         // player, the nullable cast throws.
-        float time = (float) GameObjects.GetPlayer()?.GetSpeed() * gameplayProgressSlider.maxValue;
+        float runDistance = (float) GameObjects.GetPlayer()?.GetSpeed() * gameplayProgressSlider.maxValue;
 
         foreach (Transform child in checkpointProgressContainer)
         {
@@ -144,7 +144,7 @@ public class GameplayUI : SingleScreen
             // Maps spawn x to the slider's width, centred on 0. With width 400 and x at half the
             // run distance, the marker lands at 0.
             indicator.localPosition = new Vector3(
-                checkpoint.GetSpawnPoint().x / time * progressRectWidth - progressRectWidth / 2,
+                checkpoint.GetSpawnPoint().x / runDistance * progressRectWidth - progressRectWidth / 2,
                 indicator.localPosition.y,
                 indicator.localPosition.z
             );

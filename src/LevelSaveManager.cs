@@ -272,18 +272,18 @@ public class LevelSaveManager
         set { this.completedPreviousStage = value; }
     }
 
-    public String GetChooseLevelsEnterIndex()
+    public String GetChooseLevelsEntryLevelName()
     {
-        string entrySceneIndex = GetNextStoryModeStage(this.completedPreviousStage, storyModeOrder);
+        string entrySceneName = GetNextStoryModeStage(this.completedPreviousStage, storyModeOrder);
         // The pending stage is used once. Later entries fall back to the last selected level.
         this.completedPreviousStage = String.Empty;
 
-        if (entrySceneIndex.Equals(String.Empty))
+        if (entrySceneName.Equals(String.Empty))
         {
-            entrySceneIndex = GetLastSelectedLevelName();
+            entrySceneName = GetLastSelectedLevelName();
         }
 
-        return entrySceneIndex;
+        return entrySceneName;
     }
     #endregion
 
@@ -376,7 +376,7 @@ public class LevelSaveManager
         MainManager.Instance().GetDifficultyLevelsNames().ForEach(delegate (string difficultyName)
         {
             // Creates a record for each difficulty so later lookups find one.
-            this.GetLevelSave(levelName, "" + difficultyName);
+            this.GetLevelSave(levelName, difficultyName);
         });
     }
 	    

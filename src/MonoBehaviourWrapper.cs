@@ -100,7 +100,7 @@ public class MonoBehaviourWrapper : MonoBehaviour
 
         KeyedCoroutine keyed = new KeyedCoroutine()
         {
-            host = isActiveAndEnabled ? (MonoBehaviour)this : ScreenManager.Instance(),
+            host = isActiveAndEnabled ? this : ScreenManager.Instance(),
             routine = routine
         };
         keyedCoroutines[key] = keyed;

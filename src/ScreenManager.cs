@@ -90,8 +90,7 @@ public class ScreenManager : GUIElement
 	{
 		if (screensStack.Count > 0)
 		{
-			SingleScreen poppedScreen = screensStack.Pop();
-			return poppedScreen;
+			return screensStack.Pop();
 		}
 		return GetCurrent();
 	}

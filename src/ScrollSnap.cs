@@ -80,9 +80,9 @@ public class ScrollSnap : MonoBehaviour
 		// replaces it.
 		var _min = Mathf.Abs (rectCenterPositionX - contents [_selectedIndex].position.x);
 		for (int i = 0; i < contents.Count; i++) {
-			var _sqrDistToCenter = Mathf.Abs(rectCenterPositionX - contents[i].position.x);
-			if (_min > _sqrDistToCenter) {
-				_min = _sqrDistToCenter;
+			var _distToCenter = Mathf.Abs(rectCenterPositionX - contents[i].position.x);
+			if (_min > _distToCenter) {
+				_min = _distToCenter;
 				_selectedIndex = i;
 			}
 		}

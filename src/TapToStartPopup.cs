@@ -29,20 +29,20 @@ public class TapToStartPopup : Popup
 			GetComponent<QuestsGUIAPI>().SetContext(this);
 			GetComponent<QuestsGUIAPI>().PrepareGUI(true);
 
-			InventoryManager im = Manager<MainManager>.Instance().InventoryManager;
+			InventoryManager inventoryManager = Manager<MainManager>.Instance().InventoryManager;
 
 			// The text "null" marks that no powerup is selected; only the first selected powerup
 			// is shown.
-			string activePowerupId = im.PowerupsSelected.Count > 0 ? im.PowerupsSelected[0] : "null";
+			string activePowerupId = inventoryManager.PowerupsSelected.Count > 0 ? inventoryManager.PowerupsSelected[0] : "null";
 
 			ActivateElement<RectTransform>("ActivePowerup", !activePowerupId.Equals("null"));
 
 			if (!activePowerupId.Equals("null"))
 			{
-				GetElemByName<Text>("ActivePowerupValue").text = i18n.__(im.GetPowerupData(activePowerupId).title);
+				GetElemByName<Text>("ActivePowerupValue").text = i18n.__(inventoryManager.GetPowerupData(activePowerupId).title);
 
 				List<string> powerupIds = new List<string>();
-				im.PowerupsData.ForEach(e =>
+				inventoryManager.PowerupsData.ForEach(e =>
 				{
 					powerupIds.Add(e.itemId);
 				});
