@@ -256,7 +256,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			var unused = new UserStatsPullRequest().Callback(UserSaveLoadResponse).Send();
+			new UserStatsPullRequest().Callback(UserSaveLoadResponse).Send();
 		}
 
 		/// <summary>
@@ -271,7 +271,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			ServerGetRequest request = new ProductsPullRequest().CallbackSuccess(onSuccess).CallbackFailure(onFailure).Send();
+			new ProductsPullRequest().CallbackSuccess(onSuccess).CallbackFailure(onFailure).Send();
 		}
 
 		public void PurchaseProduct(Action<bool, string> onSuccess, Action<bool, string> onFailure, string productId)
@@ -293,7 +293,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			ServerGetRequest request = new FetchGiftsRequest().CallbackSuccess((status, response) =>
+			new FetchGiftsRequest().CallbackSuccess((status, response) =>
 			{
 				// Gifts are added to the stored count, capped at 10; for example 8 stored plus 5
 				// gifted gives 10.
@@ -327,7 +327,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			ServerGetRequest request = new GlobalRankingPullRequest().CallbackSuccess(onSuccess).CallbackFailure(onFailure).Send();
+			new GlobalRankingPullRequest().CallbackSuccess(onSuccess).CallbackFailure(onFailure).Send();
 		}
 
 		/// <summary>
@@ -338,7 +338,7 @@ namespace Assets.Scripts.Managers
 		public void GetAchievements(Action<string> actionSuccess, Action actionFailure)
 		{
 			// No Authenticated check here, so the request goes out even without a token.
-			ServerGetRequest request = new AchievementsPullRequest().CallbackSuccess((status, body) =>
+			new AchievementsPullRequest().CallbackSuccess((status, body) =>
 			{
 				actionSuccess(body);
 
@@ -354,7 +354,7 @@ namespace Assets.Scripts.Managers
 		/// </summary>
 		public void GetAssetBundlesList(Action<string> actionSuccess, Action actionFailure)
 		{
-			ServerGetRequest request = new GetAssetBundlesRequest().CallbackSuccess((status, body) =>
+			new GetAssetBundlesRequest().CallbackSuccess((status, body) =>
 			{
 				Debug.Log(body);
 				actionSuccess(body);
@@ -368,7 +368,7 @@ namespace Assets.Scripts.Managers
 
 		public void GetQuests(Action<string> actionSuccess, Action actionFailure)
 		{
-			ServerGetRequest request = new QuestsPullRequest().CallbackSuccess((status, body) =>
+			new QuestsPullRequest().CallbackSuccess((status, body) =>
 			{
 				actionSuccess(body);
 			}).CallbackFailure((status, body) => {
@@ -386,7 +386,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			var unused = new UserStatsPushRequest(GameSaveSystem().Data().PrepareLocalSave()).Callback(UserSaveSendResponse).Send();
+			new UserStatsPushRequest(GameSaveSystem().Data().PrepareLocalSave()).Callback(UserSaveSendResponse).Send();
 		}
 
 		/// <summary>
@@ -399,7 +399,7 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
-			var unused = new UserGetSaveTimestampRequest().Callback(UserTimestampResponse).Send();
+			new UserGetSaveTimestampRequest().Callback(UserTimestampResponse).Send();
 		}
 
 		/// <summary>
@@ -407,7 +407,7 @@ namespace Assets.Scripts.Managers
 		/// </summary>
 		public void NetworkStatusCheck()
 		{
-			var unused = new NetworkStatusRequest().Callback(NetworkStatusResponse).Send();
+			new NetworkStatusRequest().Callback(NetworkStatusResponse).Send();
 		}
 
 		/// <summary>
@@ -441,7 +441,7 @@ namespace Assets.Scripts.Managers
 		/// </summary>
 		public void ServerLogin(Action callback = null)
 		{
-			var unused = new PlayGamesLoginRequest(PlayGamesLocalUser.id, PlayGamesLocalUser.userName, PlayGamesActivePlatform.GetServerAuthCode())
+			new PlayGamesLoginRequest(PlayGamesLocalUser.id, PlayGamesLocalUser.userName, PlayGamesActivePlatform.GetServerAuthCode())
 				.CallbackSuccess((status, body) =>
 				{
 					ServerLoginPlayGamesSuccess(status, body, callback);
@@ -616,9 +616,7 @@ namespace Assets.Scripts.Managers
 
 		private void UpdateSocialButtonStatus()
 		{
-			bool status = false;
-
-			status = PlayGamesLocalUser.authenticated;
+			bool status = PlayGamesLocalUser.authenticated;
 
 			if (this.socialButtons.Count == 0)
 			{

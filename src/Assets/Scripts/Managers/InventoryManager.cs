@@ -356,7 +356,7 @@ namespace Assets.Scripts.Managers
         {
             json["skinsObtained"].Children.ToList().ForEach( skin =>
             {
-                this.ObtainSkin((string)skin);
+                this.ObtainSkin(skin);
             });
 
             this.SetSkinSelected( json["skinSelected"] );

@@ -292,7 +292,7 @@ namespace Assets.Scripts.Managers
         //здесь будем создавать новые задания
         public List<QuestSaveObject> GetQuestList()
         {
-            List<QuestSaveObject> tempQuestList = new List<QuestSaveObject>(){
+            return new List<QuestSaveObject>(){
                 Quest.GetStoneQuest(50, new Prize(50, 30, 0), (int)Achievements.kC_Q1),
                 Quest.GetSpikeQuest(50, new Prize(50, 30, 0), (int)Achievements.kC_Q4),
                 Quest.GetCoinQuest(50, new Prize(50, 30, 0), (int)Achievements.kC_Q19),
@@ -300,8 +300,6 @@ namespace Assets.Scripts.Managers
                 Quest.GetRollDurationQuest(10f, new Prize(50, 30, 0), (int)Achievements.kC_Q22),
                 Quest.GetInAirDurationQuest(10f, new Prize(50, 30, 0), (int)Achievements.kC_Q25)
             };
-
-            return tempQuestList;
         }
     }
 }

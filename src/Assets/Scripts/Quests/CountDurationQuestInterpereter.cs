@@ -22,8 +22,8 @@ namespace Assets.Scripts.Quests
         /// <summary>
         /// Integer division truncates: 250 becomes 2.
         /// </summary>
-        public override int ProcessDesired(int collected) {
-            return collected / 100;
+        public override int ProcessDesired(int desired) {
+            return desired / 100;
         }
 
         public override void ProcessEvent(GameplayEvent ev)

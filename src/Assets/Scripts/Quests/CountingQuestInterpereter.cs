@@ -14,8 +14,8 @@ namespace Assets.Scripts.Quests
             return collected;
         }
 
-        public override int ProcessDesired(int collected) {
-            return collected;
+        public override int ProcessDesired(int desired) {
+            return desired;
         }
 
         public override void ProcessEvent(GameplayEvent ev)

@@ -22,8 +22,8 @@ namespace Assets.Scripts.Quests
             return collected;
         }
 
-        public override int ProcessDesired(int collected) {
-            return collected;
+        public override int ProcessDesired(int desired) {
+            return desired;
         }
 
         public override void ProcessEvent(GameplayEvent ev)
@@ -73,8 +73,8 @@ namespace Assets.Scripts.Quests
         {
             // Gameplay time comes from the player's position, not wall-clock time, so pausing does
             // not advance it.
-            float elapsed = GameObjects.GetPlayer().GetTimeAccordingToPosition() + duration;
-            yield return new WaitUntil(() => elapsed < GameObjects.GetPlayer().GetTimeAccordingToPosition());
+            float endTime = GameObjects.GetPlayer().GetTimeAccordingToPosition() + duration;
+            yield return new WaitUntil(() => endTime < GameObjects.GetPlayer().GetTimeAccordingToPosition());
             Quest.collected++;
         }
 
