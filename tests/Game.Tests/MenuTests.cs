@@ -431,7 +431,7 @@ namespace Game.Tests
             Assert.False(music.isPlaying);
         }
 
-        // ---- the rules the jobs rest on ----
+        // ---- the rules the menus rest on ----
 
         [Fact]
         public void BackStackHoldsOnlyStackableScreensAndFadeInSwapsScreensAfterTheFade()
